@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.Web;
-using System.Web.HtmlControls;
+using System.Web.UI.HtmlControls;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Collections.Generic;
@@ -208,7 +208,7 @@ namespace ZendeBex
 						ContID = ContactToAttachTo;
 					}
 
-					Tasks.AddTask(ContID, CompID, ProjID, User.CurrentUserID, text, Convert.ToDateTime(tbDueDate.Text), cbSendReminder.Checked, UserToAssign); 
+					BusinessLayer.Tasks.AddTask(ContID, CompID, ProjID, User.CurrentUserID, text, Convert.ToDateTime(tbDueDate.Text), cbSendReminder.Checked, UserToAssign); 
 				}
 			}
 

@@ -6,7 +6,6 @@ namespace ZendeBex
 	using ZendeBex.BusinessLayer;
 	using System.Web.UI.WebControls;
 	using System.Web.UI.HtmlControls;
-	using ZendeBex.Web;
 	using NorviNix;
 	using System.Web;
 

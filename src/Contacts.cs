@@ -7,7 +7,6 @@ namespace ZendeBex
 	using System.Web.UI.HtmlControls;
 	using System.Collections.Generic;
 	using System.Data;
-	using ZendeBex.Web;
 
 	public class Contacts : CRMEntityListPage
 	{

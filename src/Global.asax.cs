@@ -11,7 +11,7 @@ namespace ZendeBex
         protected void Application_Start(object sender, EventArgs e)
         {
             MailChecker.StartMailChecker();
-            Tasks.StartReminderJob();
+            BusinessLayer.Tasks.StartReminderJob();
         }
 
         protected void Application_Error(object sender, EventArgs e)
@@ -29,7 +29,7 @@ namespace ZendeBex
         protected void Application_End(object sender, EventArgs e)
         {
             MailChecker.StopMailChecker();
-            Tasks.StopReminderJob();
+            BusinessLayer.Tasks.StopReminderJob();
 
             if (KeepAlive.IsKeepingAlive)
                 KeepAlive.FetchApplicationUrl();

@@ -35,7 +35,7 @@ namespace ZendeBex
                 string newPassword = NorviNix.CryptoUtils.GenerateRandomCode(6);
                 SendMail.Send(new[] { tbEmail.Text }, "CRM password recovery",
                     String.Format("You or someone else has requested ZendeBex password reminder.\r\n\r\nUSERNAME:{0}\r\nPASSWORD:{1}\r\n\r\nLogin here: {2}", r["UserName"], newPassword,
-                        Request.Url.ToString().ToLower().Replace("lostpassword.aspx", "Login.aspx")));
+                        Request.Url.ToString().ToLower().Replace("lostpassword.aspx", "Login.aspx")), null, null);
                 ZendeBex.BusinessLayer.User.UpdatePassword(Convert.ToInt32(r["UserID"]), newPassword);
 
                 lblResult.Visible = true;

@@ -3,7 +3,6 @@ using NorviNix;
 using System.Data.SqlClient;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using Jitbit;
 
 namespace ZendeBex
 {

@@ -6,7 +6,6 @@ namespace ZendeBex
     using System.Web.UI;
     using System.Web.UI.WebControls;
     using System.Web.UI.HtmlControls;
-	using ZendeBex.Web;
 	using NorviNix;
 
     public class _Default : CRMPage

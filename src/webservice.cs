@@ -5,7 +5,6 @@ using System.Web.Services;
 using System.Collections.Generic;
 using System.Net.Mail;
 using System.Web.Security;
-using Jitbit;
 using NorviNix;
 using ZendeBex.BusinessLayer;
 using System.Web;

@@ -165,7 +165,7 @@ namespace ZendeBex.BusinessLayer
 							// Option fields store an option id as text, so the value is cast to
 							// int and joined to the option table to show the option's label
 							// instead of the id.
-							if (Convert.ToInt32(row["Type"]) == (int)CustomField.FieldType.Option)
+							if (Convert.ToInt32(row["Type"]) == (int)CustomFieldType.SelectionCombo)
 							{
 								commandTextBottom +=
 								" LEFT JOIN crmCustomFieldOptions crmCustomFieldOptions_" + fldId + " ON crmCustomFieldOptions_" + fldId + ".FieldID=" + fldId + " " +

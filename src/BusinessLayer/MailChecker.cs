@@ -247,7 +247,7 @@ namespace ZendeBex.BusinessLayer
 			if(commentId!=0)
 				foreach(FileAttachment attachment in EmailProcessingHelpers.GetAttachmentsFromMessage(msg).Select(x=>new FileAttachment(x.FileName, x.FileData)))
 				{
-					Attachments.AddAttachmentToComment(commentId, attachment);
+					Attachments.AddAttachmentToComment(commentId, attachment, instanceId);
 				}
 			#endregion
 		}

@@ -1,8 +1,6 @@
 namespace ZendeBex.BusinessLayer
 {
-	using Enterprise;
 	using System.Web.UI.WebControls;
-	using ZendeBex.Web;
 
 	/// <summary>
 	/// Tag is a struct, so changing Count on a copy leaves the original untouched.

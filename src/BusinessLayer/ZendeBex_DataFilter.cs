@@ -1,5 +1,4 @@
 using System;
-using Enterprise;
 using System.Xml.Serialization;
 
 namespace ZendeBex.BusinessLayer
