@@ -59,7 +59,7 @@ namespace ZendeBex
 			{
 				try
 				{
-					BusinessLayer.User.AddNewUser(tbUsername.Text, tbPassword.Text, tbEmail.Text, tbFirstName.Text, tbLastName.Text, "", "", Instance.CurrentInstanceID);
+					BusinessLayer.User.SetIsAdministrator(BusinessLayer.User.AddNewUser(tbUsername.Text, tbPassword.Text, tbEmail.Text, tbFirstName.Text, tbLastName.Text, "", "", Instance.CurrentInstanceID), cbAdmin.Checked);
 				}
 				catch (ArgumentException ex)
 				{

@@ -64,7 +64,7 @@ namespace ZendeBex
 
 					try
 					{
-						BusinessLayer.User.AddNewUser(firstName, lastName, email, username, password, "", "", Instance.CurrentInstanceID);
+						BusinessLayer.User.AddNewUser(username, password, email, firstName, lastName, "", "", Instance.CurrentInstanceID);
 					}
 					catch (ArgumentException) { }
 				}

@@ -35,7 +35,7 @@ namespace ZendeBex
 			while (reader.ReadNextRecord())
 			{
 				string firstName="", lastName="", title="", phone="", fax="", mobile="",
-						email="", webSite="", address1="", address2="", postalCode="", city="",
+						email="", comments="", address1="", address2="", postalCode="", city="",
 						stateRegion="", country="", tags="", company="";
 
 				try
@@ -43,17 +43,17 @@ namespace ZendeBex
 					firstName = reader[0];
 					lastName = reader[1];
 					title = reader[2];
-					phone = reader[3];
-					fax = reader[4];
-					mobile = reader[5];
-					email = reader[6];
-					webSite = reader[7];
-					address1 = reader[8];
-					address2 = reader[9];
-					postalCode = reader[10];
-					city = reader[11];
-					stateRegion = reader[12];
-					country = reader[13];
+					email = reader[3];
+					phone = reader[4];
+					fax = reader[5];
+					mobile = reader[6];
+					address1 = reader[7];
+					address2 = reader[8];
+					city = reader[9];
+					stateRegion = reader[10];
+					country = reader[11];
+					postalCode = reader[12];
+					comments = reader[13];
 					company = reader[14];
 					tags = reader[15];
 				}
@@ -61,8 +61,8 @@ namespace ZendeBex
 
 
 				int newContactID = BusinessLayer.Contact.CreateContact(Cmd, NorviNix.Instance.CurrentInstanceID, CurrentUserID, 0,
-					firstName, lastName, title, phone, fax, email, webSite, address1, address2, postalCode, city,
-					stateRegion, country, mobile, _isLead);
+					firstName, lastName, title, email, phone, mobile, address1, address2, city, stateRegion,
+					country, postalCode, comments, fax, _isLead);
 
 				if (!string.IsNullOrEmpty(tags))
 					TagUtils.TagContact(tags, NorviNix.Instance.CurrentInstanceID, newContactID);

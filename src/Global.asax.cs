@@ -43,7 +43,7 @@ namespace ZendeBex
 
             if (HttpContext.Current.Request.Url == null) return;
 
-            KeepAlive.Start(VariousUtils.GetAndCacheApplicationURL(HttpContext.Current) + "ajaxutils.ashx");
+            KeepAlive.Start(VariousUtils.GetAndCacheApplicationURL(HttpContext.Current) + "/ajaxutils.ashx");
         }
 
     }

@@ -217,7 +217,7 @@ namespace ZendeBex.BusinessLayer
 				bool desc = sortColumnName.StartsWith("-");
 				if (desc) { sortColumnName = sortColumnName.Substring(1); }
 
-				cmd.CommandText += " ORDER BY '" + sortColumnName.Replace("'", "''") + "'";
+				cmd.CommandText += " ORDER BY [" + sortColumnName.Replace("]", "]]") + "]";
 				if (desc)
 					cmd.CommandText += " DESC";
 
@@ -382,7 +382,7 @@ namespace ZendeBex.BusinessLayer
 				}
 			}
 			string itemCache = "companyImage" + companyId;
-			System.Web.HttpRuntime.Cache[itemCache] = null;
+			System.Web.HttpRuntime.Cache.Remove(itemCache);
 		}
 
 		/// <summary>

@@ -236,8 +236,7 @@ namespace ZendeBex.BusinessLayer
                 if (desc)
                     sortColumnName = sortColumnName.Substring(1);
 
-                // The column name is emitted as a quoted literal with quotes doubled.
-                cmd.CommandText += @" ORDER BY '" + sortColumnName.Replace("'", "''") + @"'";
+                cmd.CommandText += @" ORDER BY [" + sortColumnName.Replace("]", "]]") + @"]";
                 if (desc)
                     cmd.CommandText += " DESC";
 

@@ -27,7 +27,7 @@ namespace ZendeBex.BusinessLayer
 		{
 			StopMailChecker();
 			_refillInstanceColletion = true;
-			TimeSpan oneMin = TimeSpan.FromMinutes(3);
+			TimeSpan oneMin = TimeSpan.FromSeconds(30);
 			_mailCheckerTimer = new Timer(OnTimer, null, oneMin, oneMin);
 		}
 

@@ -170,8 +170,7 @@ namespace ZendeBex.BusinessLayer
                 WHERE {1}=@ID AND crmUsers.UserID<>@ExcludedUserID", tableName, columnName);
 
 			cmd.Parameters.AddWithValue("@ID", entityId);
-			// The value bound here is 0, so only a user with ID 0 is filtered out here.
-			cmd.Parameters.AddWithValue("@ExcludedUserID", 0);
+			cmd.Parameters.AddWithValue("@ExcludedUserID", excludedUserId);
 			var reader = cmd.ExecuteReader();
             while (reader.Read())
             {

@@ -1,0 +1,85 @@
+using System;
+using System.Net;
+using System.Threading;
+
+namespace NorviNix
+{
+	/// <summary>
+	/// Keeps the application awake by requesting one of its own URLs every few minutes from a
+	/// background timer, and requests it once more when the application ends, so that it starts
+	/// again. Nothing here throws.
+	/// </summary>
+	public static class KeepAlive
+	{
+		private static readonly TimeSpan Interval = TimeSpan.FromMinutes(5);
+		private const int RequestTimeoutMs = 30000;
+		private const int EndRequestTimeoutMs = 5000;
+
+		private static readonly object _lock = new object();
+		private static Timer _timer;
+		private static string _url;
+
+		/// <summary>
+		/// True once Start has run.
+		/// </summary>
+		public static bool IsKeepingAlive
+		{
+			get { return _timer != null; }
+		}
+
+		/// <summary>
+		/// Remembers the URL and requests it in the background every few minutes. Later calls do
+		/// nothing.
+		/// </summary>
+		public static void Start(string url)
+		{
+			try
+			{
+				lock (_lock)
+				{
+					if (_timer != null)
+						return;
+					_url = url;
+					_timer = new Timer(OnTimer, null, Interval, Interval);
+				}
+			}
+			catch
+			{
+			}
+		}
+
+		/// <summary>
+		/// Requests the remembered URL once, now.
+		/// </summary>
+		public static void FetchApplicationUrl()
+		{
+			Fetch(EndRequestTimeoutMs);
+		}
+
+		private static void OnTimer(object state)
+		{
+			Fetch(RequestTimeoutMs);
+		}
+
+		private static void Fetch(int timeoutMs)
+		{
+			try
+			{
+				string url = _url;
+				Uri uri;
+				if (string.IsNullOrEmpty(url) || !Uri.TryCreate(url, UriKind.Absolute, out uri))
+					return;
+
+				HttpWebRequest request = (HttpWebRequest)WebRequest.Create(uri);
+				request.Method = "GET";
+				request.Timeout = timeoutMs;
+				using (WebResponse response = request.GetResponse())
+				{
+				}
+			}
+			catch
+			{
+			}
+		}
+	}
+}
