@@ -190,9 +190,9 @@ namespace ZendeBex
 							break;
 					}
 
-					if (ddlProjects.SelectedItem != null && !string.IsNullOrEmpty(ddlProjects.SelectedItem.Value))
+					if (projectId != null)
 					{
-						ProjID = Convert.ToInt32(ddlProjects.SelectedItem.Value);
+						ProjID = projectId;
 					}
 					if (!string.IsNullOrEmpty(ddlUsers.SelectedItem.Value))
 					{

@@ -77,7 +77,7 @@ namespace ZendeBex
                 address.Country = r["Country"].ToString();
                 address.HomeWorkType = HomeWorkTypes.WORK;
                 address.Postcode = r["PostalCode"].ToString();
-                address.Street = r["Address1"].ToString() + r["Address2"].ToString();
+                address.Street = r["Address1"].ToString() + " " + r["Address2"].ToString();
                 address.Region = r["StateRegion"].ToString();
                 address.Locality = r["City"].ToString();
 
@@ -138,7 +138,7 @@ namespace ZendeBex
                 address.Country = r["Country"].ToString();
                 address.HomeWorkType = HomeWorkTypes.WORK;
                 address.Postcode = r["PostalCode"].ToString();
-                address.Street = r["Address1"].ToString() + r["Address2"].ToString();
+                address.Street = r["Address1"].ToString() + " " + r["Address2"].ToString();
                 address.Region = r["StateRegion"].ToString();
                 address.Locality = r["City"].ToString();
 

@@ -34,6 +34,8 @@ namespace ZendeBex.Tests
 	{
 		public static string BaseUrl = "http://127.0.0.1:8080/";
 		readonly CookieContainer _cookies = new CookieContainer();
+		/// <summary>The Host header to send instead of BaseUrl's (a hosted instance: "name.localhost:8080").</summary>
+		public string Host;
 		static int _counter;
 
 		public static string Unique(string prefix)
@@ -122,6 +124,7 @@ namespace ZendeBex.Tests
 				req.Method = method;
 				req.CookieContainer = _cookies;
 				req.AllowAutoRedirect = false;
+				if (Host != null) req.Host = Host;
 				req.Timeout = 120000;
 				if (body != null)
 				{

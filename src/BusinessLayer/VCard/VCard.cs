@@ -71,7 +71,7 @@ namespace ZendeBex.BusinessLayer.VCard
 				}
 				if (phone.Pref)
 					types.Add("PREF");
-				sb.Append("TEL" + TypeParam(types.ToArray()) + ":" + Escape(phone.Number) + "\r\n");
+				sb.Append("TEL" + TypeParam(types.ToArray()) + ":" + OneLine(phone.Number) + "\r\n");
 			}
 
 			foreach (EmailAddress email in Emails)
@@ -85,7 +85,7 @@ namespace ZendeBex.BusinessLayer.VCard
 			{
 				if (String.IsNullOrWhiteSpace(url.Address))
 					continue;
-				sb.Append("URL" + TypeParam(HomeWorkTypeName(url.HomeWorkTypes)) + ":" + Escape(url.Address) + "\r\n");
+				sb.Append("URL" + TypeParam(HomeWorkTypeName(url.HomeWorkTypes)) + ":" + OneLine(url.Address) + "\r\n");
 			}
 
 			sb.Append("END:VCARD\r\n");
@@ -104,6 +104,14 @@ namespace ZendeBex.BusinessLayer.VCard
 		{
 			string list = String.Join(",", types.Where(x => x != null));
 			return list == "" ? "" : ";TYPE=" + list;
+		}
+
+		/// <summary>
+		/// A phone number or a URI is not text: it keeps its commas and semicolons, only line breaks go
+		/// </summary>
+		private static string OneLine(string value)
+		{
+			return value.Trim().Replace("\r", "").Replace("\n", "");
 		}
 
 		/// <summary>

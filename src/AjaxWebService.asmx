@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="AjaxWebService.asmx.cs" Class="ZendeBex.AjaxWebService" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="AvatarImage.ashx.cs" Class="ZendeBex.AvatarImage" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="CaptchaImage.ashx.cs" Class="ZendeBex.CaptchaImage" %>

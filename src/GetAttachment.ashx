@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="GetAttachment.ashx.cs" Class="ZendeBex.GetAttachment" %>

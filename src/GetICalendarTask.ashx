@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="GetICalendarTask.ashx.cs" Class="ZendeBex.GetICalendarTask" %>

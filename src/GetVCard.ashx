@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="GetVCard.ashx.cs" Class="ZendeBex.GetVCard" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="LogoImage.ashx.cs" Class="ZendeBex.LogoImage" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="MenuImage.ashx.cs" Class="ZendeBex.MenuImage" %>

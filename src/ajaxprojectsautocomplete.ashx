@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="ajaxprojectsautocomplete.ashx.cs" Class="ZendeBex.ajaxprojectsautocomplete" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="ajaxsearchautocomplete.ashx.cs" Class="ZendeBex.ajaxsearchautocomplete" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="ajaxsearchsimilarcontacts.cs" Class="ZendeBex.ajaxsearchsimilarcontacts" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="ajaxtagsearchautocomplete.ashx.cs" Class="ZendeBex.ajaxtagsearchautocomplete" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="ajaxusersearchautocomplete.ashx.cs" Class="ZendeBex.ajaxusersearchautocomplete" %>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="ajaxutils.ashx.cs" Class="ZendeBex.ajaxutils" %>

@@ -1,0 +1,58 @@
+// Sorts the rows of every table with class "sortable" by a column when its header is clicked;
+// a second click on the same header reverses the order. Numbers sort as numbers, the rest as text.
+(function () {
+	function cellText(row, index) {
+		var cell = row.cells[index];
+		return cell ? (cell.textContent || cell.innerText || "").replace(/^\s+|\s+$/g, "") : "";
+	}
+
+	function compare(a, b) {
+		var x = parseFloat(a), y = parseFloat(b);
+		if (!isNaN(x) && !isNaN(y) && String(x) == a && String(y) == b)
+			return x - y;
+		a = a.toLowerCase();
+		b = b.toLowerCase();
+		return a < b ? -1 : a > b ? 1 : 0;
+	}
+
+	function sortBy(table, header, index) {
+		var body = table.tBodies[0];
+		var rows = [];
+		for (var i = 0; i < body.rows.length; i++)
+			if (body.rows[i] != header)
+				rows.push(body.rows[i]);
+
+		var descending = table.getAttribute("data-sortcol") == String(index) && table.getAttribute("data-sortdir") != "desc";
+		rows.sort(function (r1, r2) {
+			var c = compare(cellText(r1, index), cellText(r2, index));
+			return descending ? -c : c;
+		});
+		for (var j = 0; j < rows.length; j++)
+			body.appendChild(rows[j]);
+
+		table.setAttribute("data-sortcol", String(index));
+		table.setAttribute("data-sortdir", descending ? "desc" : "asc");
+	}
+
+	function makeSortable(table) {
+		var header = table.tHead && table.tHead.rows.length ? table.tHead.rows[0] : table.rows[0];
+		if (!header) return;
+		for (var i = 0; i < header.cells.length; i++) {
+			(function (index) {
+				header.cells[index].onclick = function () { sortBy(table, header, index); };
+			})(i);
+		}
+	}
+
+	function init() {
+		var tables = document.getElementsByTagName("table");
+		for (var i = 0; i < tables.length; i++)
+			if ((" " + tables[i].className + " ").indexOf(" sortable ") > -1)
+				makeSortable(tables[i]);
+	}
+
+	if (document.readyState == "loading")
+		document.addEventListener("DOMContentLoaded", init);
+	else
+		init();
+})();

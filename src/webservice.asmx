@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="webservice.cs" Class="ZendeBex.webservice" %>

@@ -1,0 +1,95 @@
+using System;
+using Xunit;
+
+namespace ZendeBex.Tests
+{
+	public class InstanceTests
+	{
+		[Fact]
+		public void An_expired_instance_is_refused_at_sign_in_while_one_in_its_trial_is_let_in()
+		{
+			int expired = Instances.Create(DateTime.Now.AddDays(-1));
+			int trial = Instances.Create(DateTime.Now.AddDays(10));
+			try
+			{
+				var b = new Browser { Host = Instances.Host(expired) };
+				var p = Instances.SignIn(b);
+				Assert.Contains("Login.aspx", p.Url);
+				Assert.Contains("Login.aspx", b.Get("Companies.aspx").Url);
+
+				b = new Browser { Host = Instances.Host(trial) };
+				p = Instances.SignIn(b);
+				Assert.DoesNotContain("Login.aspx", p.Url);
+				Assert.EndsWith("Companies.aspx", b.Get("Companies.aspx").Url);
+			}
+			finally { Instances.Delete(expired); Instances.Delete(trial); }
+		}
+
+		[Fact]
+		public void The_host_picks_the_instance_by_custom_domain_and_any_other_host_is_instance_0()
+		{
+			int id = Instances.Create(DateTime.Now.AddDays(10), customDomain: "crm" + DateTime.Now.Ticks + ".test");
+			try
+			{
+				string domain = (string)Db.Scalar("SELECT CustomDomain FROM crmInstances WHERE InstanceID=@id", ("id", id));
+				var p = Instances.SignIn(new Browser { Host = domain + ":8080" });
+				Assert.DoesNotContain("Login.aspx", p.Url);
+
+				// at the site's own address the instance's user is unknown: that is instance 0
+				p = Instances.SignIn(new Browser());
+				Assert.Contains("Login.aspx", p.Url);
+			}
+			finally { Instances.Delete(id); }
+		}
+
+		[Fact]
+		public void An_unknown_instance_name_gives_an_error()
+		{
+			var p = new Browser { Host = "nosuch" + DateTime.Now.Ticks + ".localhost:8080" }.Get("Login.aspx");
+			Assert.StartsWith("Error - Instance 'nosuch", p.Html);
+			Assert.Contains("' not found.", p.Html);
+		}
+	}
+
+	/// <summary>Hosted instances for the tests, each a trial with its settings row and one user, reached through their own host; removed again.</summary>
+	static class Instances
+	{
+		public const string User = "owner", Password = "secret";
+		static readonly Random _random = new Random();
+
+		/// <summary>A new instance expiring as given, with the help desk settings given and the user User / Password (stored as the site stores it).</summary>
+		public static int Create(DateTime expires, string hdRootUrl = null, string hdSharedKey = null, string customDomain = null)
+		{
+			// ids are never reused: the site keeps each instance's settings for as long as it runs
+			int id;
+			do id = _random.Next(2000000, int.MaxValue);
+			while (Db.Scalar("SELECT InstanceID FROM crmInstances WHERE InstanceID=@id", ("id", id)) != null);
+			// the settings row first: the site makes a default one for an instance it meets without
+			Db.Exec("INSERT INTO crmSettings (InstanceID, AutoLoginSharedSecret, HDRootUrl, HDSharedKey) VALUES (@id, @s, @u, @k)",
+				("id", id), ("s", Guid.NewGuid().ToString("N").Substring(0, 14)), ("u", hdRootUrl), ("k", hdSharedKey));
+			Db.Exec("INSERT INTO crmInstances (InstanceID, Name, CustomDomain, IsTrial, ExpirationDate) VALUES (@id, @n, @d, 1, @e)",
+				("id", id), ("n", "t" + id), ("d", customDomain), ("e", expires));
+			Db.Exec("INSERT INTO crmUsers (InstanceID, UserName, Email, Password, IsAdministrator) VALUES (@id, @u, @e, MD5(@p), 1)",
+				("id", id), ("u", User), ("e", User + "@t" + id + ".test"), ("p", Password));
+			return id;
+		}
+
+		public static string Host(int id)
+		{
+			return "t" + id + ".localhost:8080";
+		}
+
+		public static WebPage SignIn(Browser b)
+		{
+			var p = b.Get("Login.aspx");
+			return b.Submit(p, p.Name("btnLogin"), (p.Name("tbUsername"), User), (p.Name("tbPassword"), Password));
+		}
+
+		public static void Delete(int id)
+		{
+			Db.Exec("DELETE FROM crmCompanyViewHistory WHERE CompanyID IN (SELECT CompanyID FROM crmCompanies WHERE InstanceID=@id)", ("id", id));
+			foreach (var t in new[] { "crmCompanies", "crmUsers", "crmSettings", "crmInstances" })
+				Db.Exec("DELETE FROM " + t + " WHERE InstanceID=@id", ("id", id));
+		}
+	}
+}

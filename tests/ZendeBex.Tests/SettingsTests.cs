@@ -1,0 +1,99 @@
+using System;
+using System.Linq;
+using Xunit;
+
+namespace ZendeBex.Tests
+{
+	public class SettingsTests
+	{
+		const string P = "ctl00$ContentPlaceHolder1$";
+
+		static object Setting(string column) => Db.Scalar("SELECT " + column + " FROM crmSettings WHERE InstanceID=0");
+
+		/// <summary>Saves the given fields on the settings page, then puts every field back as it was.</summary>
+		static void SaveAndRestore(Action check, params (string name, string value)[] fields)
+		{
+			var b = Browser.SignIn();
+			var before = b.Get("AdminSettings.aspx");
+			try
+			{
+				var p = b.Submit(before, P + "btnSave", fields);
+				Assert.Equal(200, p.Status);
+				check();
+			}
+			finally
+			{
+				var restore = fields.Select(f => (f.name, before.Form.TryGetValue(f.name, out var v) ? v : null)).ToArray();
+				b.Submit(b.Get("AdminSettings.aspx"), P + "btnSave", restore);
+			}
+		}
+
+		[Fact]
+		public void General_settings_are_saved()
+		{
+			SaveAndRestore(() =>
+				{
+					Assert.Equal("Test CRM", Setting("Title"));
+					Assert.Equal(1234, Convert.ToInt32(Setting("MaxAttachSize")));
+					Assert.Equal(2, Convert.ToInt32(Setting("ServerTimeOffset")));
+					Assert.True(Convert.ToBoolean(Setting("AllowUserRegistration")));
+					Assert.True(Convert.ToBoolean(Setting("ShowTagListAsMenu")));
+					Assert.Matches("<title>\\s*Test CRM Administration\\s*</title>", Browser.SignIn().Get("Admin.aspx").Html);
+				},
+				(P + "tbInstanceDescr", "Test CRM"), (P + "tbMaxAttachSize", "1234"), (P + "tbServerTimeOffset", "2"),
+				(P + "chkAllowUserRegistration", "on"), (P + "cbShowTagListAsMenu", "on"));
+		}
+
+		[Fact]
+		public void Smtp_settings_are_saved()
+		{
+			SaveAndRestore(() =>
+				{
+					Assert.Equal("crm-test@localhost", Setting("FromAddress"));
+					Assert.Equal("reply@localhost", Setting("ReplyToAddress"));
+					Assert.Equal("localhost", Setting("SMTPServer"));
+					Assert.Equal(2526, Convert.ToInt32(Setting("SMTPPort")));
+					Assert.True(Convert.ToBoolean(Setting("SMTPAuthRequired")));
+					Assert.Equal("mailer", Setting("SMTPUserName"));
+					Assert.Equal("secret", Setting("SMTPPassword"));
+				},
+				(P + "tbFrom", "crm-test@localhost"), (P + "tbReplyTo", "reply@localhost"), (P + "tbSMTPServer", "localhost"),
+				(P + "tbSMTPPort", "2526"), (P + "cbSmtpAuth", "on"), (P + "tbSMTPUser", "mailer"), (P + "tbSMTPPsw", "secret"));
+		}
+
+		[Fact]
+		public void Incoming_mail_settings_are_saved()
+		{
+			SaveAndRestore(() =>
+				{
+					Assert.Equal("127.0.0.1", Setting("MailCheckerPOPServer"));
+					Assert.Equal(1143, Convert.ToInt32(Setting("MailCheckerPOPPort")));
+					Assert.Equal("crm", Setting("MailCheckerPOPLogin"));
+					Assert.Equal("crm", Setting("MailCheckerPOPPassword"));
+					Assert.True(Convert.ToBoolean(Setting("MailCheckerIsImap")));
+					Assert.True(Convert.ToBoolean(Setting("MailCheckerAllowUnregisteredContacts")));
+					Assert.Equal(7 * 60, Convert.ToInt32(Setting("MailCheckerInterval")));     // minutes on the page, seconds stored
+				},
+				(P + "tbPOPServer", "127.0.0.1"), (P + "tbPOPPort", "1143"), (P + "tbPOPLogin", "crm"), (P + "tbPOPPassword", "crm"),
+				(P + "cbMailCheckerIsImap", "on"), (P + "cbMailCheckerAllowUnregisteredContacts", "on"), (P + "tbMailCheckerInterval", "7"));
+		}
+
+		[Fact]
+		public void The_design_is_reset_and_the_trial_locked_fields_stay_disabled()
+		{
+			var b = Browser.SignIn();
+			var p = b.Get("AdminSettings.aspx");
+			foreach (var id in new[] { "tbHeaderBGColor", "tbMenuBarBGColor", "fileLogo", "tbAutoLoginSharedSecret", "tbHDRootUrl", "tbHDSharedKey",
+				"cbShowEntitiesToSubscribersOnly" })
+				Assert.Matches("<input[^>]*name=\"" + System.Text.RegularExpressions.Regex.Escape(P + id) + "\"[^>]*disabled=\"disabled\"", p.Html);
+			Assert.Contains("Design (disabled in demo)", p.Html);
+
+			p = b.Submit(p, P + "btnResetDesign");
+			Assert.Equal("34383E", Setting("HeaderBGColor"));
+			Assert.Equal("4C5B6B", Setting("MenuBarBGColor"));
+			Assert.Null(Setting("LogoImage"));
+			Assert.Equal("34383E", p.Form[P + "tbHeaderBGColor"]);
+			Assert.Contains("#header { background-color: #34383E; }", p.Html);
+		}
+	}
+}
