@@ -60,8 +60,8 @@
 		<table class="comments">
 			<asp:Repeater ID="rptComments" runat="server" OnItemDataBound="rptComments_ItemDataBound">
 				<ItemTemplate>
-					<tr id="trDay" runat="server" visible="false" class="day">
-						<td colspan="2"><%# GetDateDayName(Eval("CommentDate")) %></td>
+					<tr id="trDay" runat="server" visible="false">
+						<td colspan="2"><b><%# GetDateDayName(Eval("CommentDate")) %></b></td>
 					</tr>
 					<tr class="<%# GetCssClassName(Eval("UserName"), Eval("CommentType")) %>">
 						<td class="nowrap">

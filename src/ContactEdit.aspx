@@ -1,4 +1,4 @@
-<%@ Page Language="C#" MasterPageFile="~/ZendeBex.master" AutoEventWireup="true" Inherits="ZendeBex.ContactEdit" CodeBehind="ContactEdit.aspx.cs" %>
+<%@ Page Language="C#" MasterPageFile="~/ZendeBex.master" AutoEventWireup="true" Inherits="ZendeBex.ContactEdit" CodeBehind="ContactEdit.aspx.cs" Title="Contact" %>
 <%@ Import Namespace="ZendeBex.BusinessLayer" %>
 <%@ Register Src="~/TagsTextBox.ascx" TagName="TagsTextBox" TagPrefix="uc" %>
 <asp:Content ContentPlaceHolderID="head" runat="server"></asp:Content>

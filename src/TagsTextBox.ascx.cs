@@ -16,7 +16,7 @@ function extractLast(term) { return split(term).pop();}</script>");
 		$('#" + tbTags.ClientID + @"')
 			.bind('keydown', function (event) {
 				if (event.keyCode === $.ui.keyCode.TAB &&
-						$(this).data('autocomplete').menu.active) {
+						$(this).data('ui-autocomplete').menu.active) {
 					event.preventDefault();
 				}
 			})

@@ -25,8 +25,8 @@
 		<table class="tasks">
 			<asp:Repeater ID="rptTasks" runat="server" OnItemDataBound="rptTasks_ItemDataBound">
 				<ItemTemplate>
-					<tr id="trDay" runat="server" visible="false" class="day">
-						<td colspan="2"><%# Eval("DueDate") is DBNull ? "no due date" : GetDateDayName(Eval("DueDate")) %></td>
+					<tr id="trDay" runat="server" visible="false">
+						<td colspan="2"><b><%# Eval("DueDate") is DBNull ? "no due date" : GetDateDayName(Eval("DueDate")) %></b></td>
 					</tr>
 					<tr id="task<%# Eval("TaskID") %>" data-text="<%# HttpUtility.HtmlAttributeEncode(Eval("TaskText").ToString()) %>"
 						data-date="<%# Eval("DueDate", "{0:yyyy-MM-dd}") %>" data-user="<%# Eval("AssignedToUserID") %>">

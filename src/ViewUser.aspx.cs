@@ -80,13 +80,13 @@ namespace ZendeBex
 			lnkEdit.Visible = IsAdmin || _currentUser;
 
 			if (Request.QueryString["Current"] != null)
-				lnkEdit.HRef = "editprofile.aspx";
+				lnkEdit.HRef = "EditProfile.aspx";
 			else
 				if (IsAdmin)
 					lnkEdit.HRef = "AdminEditUser.aspx?UserID=" + _viewedUserID;
 				else
 					if (_currentUser)
-						lnkEdit.HRef = "editprofile.aspx";
+						lnkEdit.HRef = "EditProfile.aspx";
 
 			Cn.Close();
 		}

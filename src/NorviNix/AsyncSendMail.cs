@@ -142,7 +142,7 @@ namespace NorviNix
 				message.Subject = _subject ?? "";
 				message.SubjectEncoding = Encoding.UTF8;
 				message.Body = _body ?? "";
-				message.BodyEncoding = Encoding.UTF8;
+				message.BodyEncoding = new UTF8Encoding(false); //Encoding.UTF8 puts a byte-order mark before the body of a mail with attachments
 				message.IsBodyHtml = _html;
 
 				foreach (AttachmentData data in _attachments)

@@ -99,6 +99,20 @@ namespace ZendeBex.Tests
 			return Send(method, path, body == null ? null : Encoding.UTF8.GetBytes(body), contentType).Html;
 		}
 
+		/// <summary>The response body as bytes (a picture, a file), in this browser's session.</summary>
+		public byte[] Download(string path)
+		{
+			var req = (HttpWebRequest)WebRequest.Create(new Uri(new Uri(BaseUrl), path));
+			req.CookieContainer = _cookies;
+			if (Host != null) req.Host = Host;
+			using (var resp = req.GetResponse())
+			using (var ms = new MemoryStream())
+			{
+				resp.GetResponseStream().CopyTo(ms);
+				return ms.ToArray();
+			}
+		}
+
 		static Dictionary<string, string> Fill(WebPage page, (string name, string value)[] fields)
 		{
 			var form = new Dictionary<string, string>(page.Form);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Xunit;
@@ -8,6 +9,11 @@ namespace ZendeBex.Tests
 	public class ContactsTests
 	{
 		const string P = "ctl00$ContentPlaceHolder1$";
+
+		static int ContactByLastName(string lastName)
+		{
+			return Convert.ToInt32(Db.Scalar("SELECT MAX(ContactID) FROM crmContacts WHERE LastName=@n", ("n", lastName)) ?? 0);
+		}
 
 		static string CsvLine(Browser b, string query, string text)
 		{
@@ -19,11 +25,11 @@ namespace ZendeBex.Tests
 		{
 			var b = Browser.SignIn();
 			string company = Browser.Unique("Employer"), last = Browser.Unique("Miller"), tag = Browser.Unique("ct").ToLower().Replace(" ", "");
-			int companyId = Crm.NewCompany(b, company);
-			int fieldId = Crm.InsertCustomField(Browser.Unique("Shoe size"), contacts: true);
-			int id = 0;
+			int companyId = 0, fieldId = 0, id = 0;
 			try
 			{
+				companyId = Crm.NewCompany(b, company);
+				fieldId = Crm.InsertCustomField(Browser.Unique("Shoe size"), contacts: true);
 				id = Crm.NewContact(b, "Anna", last, "ContactEdit.aspx?CompanyID=" + companyId, ("tbTitle", "Buyer"), ("tbEmail", "anna@acme.test"),
 					("tbTags", tag), ("ddlAssignTo", Crm.AdminId.ToString()), ("CustomFieldValue" + fieldId, "38"));
 				var view = b.Get("ContactView.aspx?ContactID=" + id);
@@ -89,11 +95,12 @@ namespace ZendeBex.Tests
 		public void The_sixth_contact_is_refused_by_the_trial_cap()
 		{
 			var b = Browser.SignIn();
-			var ids = Enumerable.Range(0, 5 - Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM crmContacts")))
-				.Select(i => Crm.InsertContact("Filler", Browser.Unique("F"), lead: i % 2 == 0)).ToList();
+			var ids = new List<int>();
 			string last = Browser.Unique("Sixth");
 			try
 			{
+				while (Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM crmContacts")) < 5)
+					ids.Add(Crm.InsertContact("Filler", Browser.Unique("F"), lead: ids.Count % 2 == 0));
 				var p = b.Submit(b.Get("ContactEdit.aspx"), P + "btnSubmit", (P + "tbFirstName", "Six"), (P + "tbLastName", last));
 				Assert.Contains("Only 5 contacts allowed in the trial version.", p.Html);
 				Assert.Equal(5L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM crmContacts")));
@@ -106,10 +113,11 @@ namespace ZendeBex.Tests
 		{
 			var b = Browser.SignIn();
 			string company = Browser.Unique("PrintCo");
-			int companyId = Crm.NewCompany(b, company);
-			int id = Crm.NewContact(b, "Paul", Browser.Unique("Print"), "ContactEdit.aspx?CompanyID=" + companyId, ("tbEmail", "paul@acme.test"), ("tbTitle", "CTO"));
+			int companyId = 0, id = 0;
 			try
 			{
+				companyId = Crm.NewCompany(b, company);
+				id = Crm.NewContact(b, "Paul", Browser.Unique("Print"), "ContactEdit.aspx?CompanyID=" + companyId, ("tbEmail", "paul@acme.test"), ("tbTitle", "CTO"));
 				var p = b.Get("ContactPrint.aspx?ContactID=" + id);
 				Assert.Equal(200, p.Status);
 				Assert.Contains("paul@acme.test", p.Html);
@@ -126,11 +134,12 @@ namespace ZendeBex.Tests
 			var b = Browser.SignIn();
 			string tag = Browser.Unique("cf").ToLower().Replace(" ", "");
 			string tagged = Browser.Unique("Tagged"), plain = Browser.Unique("Plain"), lead = Browser.Unique("Lead");
-			int idT = Crm.NewContact(b, "T", tagged, "ContactEdit.aspx", ("tbTags", tag), ("ddlAssignTo", Crm.AdminId.ToString()));
-			int idP = Crm.NewContact(b, "P", plain);
-			int idL = Crm.NewContact(b, "L", lead, "ContactEdit.aspx?Leads=1", ("tbTags", tag));
+			int idT = 0, idP = 0, idL = 0;
 			try
 			{
+				idT = Crm.NewContact(b, "T", tagged, "ContactEdit.aspx", ("tbTags", tag), ("ddlAssignTo", Crm.AdminId.ToString()));
+				idP = Crm.NewContact(b, "P", plain);
+				idL = Crm.NewContact(b, "L", lead, "ContactEdit.aspx?Leads=1", ("tbTags", tag));
 				var p = b.Get("Contacts.aspx");
 				Assert.Contains(tagged, p.Html);
 				Assert.Contains(plain, p.Html);
@@ -157,10 +166,11 @@ namespace ZendeBex.Tests
 		{
 			var b = Browser.SignIn();
 			string z = Browser.Unique("Zorn"), a = Browser.Unique("Abel");
-			int idZ = Crm.NewContact(b, "Z", z, "ContactEdit.aspx", ("tbCity", "Aachen"), ("tbPhone", "555-0199"));
-			int idA = Crm.NewContact(b, "A", a, "ContactEdit.aspx", ("tbCity", "Zurich"), ("tbPhone", "555-0198"));
+			int idZ = 0, idA = 0;
 			try
 			{
+				idZ = Crm.NewContact(b, "Z", z, "ContactEdit.aspx", ("tbCity", "Aachen"), ("tbPhone", "555-0199"));
+				idA = Crm.NewContact(b, "A", a, "ContactEdit.aspx", ("tbCity", "Zurich"), ("tbPhone", "555-0198"));
 				var p = b.Get("Contacts.aspx?sort=City");
 				Assert.True(p.Html.IndexOf(z) < p.Html.IndexOf(a), "sorted by city");
 				p = b.Get("Contacts.aspx?sort=-City");
@@ -181,9 +191,11 @@ namespace ZendeBex.Tests
 		public void Selected_contacts_are_deleted_in_bulk()
 		{
 			var b = Browser.SignIn();
-			int id1 = Crm.NewContact(b, "B", Browser.Unique("Bulk")), keep = Crm.NewContact(b, "K", Browser.Unique("Keep"));
+			int id1 = 0, keep = 0;
 			try
 			{
+				id1 = Crm.NewContact(b, "B", Browser.Unique("Bulk"));
+				keep = Crm.NewContact(b, "K", Browser.Unique("Keep"));
 				var p = b.Submit(b.Get("Contacts.aspx"), P + "btnDel", ("cbDel" + id1, "1"));
 				Assert.Null(Db.Scalar("SELECT ContactID FROM crmContacts WHERE ContactID=@id", ("id", id1)));
 				Assert.NotNull(Db.Scalar("SELECT ContactID FROM crmContacts WHERE ContactID=@id", ("id", keep)));
@@ -197,20 +209,21 @@ namespace ZendeBex.Tests
 		{
 			var b = Browser.SignIn();
 			string company = Browser.Unique("CsvCo"), last = Browser.Unique("Csv"), leadLast = Browser.Unique("CsvLead"), tag = Browser.Unique("x").ToLower().Replace(" ", "");
-			int companyId = Crm.NewCompany(b, company);
-			int id = Crm.NewContact(b, "Cleo", last, "ContactEdit.aspx?CompanyID=" + companyId, ("tbTitle", "Chef"), ("tbEmail", "cleo@acme.test"),
-				("tbPhone", "1"), ("tbFax", "2"), ("tbMobilePhone", "3"), ("tbAddress1", "Main St 1"), ("tbCity", "Rome"), ("tbStateRegion", "RM"),
-				("tbCountry", "Italy"), ("tbPostalCode", "00100"), ("tbTags", tag));
-			int leadId = Crm.NewContact(b, "Lea", leadLast, "ContactEdit.aspx?Leads=1", ("tbEmail", "lea@acme.test"));
+			int companyId = 0;
 			try
 			{
+				companyId = Crm.NewCompany(b, company);
+				Crm.NewContact(b, "Cleo", last, "ContactEdit.aspx?CompanyID=" + companyId, ("tbTitle", "Chef"), ("tbEmail", "cleo@acme.test"),
+					("tbPhone", "1"), ("tbFax", "2"), ("tbMobilePhone", "3"), ("tbAddress1", "Main St 1"), ("tbCity", "Rome"), ("tbStateRegion", "RM"),
+					("tbCountry", "Italy"), ("tbPostalCode", "00100"), ("tbTags", tag));
+				Crm.NewContact(b, "Lea", leadLast, "ContactEdit.aspx?Leads=1", ("tbEmail", "lea@acme.test"));
 				string line = CsvLine(b, "", last);
 				Assert.Equal("\"Cleo\",\"" + last + "\",\"Chef\",\"cleo@acme.test\",\"1\",\"2\",\"3\",\"Main St 1\",\"\",\"Rome\",\"RM\",\"Italy\",\"00100\",\"\",\""
 					+ company + "\",\"" + tag + "\"", line);
 				string leadLine = CsvLine(b, "&Leads=1", leadLast);
 
-				Crm.DeleteContact(id);
-				Crm.DeleteContact(leadId);
+				foreach (var n in new[] { last, leadLast })
+					Crm.DeleteContact(ContactByLastName(n));
 				var p = b.Upload(b.Get("ContactImportCSV.aspx"), P + "btnImport", P + "uploadCSV", "contacts.csv", Encoding.UTF8.GetBytes(line));
 				Assert.EndsWith("Contacts.aspx", p.Url);
 				p = b.Upload(b.Get("ContactImportCSV.aspx?Leads=1"), P + "btnImport", P + "uploadCSV", "leads.csv", Encoding.UTF8.GetBytes(leadLine));
@@ -222,7 +235,7 @@ namespace ZendeBex.Tests
 			finally
 			{
 				foreach (var n in new[] { last, leadLast })
-					Crm.DeleteContact(Convert.ToInt32(Db.Scalar("SELECT ContactID FROM crmContacts WHERE LastName=@n", ("n", n)) ?? 0));
+					Crm.DeleteContact(ContactByLastName(n));
 				Crm.DeleteCompany(companyId);
 			}
 		}
@@ -232,9 +245,10 @@ namespace ZendeBex.Tests
 		{
 			var b = Browser.SignIn();
 			string last = Browser.Unique("Similar");
-			int id = Crm.InsertContact("Sam", last);
+			int id = 0;
 			try
 			{
+				id = Crm.InsertContact("Sam", last);
 				Assert.Contains("ajaxsearchsimilarcontacts.ashx", b.Get("ContactEdit.aspx").Html);
 				string json = b.Raw("GET", "ajaxsearchsimilarcontacts.ashx?q=" + Uri.EscapeDataString("Sam " + last));
 				Assert.Contains("\"id\":\"" + id + "\"", json);

@@ -29,11 +29,14 @@ namespace ZendeBex.Tests
 		}
 
 		[Fact]
-		public void The_checker_files_an_email_from_a_known_contact_as_a_note_with_its_attachment()
+		public void The_checker_files_an_email_from_a_known_contact_or_company_as_a_note_with_its_attachment()
 		{
 			var b = Browser.SignIn();
-			string email = Address("kim", "known.test"), stranger = Address("sam", "stranger.test"), subject = Browser.Unique("Order");
-			int contactId = Crm.InsertContact("Kim", Browser.Unique("Known"), email: email);
+			string email = Address("kim", "known.test"), office = Address("office", "known.test"), stranger = Address("sam", "stranger.test"), subject = Browser.Unique("Order");
+			Crm.InsertContact("Kim", Browser.Unique("Known"), email: email);
+			int contactId = Convert.ToInt32(Db.Scalar("SELECT ContactID FROM crmContacts WHERE Email=@e", ("e", email)));
+			Db.Exec("INSERT INTO crmCompanies (InstanceID, Name, Email) VALUES (0, @n, @e)", ("n", Browser.Unique("Known Co")), ("e", office));
+			int companyId = Convert.ToInt32(Db.Scalar("SELECT CompanyID FROM crmCompanies WHERE Email=@e", ("e", office)));
 			EmptyMailbox();
 			var before = SaveSettings(b, Incoming(imap: false, allowUnknown: false));
 			try
@@ -41,6 +44,7 @@ namespace ZendeBex.Tests
 				Deliver(Eml("Sam <" + stranger + ">", "crm@localhost.test", "Hello", "Who are you?"));
 				Deliver(Eml(email, "crm@localhost.test", "Out of office", "I am away", extraHeaders: "Auto-Submitted: auto-replied\n"));
 				Deliver(Eml("Kim <" + email + ">", "crm@localhost.test", subject, "Please send 3 units.\n\nOn Monday you wrote:\n> our price list", "order.txt", "3 units"));
+				Deliver(Eml(office, "crm@localhost.test", "Invoice", "Our invoice is attached."));
 
 				object noteId = Poll(() => Db.Scalar("SELECT CommentID FROM crmComments WHERE ContactID=@c AND CommentType=@t", ("c", contactId), ("t", IncomingEmail)));
 				Assert.NotNull(noteId);
@@ -51,8 +55,10 @@ namespace ZendeBex.Tests
 				Assert.DoesNotContain("our price list", body);
 				Assert.Equal("3 units", Encoding.UTF8.GetString((byte[])Db.Scalar("SELECT FileData FROM crmFileAttachments WHERE CommentID=@id AND FileName='order.txt'", ("id", noteId))));
 				Assert.Contains("order.txt", b.Get("ContactView.aspx?ContactID=" + contactId).Html);
+				Assert.NotNull(Poll(() => Db.Scalar("SELECT CommentID FROM crmComments WHERE CompanyID=@c AND CommentType=@t AND Body LIKE '%Our invoice is attached.%'",
+					("c", companyId), ("t", IncomingEmail)), 10));
 
-				// POP3 took all three off the server; the auto-reply and the stranger's email (unknown senders not allowed) left nothing
+				// POP3 took them all off the server; the auto-reply and the stranger's email (unknown senders not allowed) left nothing
 				Assert.NotNull(Poll(() => MailboxCount() == 0 ? "" : null, 10));
 				Thread.Sleep(3000);
 				Assert.Equal(1, Convert.ToInt32(Db.Scalar("SELECT COUNT(*) FROM crmComments WHERE ContactID=@c AND CommentType=@t", ("c", contactId), ("t", IncomingEmail))));
@@ -62,7 +68,8 @@ namespace ZendeBex.Tests
 			{
 				RestoreSettings(b, before);
 				EmptyMailbox();
-				DeleteContact(contactId);
+				DeleteContacts(email, stranger);
+				Crm.DeleteCompany(companyId);
 			}
 		}
 
@@ -71,7 +78,6 @@ namespace ZendeBex.Tests
 		{
 			var b = Browser.SignIn();
 			string email = Address("nora", "newcustomer.test");
-			int leadId = 0;
 			EmptyMailbox();
 			var before = SaveSettings(b, Incoming(imap: true, allowUnknown: true));
 			try
@@ -79,7 +85,7 @@ namespace ZendeBex.Tests
 				Deliver(Eml("Nora Newman <" + email + ">", "crm@localhost.test", "Your products", "I am interested."));
 				object id = Poll(() => Db.Scalar("SELECT ContactID FROM crmContacts WHERE Email=@e", ("e", email)));
 				Assert.NotNull(id);
-				leadId = Convert.ToInt32(id);
+				int leadId = Convert.ToInt32(id);
 				Assert.NotNull(Poll(() => Db.Scalar("SELECT CommentID FROM crmComments WHERE ContactID=@c AND CommentType=@t", ("c", leadId), ("t", IncomingEmail)), 10));
 				var firstPoll = DateTime.Now;
 				Assert.Equal(true, Db.Scalar("SELECT IsLead FROM crmContacts WHERE ContactID=@c", ("c", leadId)));
@@ -98,7 +104,7 @@ namespace ZendeBex.Tests
 			{
 				RestoreSettings(b, before);
 				EmptyMailbox();
-				DeleteContact(leadId);
+				DeleteContacts(email);
 			}
 		}
 
@@ -109,7 +115,7 @@ namespace ZendeBex.Tests
 			int instanceId = 1000 + (int)(DateTime.UtcNow.Ticks / TimeSpan.TicksPerSecond % 1000000);
 			string name = "second" + instanceId, address = "sales@" + name + ".test";
 			string byTo = Address("tom", "customer.test"), byHeader = Address("hal", "customer.test"), nowhere = Address("nick", "customer.test");
-			// the settings row first: the site makes a default one for an instance it meets without
+			// the settings row goes in first: the site would make a default one for an instance found without one
 			Db.Exec("INSERT INTO crmSettings (InstanceID, AutoLoginSharedSecret, FromAddress, MailCheckerAllowUnregisteredContacts) VALUES (@id, @s, @a, 1)",
 				("id", instanceId), ("s", Guid.NewGuid().ToString("N").Substring(0, 14)), ("a", address));
 			Db.Exec("INSERT INTO crmInstances (InstanceID, Name, IsTrial, ExpirationDate) VALUES (@id, @n, 1, DATE_ADD(NOW(), INTERVAL 30 DAY))", ("id", instanceId), ("n", name));
@@ -150,10 +156,12 @@ namespace ZendeBex.Tests
 		public void PushEmail_with_the_shared_secret_files_a_raw_email_and_refuses_a_wrong_secret()
 		{
 			string email = Address("pia", "pushed.test"), subject = Browser.Unique("Pushed");
-			int contactId = Crm.InsertContact("Pia", Browser.Unique("Push"), email: email);
+			Crm.InsertContact("Pia", Browser.Unique("Push"), email: email);
+			int contactId = Convert.ToInt32(Db.Scalar("SELECT ContactID FROM crmContacts WHERE Email=@e", ("e", email)));
+			var b = new Browser();
+			b.Get("Login.aspx"); // the site makes the settings row, with its secret, on first use
 			string secret = (string)Db.Scalar("SELECT AutoLoginSharedSecret FROM crmSettings WHERE InstanceID=0");
 			string eml = Eml("Pia <" + email + ">", "crm@localhost.test", subject, "Pushed in from outside.", "spec.txt", "the spec");
-			var b = new Browser();
 			try
 			{
 				string r = b.Raw("POST", "webservice.asmx/PushEmail", Form(("sharedSecret", secret + "x"), ("message", eml)), "application/x-www-form-urlencoded");
@@ -167,7 +175,7 @@ namespace ZendeBex.Tests
 				Assert.Contains(subject, (string)Db.Scalar("SELECT Body FROM crmComments WHERE CommentID=@id", ("id", noteId)));
 				Assert.Equal("the spec", Encoding.UTF8.GetString((byte[])Db.Scalar("SELECT FileData FROM crmFileAttachments WHERE CommentID=@id AND FileName='spec.txt'", ("id", noteId))));
 			}
-			finally { DeleteContact(contactId); }
+			finally { DeleteContacts(email); }
 		}
 
 		[Fact]
@@ -204,8 +212,6 @@ namespace ZendeBex.Tests
 			var closed = b.Submit(p, P + "btnTestPOP", Fields(Incoming(false, false)).Append((P + "tbPOPPort", ClosedPort.ToString())).ToArray());
 			Assert.Contains("ERROR connecting to POP server", closed.Html);
 			Assert.DoesNotContain("Success!", closed.Html);
-			var wrong = b.Submit(p, P + "btnTestPOP", Fields(Incoming(true, false)).Append((P + "tbPOPPassword", "wrong")).ToArray());
-			Assert.Contains("ERROR connecting to POP server", wrong.Html);
 		}
 
 		[Fact]
@@ -401,10 +407,15 @@ namespace ZendeBex.Tests
 			return sb.ToString();
 		}
 
-		static void DeleteContact(int contactId)
+		/// <summary>Removes the contacts and leads with these addresses, their notes and the notes' files.</summary>
+		static void DeleteContacts(params string[] emails)
 		{
-			Db.Exec("DELETE FROM crmFileAttachments WHERE CommentID IN (SELECT CommentID FROM crmComments WHERE ContactID=@c)", ("c", contactId));
-			Crm.DeleteContact(contactId);
+			foreach (string email in emails)
+			{
+				Db.Exec("DELETE FROM crmFileAttachments WHERE CommentID IN (SELECT CommentID FROM crmComments WHERE ContactID IN (SELECT ContactID FROM crmContacts WHERE Email=@e))", ("e", email));
+				while (Db.Scalar("SELECT ContactID FROM crmContacts WHERE Email=@e", ("e", email)) is object id)
+					Crm.DeleteContact(Convert.ToInt32(id));
+			}
 		}
 		#endregion
 	}

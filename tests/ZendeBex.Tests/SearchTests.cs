@@ -11,11 +11,12 @@ namespace ZendeBex.Tests
 		{
 			var b = Browser.SignIn();
 			string word = "Qz" + Browser.Unique("").Trim().Replace("-", "").Replace(" ", "");
-			int companyId = Crm.NewCompany(b, "Co " + word);
-			int contactId = Crm.InsertContact("Max", "Mu" + word);
-			int otherId = Crm.InsertContact("Other", Browser.Unique("Person"));
+			int companyId = 0, contactId = 0, otherId = 0;
 			try
 			{
+				companyId = Crm.NewCompany(b, "Co " + word);
+				contactId = Crm.InsertContact("Max", "Mu" + word);
+				otherId = Crm.InsertContact("Other", Browser.Unique("Person"));
 				var p = b.Get("Search.aspx?q=" + word);
 				Assert.Contains("CompanyView.aspx?CompanyID=" + companyId, p.Html);
 				Assert.Contains("ContactView.aspx?ContactID=" + contactId, p.Html);
@@ -32,20 +33,24 @@ namespace ZendeBex.Tests
 		public void Search_by_custom_field_filters()
 		{
 			var b = Browser.SignIn();
-			int textField = Crm.InsertCustomField(Browser.Unique("Sector"), companies: true, contacts: true);
-			int dateField = Crm.InsertCustomField(Browser.Unique("Signed"), companies: true, contacts: true, type: 2);
-			int hit = Crm.NewCompany(b, Browser.Unique("Hit")), miss = Crm.NewCompany(b, Browser.Unique("Miss"));
-			int contact = Crm.InsertContact("Cf", Browser.Unique("Contact"));
+			int hit = 0, miss = 0, contact = 0, textField = 0, dateField = 0;
 			string sector = Browser.Unique("energy");
 			void Set(string table, string key, int id, int field, string value) =>
 				Db.Exec("INSERT INTO " + table + " (" + key + ", FieldID, Value) VALUES (@id, @f, @v)", ("id", id), ("f", field), ("v", value));
-			Set("crmCustomFieldCompanyValues", "CompanyID", hit, textField, sector);
-			Set("crmCustomFieldCompanyValues", "CompanyID", hit, dateField, "2024-05-01");
-			Set("crmCustomFieldCompanyValues", "CompanyID", miss, textField, sector);
-			Set("crmCustomFieldCompanyValues", "CompanyID", miss, dateField, "2023-05-01");
-			Set("crmCustomFieldContactValues", "ContactID", contact, textField, sector);
 			try
 			{
+				// the entities first: saving one through the site stores a value for every field that exists
+				hit = Crm.NewCompany(b, Browser.Unique("Hit"));
+				miss = Crm.NewCompany(b, Browser.Unique("Miss"));
+				contact = Crm.InsertContact("Cf", Browser.Unique("Contact"));
+				textField = Crm.InsertCustomField(Browser.Unique("Sector"), companies: true, contacts: true);
+				dateField = Crm.InsertCustomField(Browser.Unique("Signed"), companies: true, contacts: true, type: 2);
+				Set("crmCustomFieldCompanyValues", "CompanyID", hit, textField, sector);
+				Set("crmCustomFieldCompanyValues", "CompanyID", hit, dateField, "2024-05-01");
+				Set("crmCustomFieldCompanyValues", "CompanyID", miss, textField, sector);
+				Set("crmCustomFieldCompanyValues", "CompanyID", miss, dateField, "2023-05-01");
+				Set("crmCustomFieldContactValues", "ContactID", contact, textField, sector);
+
 				var p = b.Get("Search.aspx");
 				Assert.Contains("CustomFieldValueFrom" + dateField, p.Html);
 				p = b.Submit(p, P + "btnSearch", ("CustomFieldValue" + textField, sector));

@@ -15,11 +15,12 @@ namespace ZendeBex.Tests
 			var settings = b.Get("AdminSettings.aspx");
 			b.Submit(settings, P + "btnSave", (P + "tbFrom", "crm@localhost.test"), (P + "tbSMTPServer", "127.0.0.1"), (P + "tbSMTPPort", "2525"));
 
-			int companyId = Crm.NewCompany(b, Browser.Unique("Mailco"), ("tbEmail", "office@mailco.test"));
-			int contactId = Crm.InsertContact("Mia", Browser.Unique("Mail"), email: "mia@mailco.test");
 			string subject = Browser.Unique("Offer");
+			int companyId = 0, contactId = 0;
 			try
 			{
+				companyId = Crm.NewCompany(b, Browser.Unique("Mailco"), ("tbEmail", "office@mailco.test"));
+				contactId = Crm.InsertContact("Mia", Browser.Unique("Mail"), email: "mia@mailco.test");
 				var p = b.Get("SendEmail.aspx?CompanyID=" + companyId);
 				Assert.Contains("CompanyView.aspx?CompanyID=" + companyId, p.Html);
 				p = b.Submit(p, P + "btnAdd", ("inputAddContact", contactId.ToString()));
