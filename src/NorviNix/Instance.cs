@@ -339,27 +339,26 @@ namespace NorviNix
 		private static object ExecuteScalar(string sql, params object[] parameters)
 		{
 			using (SqlConnection conn = DBUtils.GetNewOpenConnection())
-			using (SqlCommand cmd = new SqlCommand())
-			{
-				cmd.Connection = conn;
-				cmd.CommandText = sql;
-				for (int i = 0; i + 1 < parameters.Length; i += 2)
-					cmd.Parameters.AddWithValue((string)parameters[i], parameters[i + 1]);
+			using (SqlCommand cmd = NewCommand(conn, sql, parameters))
 				return cmd.ExecuteScalar();
-			}
 		}
 
 		private static void ExecuteNonQuery(string sql, params object[] parameters)
 		{
 			using (SqlConnection conn = DBUtils.GetNewOpenConnection())
-			using (SqlCommand cmd = new SqlCommand())
-			{
-				cmd.Connection = conn;
-				cmd.CommandText = sql;
-				for (int i = 0; i + 1 < parameters.Length; i += 2)
-					cmd.Parameters.AddWithValue((string)parameters[i], parameters[i + 1]);
+			using (SqlCommand cmd = NewCommand(conn, sql, parameters))
 				cmd.ExecuteNonQuery();
-			}
+		}
+
+		/// <summary>A command on the connection; parameters come as name, value, name, value...</summary>
+		private static SqlCommand NewCommand(SqlConnection conn, string sql, object[] parameters)
+		{
+			SqlCommand cmd = new SqlCommand();
+			cmd.Connection = conn;
+			cmd.CommandText = sql;
+			for (int i = 0; i + 1 < parameters.Length; i += 2)
+				cmd.Parameters.AddWithValue((string)parameters[i], parameters[i + 1]);
+			return cmd;
 		}
 		#endregion
 	}

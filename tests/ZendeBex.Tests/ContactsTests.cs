@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace ZendeBex.Tests
@@ -17,7 +18,8 @@ namespace ZendeBex.Tests
 
 		static string CsvLine(Browser b, string query, string text)
 		{
-			return b.Raw("GET", "Contacts.aspx?CSV=1" + query).Split(new[] { "\r\n" }, StringSplitOptions.None).Single(l => l.Contains(text));
+			// records end in a line break between two quotes; a field may hold line breaks of its own
+			return Regex.Split(b.Raw("GET", "Contacts.aspx?CSV=1" + query), "(?<=\")\r\n(?=\")").Single(l => l.Contains(text));
 		}
 
 		[Fact]
@@ -214,11 +216,11 @@ namespace ZendeBex.Tests
 			{
 				companyId = Crm.NewCompany(b, company);
 				Crm.NewContact(b, "Cleo", last, "ContactEdit.aspx?CompanyID=" + companyId, ("tbTitle", "Chef"), ("tbEmail", "cleo@acme.test"),
-					("tbPhone", "1"), ("tbFax", "2"), ("tbMobilePhone", "3"), ("tbAddress1", "Main St 1"), ("tbCity", "Rome"), ("tbStateRegion", "RM"),
-					("tbCountry", "Italy"), ("tbPostalCode", "00100"), ("tbTags", tag));
+					("tbPhone", "1"), ("tbFax", "2"), ("tbMobilePhone", "3"), ("tbAddress1", "Main St 1, Floor 2"), ("tbCity", "Rome"), ("tbStateRegion", "RM"),
+					("tbCountry", "Italy"), ("tbPostalCode", "00100"), ("tbComments", "Met twice\r\nCall back"), ("tbTags", tag));
 				Crm.NewContact(b, "Lea", leadLast, "ContactEdit.aspx?Leads=1", ("tbEmail", "lea@acme.test"));
 				string line = CsvLine(b, "", last);
-				Assert.Equal("\"Cleo\",\"" + last + "\",\"Chef\",\"cleo@acme.test\",\"1\",\"2\",\"3\",\"Main St 1\",\"\",\"Rome\",\"RM\",\"Italy\",\"00100\",\"\",\""
+				Assert.Equal("\"Cleo\",\"" + last + "\",\"Chef\",\"cleo@acme.test\",\"1\",\"2\",\"3\",\"Main St 1, Floor 2\",\"\",\"Rome\",\"RM\",\"Italy\",\"00100\",\"Met twice\r\nCall back\",\""
 					+ company + "\",\"" + tag + "\"", line);
 				string leadLine = CsvLine(b, "&Leads=1", leadLast);
 

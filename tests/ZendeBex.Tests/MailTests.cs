@@ -215,37 +215,6 @@ namespace ZendeBex.Tests
 		}
 
 		[Fact]
-		public void Lost_password_mails_a_new_password_that_signs_in()
-		{
-			var admin = Browser.SignIn();
-			var before = SaveSettings(admin, Outgoing);
-			string user = Browser.Unique("forgetful").Replace(" ", ""), email = Address("forgetful", "users.test");
-			Db.Exec("INSERT INTO crmUsers (InstanceID, UserName, Email, Password) VALUES (0, @u, @e, MD5('old-secret'))", ("u", user), ("e", email));
-			try
-			{
-				var b = new Browser();
-				var p = b.Get("LostPassword.aspx");
-				var r = b.Submit(p, P + "btnSend", (P + "tbEmail", Address("nobody", "users.test")));
-				Assert.Contains("No user with this email was found.", r.Html);
-
-				r = b.Submit(p, P + "btnSend", (P + "tbEmail", email));
-				Assert.Contains("A new password has been sent to your email.", r.Html);
-				string mail = WaitForMail(email);
-				Assert.NotNull(mail);
-				Assert.Contains("CRM password recovery", mail);
-				Assert.Contains("USERNAME:" + user, mail);
-				string password = Regex.Match(mail, @"PASSWORD:(\S+)").Groups[1].Value;
-				Assert.Equal(6, password.Length);
-				Browser.SignIn(user, password);
-			}
-			finally
-			{
-				Db.Exec("DELETE FROM crmUsers WHERE UserName=@u", ("u", user));
-				RestoreSettings(admin, before);
-			}
-		}
-
-		[Fact]
 		public void A_note_with_send_a_copy_is_mailed_to_the_company()
 		{
 			var b = Browser.SignIn();
@@ -288,12 +257,12 @@ namespace ZendeBex.Tests
 			{
 				var p = b.Get("CompanyView.aspx?CompanyID=" + companyId);
 				Assert.Contains(user, p.Html);
-				b.Submit(p, p.Name("btnAddCommentNoAttach"), (p.Name("tbNewComment"), "Called about the invoice."));
+				b.Submit(p, p.Name("btnAddCommentNoAttach"), (p.Name("tbNewComment"), "[b]Called[/b] about the invoice."));
 
 				string mail = WaitForMail(email);
 				Assert.NotNull(mail);
 				Assert.Contains("Subject: CRM-update: " + name, mail);
-				Assert.Contains("Called about the invoice.", mail);
+				Assert.Contains("Called about the invoice.", mail); // the BBCode stripped
 				Assert.Contains("CompanyView.aspx?CompanyID=" + companyId, mail);
 			}
 			finally

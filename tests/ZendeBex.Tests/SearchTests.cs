@@ -17,7 +17,7 @@ namespace ZendeBex.Tests
 				companyId = Crm.NewCompany(b, "Co " + word);
 				contactId = Crm.InsertContact("Max", "Mu" + word);
 				otherId = Crm.InsertContact("Other", Browser.Unique("Person"));
-				var p = b.Get("Search.aspx?q=" + word);
+				var p = b.Get("Search.aspx?q=" + word.ToLower()); // matched without regard to case
 				Assert.Contains("CompanyView.aspx?CompanyID=" + companyId, p.Html);
 				Assert.Contains("ContactView.aspx?ContactID=" + contactId, p.Html);
 				Assert.DoesNotContain("ContactID=" + otherId + "\"", p.Html);

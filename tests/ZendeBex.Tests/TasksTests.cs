@@ -152,6 +152,23 @@ namespace ZendeBex.Tests
 		}
 
 		[Fact]
+		public void The_task_list_heads_each_day_by_its_relative_name()
+		{
+			var b = Browser.SignIn();
+			int companyId = InsertCompany(Browser.Unique("Dayco"));
+			foreach (int day in new[] { 0, -1, 1, -3 })
+				InsertTask(Browser.Unique("TJ day " + day), companyId, due: DateTime.Today.AddDays(day).AddHours(12));
+			InsertTask(Browser.Unique("TJ undated"), companyId);
+			try
+			{
+				string html = b.Get("CompanyView.aspx?CompanyID=" + companyId + "&Tasks=1").Html;
+				var heads = Regex.Matches(html, "<td colspan=\"2\"><b>([^<]*)</b></td>").Cast<Match>().Select(m => m.Groups[1].Value);
+				Assert.Equal(new[] { "3 days ago", "Yesterday", "Today", "Tomorrow", "no due date" }, heads);
+			}
+			finally { Delete(companyId); }
+		}
+
+		[Fact]
 		public void The_dashboard_lists_open_tasks_and_only_mine_on_request()
 		{
 			var b = Browser.SignIn();
