@@ -189,7 +189,7 @@ run_tests() {
 	rm -rf "$RUN"
 	start
 	dotnet build "$ROOT/tests/ZendeBex.Tests/ZendeBex.Tests.csproj" -nologo -v q -clp:ErrorsOnly || { log "test build failed"; stop; exit 1; }
-	runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
+	runner="$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 	out="$RUN/test-output.txt"
 	mono "$runner" "$ROOT/tests/ZendeBex.Tests/bin/ZendeBex.Tests.dll" -noshadow -verbose 2>&1 | tee "$out"
 	rc=${PIPESTATUS[0]}

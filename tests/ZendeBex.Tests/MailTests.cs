@@ -253,6 +253,8 @@ namespace ZendeBex.Tests
 			Db.Exec("INSERT INTO crmUsers (InstanceID, UserName, Email, Password) VALUES (0, @u, @e, MD5('x'))", ("u", user), ("e", email));
 			int userId = Convert.ToInt32(Db.Scalar("SELECT UserID FROM crmUsers WHERE UserName=@u", ("u", user)));
 			Db.Exec("INSERT INTO crmCompanySubscribers (UserID, CompanyID) VALUES (@u, @c)", ("u", userId), ("c", companyId));
+			// the author subscribes too, and is not told of his own note
+			Db.Exec("INSERT INTO crmCompanySubscribers (UserID, CompanyID) VALUES (@u, @c)", ("u", Crm.AdminId), ("c", companyId));
 			try
 			{
 				var p = b.Get("CompanyView.aspx?CompanyID=" + companyId);
@@ -264,10 +266,12 @@ namespace ZendeBex.Tests
 				Assert.Contains("Subject: CRM-update: " + name, mail);
 				Assert.Contains("Called about the invoice.", mail); // the BBCode stripped
 				Assert.Contains("CompanyView.aspx?CompanyID=" + companyId, mail);
+				System.Threading.Thread.Sleep(2000);
+				Assert.DoesNotContain(MailSink.Messages(), m => m.Contains("X-Rcpt-Args: <admin@localhost>") && m.Contains("CRM-update: " + name));
 			}
 			finally
 			{
-				Db.Exec("DELETE FROM crmCompanySubscribers WHERE UserID=@u", ("u", userId));
+				Db.Exec("DELETE FROM crmCompanySubscribers WHERE CompanyID=@c", ("c", companyId));
 				Db.Exec("DELETE FROM crmUsers WHERE UserID=@u", ("u", userId));
 				Crm.DeleteCompany(companyId);
 				RestoreSettings(b, before);
