@@ -9,18 +9,6 @@ namespace ZendeBex.Tests
 	{
 		const string P = "ctl00$ContentPlaceHolder1$";
 
-		static int InsertUser(string userName, string password = "pw")
-		{
-			Db.Exec("INSERT INTO crmUsers (InstanceID, UserName, Email, Password, FirstName, LastName) VALUES (0, @u, @e, MD5(@p), 'Test', 'User')",
-				("u", userName), ("e", userName + "@localhost"), ("p", password));
-			return Convert.ToInt32(Db.Scalar("SELECT UserID FROM crmUsers WHERE UserName=@u", ("u", userName)));
-		}
-
-		static void DeleteUser(string userName)
-		{
-			Db.Exec("DELETE FROM crmUsers WHERE UserName=@u", ("u", userName));
-		}
-
 		static bool CanSignIn(string user, string password)
 		{
 			var b = new Browser();
@@ -50,14 +38,14 @@ namespace ZendeBex.Tests
 		public void A_non_admin_is_sent_away_from_the_admin_pages()
 		{
 			string user = Name(Browser.Unique("plain"));
-			InsertUser(user);
+			Crm.InsertUser(user);
 			try
 			{
 				var b = Browser.SignIn(user, "pw");
 				Assert.EndsWith("Default.aspx", b.Get("AdminUsers.aspx").Url);
 				Assert.EndsWith("Default.aspx", b.Get("Admin.aspx").Url);
 			}
-			finally { DeleteUser(user); }
+			finally { Crm.DeleteUser(user); }
 		}
 
 		[Fact]
@@ -65,7 +53,7 @@ namespace ZendeBex.Tests
 		{
 			var b = Browser.SignIn();
 			string user = Name(Browser.Unique("listed"));
-			int id = InsertUser(user);
+			int id = Crm.InsertUser(user);
 			try
 			{
 				var p = b.Get("AdminUsers.aspx");
@@ -74,7 +62,7 @@ namespace ZendeBex.Tests
 				Assert.Contains("js/sorttable.js", p.Html);
 				Assert.DoesNotContain(Convert.ToString(Db.Scalar("SELECT Password FROM crmUsers WHERE UserID=@id", ("id", id))), p.Html);
 			}
-			finally { DeleteUser(user); }
+			finally { Crm.DeleteUser(user); }
 		}
 
 		[Fact]
@@ -92,7 +80,7 @@ namespace ZendeBex.Tests
 				Assert.Equal("Jones", Db.Scalar("SELECT LastName FROM crmUsers WHERE UserName=@u", ("u", bob)));
 				Assert.True(CanSignIn(ann, "pwa"));
 			}
-			finally { DeleteUser(ann); DeleteUser(bob); }
+			finally { Crm.DeleteUser(ann); Crm.DeleteUser(bob); }
 		}
 
 		[Fact]
@@ -115,7 +103,7 @@ namespace ZendeBex.Tests
 				Assert.Contains("Username already taken", p.Html);
 				Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM crmUsers WHERE UserName=@u", ("u", user))));
 			}
-			finally { DeleteUser(user); }
+			finally { Crm.DeleteUser(user); }
 		}
 
 		[Fact]
@@ -123,7 +111,7 @@ namespace ZendeBex.Tests
 		{
 			var b = Browser.SignIn();
 			string user = Name(Browser.Unique("edit"));
-			int id = InsertUser(user);
+			int id = Crm.InsertUser(user);
 			try
 			{
 				var edit = b.Get("AdminEditUser.aspx?UserID=" + id);
@@ -134,7 +122,7 @@ namespace ZendeBex.Tests
 				Assert.Equal("555-0199", Db.Scalar("SELECT Phone FROM crmUsers WHERE UserID=@id", ("id", id)));
 				Assert.True(Convert.ToBoolean(Db.Scalar("SELECT IsAdministrator FROM crmUsers WHERE UserID=@id", ("id", id))));
 			}
-			finally { DeleteUser(user); }
+			finally { Crm.DeleteUser(user); }
 		}
 
 		[Fact]
@@ -142,7 +130,7 @@ namespace ZendeBex.Tests
 		{
 			var b = Browser.SignIn();
 			string user = Name(Browser.Unique("off"));
-			int id = InsertUser(user);
+			int id = Crm.InsertUser(user);
 			try
 			{
 				Assert.True(CanSignIn(user, "pw"));
@@ -150,7 +138,7 @@ namespace ZendeBex.Tests
 				Assert.True(Convert.ToBoolean(Db.Scalar("SELECT Disabled FROM crmUsers WHERE UserID=@id", ("id", id))));
 				Assert.False(CanSignIn(user, "pw"));
 			}
-			finally { DeleteUser(user); }
+			finally { Crm.DeleteUser(user); }
 		}
 
 		[Fact]
@@ -158,7 +146,7 @@ namespace ZendeBex.Tests
 		{
 			var b = Browser.SignIn();
 			string user = Name(Browser.Unique("psw"));
-			int id = InsertUser(user, "old");
+			int id = Crm.InsertUser(user, "old");
 			try
 			{
 				var edit = b.Get("AdminEditUser.aspx?UserID=" + id);
@@ -171,7 +159,7 @@ namespace ZendeBex.Tests
 				Assert.False(CanSignIn(user, "old"));
 				Assert.True(CanSignIn(user, "new1"));
 			}
-			finally { DeleteUser(user); }
+			finally { Crm.DeleteUser(user); }
 		}
 
 		[Fact]
@@ -179,7 +167,7 @@ namespace ZendeBex.Tests
 		{
 			var b = Browser.SignIn();
 			string user = Name(Browser.Unique("gone"));
-			int id = InsertUser(user);
+			int id = Crm.InsertUser(user);
 			Db.Exec("INSERT INTO crmComments (InstanceID, UserID, Body, CommentType, CommentDate) VALUES (0, @u, 'by the leaver', 1, NOW())", ("u", id));
 			try
 			{
@@ -192,7 +180,7 @@ namespace ZendeBex.Tests
 			finally
 			{
 				Db.Exec("DELETE FROM crmComments WHERE UserID=@id", ("id", id));
-				DeleteUser(user);
+				Crm.DeleteUser(user);
 			}
 		}
 	}

@@ -4,28 +4,15 @@ using Xunit;
 
 namespace ZendeBex.Tests
 {
+	// adding a field is disabled in the trial, so the tests write their fields to the table
 	public class CustomFieldsTests
 	{
 		const string P = "ctl00$ContentPlaceHolder1$";
-
-		// adding a field is disabled in the trial, so the tests write their fields to the table
-		static int InsertField(string name, int type, bool companies = true, bool contacts = true, bool projects = true)
-		{
-			Db.Exec("INSERT INTO crmCustomFields (InstanceID, FieldName, Type, Mandatory, OrderByNumber, UsedForCompanies, UsedForContacts, UsedForProjects) " +
-				"VALUES (0, @n, @t, 0, 0, @co, @ct, @pr)", ("n", name), ("t", type), ("co", companies), ("ct", contacts), ("pr", projects));
-			return Convert.ToInt32(Db.Scalar("SELECT MAX(FieldID) FROM crmCustomFields"));
-		}
 
 		static int InsertOption(int fieldId, string value)
 		{
 			Db.Exec("INSERT INTO crmCustomFieldOptions (FieldID, OptionValue) VALUES (@f, @v)", ("f", fieldId), ("v", value));
 			return Convert.ToInt32(Db.Scalar("SELECT MAX(OptionID) FROM crmCustomFieldOptions"));
-		}
-
-		static void DeleteField(int fieldId)
-		{
-			foreach (var t in new[] { "crmCustomFieldCompanyValues", "crmCustomFieldContactValues", "crmCustomFieldProjectValues", "crmCustomFieldOptions", "crmCustomFields" })
-				Db.Exec("DELETE FROM " + t + " WHERE FieldID=@id", ("id", fieldId));
 		}
 
 		static int Count(string sql, params (string name, object value)[] args) => Convert.ToInt32(Db.Scalar(sql, args));
@@ -35,7 +22,7 @@ namespace ZendeBex.Tests
 		{
 			var b = Browser.SignIn();
 			string text = Browser.Unique("Sector"), list = Browser.Unique("Stage");
-			int textId = InsertField(text, 1, projects: false), listId = InsertField(list, 3, companies: false);
+			int textId = Crm.InsertCustomField(text, true, true, 1), listId = Crm.InsertCustomField(list, false, true, 3, true);
 			try
 			{
 				var p = b.Get("AdminCustomFields.aspx");
@@ -48,14 +35,14 @@ namespace ZendeBex.Tests
 				Assert.Equal(list, p.Form[P + "tbName"]);
 				Assert.Equal("3", p.Form[P + "ddlType"]);
 			}
-			finally { DeleteField(textId); DeleteField(listId); }
+			finally { Crm.DeleteCustomField(textId); Crm.DeleteCustomField(listId); }
 		}
 
 		[Fact]
 		public void A_drop_down_option_is_added()
 		{
 			var b = Browser.SignIn();
-			int fieldId = InsertField(Browser.Unique("Stage"), 3);
+			int fieldId = Crm.InsertCustomField(Browser.Unique("Stage"), true, true, 3, true);
 			string option = Browser.Unique("Won");
 			try
 			{
@@ -64,7 +51,7 @@ namespace ZendeBex.Tests
 				Assert.Equal("", p.Form[P + "tbOptionValue"]);
 				Assert.Equal(1, Count("SELECT COUNT(*) FROM crmCustomFieldOptions WHERE FieldID=@f AND OptionValue=@v", ("f", fieldId), ("v", option)));
 			}
-			finally { DeleteField(fieldId); }
+			finally { Crm.DeleteCustomField(fieldId); }
 		}
 
 		[Fact]
@@ -72,7 +59,7 @@ namespace ZendeBex.Tests
 		{
 			var b = Browser.SignIn();
 			string name = Browser.Unique("Locked");
-			int fieldId = InsertField(name, 3);
+			int fieldId = Crm.InsertCustomField(name, true, true, 3, true);
 			InsertOption(fieldId, "Keep");
 			int fields = Count("SELECT COUNT(*) FROM crmCustomFields");
 			try
@@ -97,7 +84,7 @@ namespace ZendeBex.Tests
 				Assert.Contains("This feature is disabled in the trial/demo version", p.Html);
 				Assert.Equal(1, Count("SELECT COUNT(*) FROM crmCustomFieldOptions WHERE FieldID=@f", ("f", fieldId)));
 			}
-			finally { DeleteField(fieldId); }
+			finally { Crm.DeleteCustomField(fieldId); }
 		}
 
 		[Fact]
@@ -105,7 +92,7 @@ namespace ZendeBex.Tests
 		{
 			var b = Browser.SignIn();
 			string fieldName = Browser.Unique("Stage");
-			int fieldId = InsertField(fieldName, 3);
+			int fieldId = Crm.InsertCustomField(fieldName, true, true, 3, true);
 			int won = InsertOption(fieldId, "Won"), lost = InsertOption(fieldId, "Lost");
 			Db.Exec("INSERT INTO crmCompanies (InstanceID, Name) VALUES (0, @n)", ("n", Browser.Unique("Cf co")));
 			int companyId = Count("SELECT MAX(CompanyID) FROM crmCompanies");
@@ -138,7 +125,7 @@ namespace ZendeBex.Tests
 			}
 			finally
 			{
-				DeleteField(fieldId);
+				Crm.DeleteCustomField(fieldId);
 				foreach (var t in new[] { "crmComments", "crmProjectTags", "crmProjectViewHistory", "crmProjects" })
 					Db.Exec("DELETE FROM " + t + " WHERE ProjectID=@id", ("id", projectId));
 				foreach (var t in new[] { "crmComments", "crmCompanyTags", "crmCompanyViewHistory", "crmCompanies" })

@@ -5,12 +5,6 @@ namespace ZendeBex.Tests
 {
 	public class NotesTests
 	{
-		static int NewCompany(string name)
-		{
-			Db.Exec("INSERT INTO crmCompanies (InstanceID, Name) VALUES (0, @n)", ("n", name));
-			return Convert.ToInt32(Db.Scalar("SELECT MAX(CompanyID) FROM crmCompanies"));
-		}
-
 		static void Delete(int companyId)
 		{
 			Db.Exec("DELETE FROM crmFileAttachments WHERE CommentID IN (SELECT CommentID FROM crmComments WHERE CompanyID=@id)", ("id", companyId));
@@ -21,7 +15,7 @@ namespace ZendeBex.Tests
 		[Fact]
 		public void A_note_is_added_edited_and_deleted_on_a_company()
 		{
-			int companyId = NewCompany(Browser.Unique("Noted"));
+			int companyId = Crm.InsertCompany(Browser.Unique("Noted"));
 			string text = Browser.Unique("Called them");
 			try
 			{
@@ -49,7 +43,7 @@ namespace ZendeBex.Tests
 		[Fact]
 		public void A_user_subscribes_and_adds_another_subscriber()
 		{
-			int companyId = NewCompany(Browser.Unique("Followed"));
+			int companyId = Crm.InsertCompany(Browser.Unique("Followed"));
 			string other = "sub" + DateTime.Now.ToString("HHmmssfff");
 			Db.Exec("INSERT INTO crmUsers (InstanceID, UserName) VALUES (0, @n)", ("n", other));
 			try
@@ -74,7 +68,7 @@ namespace ZendeBex.Tests
 		[Fact]
 		public void The_files_tab_adds_a_drive_file_and_deletes_it()
 		{
-			int companyId = NewCompany(Browser.Unique("Filed"));
+			int companyId = Crm.InsertCompany(Browser.Unique("Filed"));
 			string url = "https://drive.example/d/" + companyId;
 			try
 			{

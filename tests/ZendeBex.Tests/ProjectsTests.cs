@@ -10,8 +10,6 @@ namespace ZendeBex.Tests
 	{
 		const string P = "ctl00$ContentPlaceHolder1$";
 
-		static int AdminId => Convert.ToInt32(Db.Scalar("SELECT UserID FROM crmUsers WHERE UserName='admin'"));
-
 		/// <summary>Creates a project through ProjectEdit.aspx (with the query given) and returns its id.</summary>
 		static int NewProject(Browser b, string name, string query = "", params (string name, string value)[] fields)
 		{
@@ -22,23 +20,11 @@ namespace ZendeBex.Tests
 			return int.Parse(m.Groups[1].Value);
 		}
 
-		static int InsertProject(string name, bool closed = false, decimal? value = null, int instanceId = 0)
+		internal static int InsertProject(string name, bool closed = false, decimal? value = null, int instanceId = 0)
 		{
 			Db.Exec("INSERT INTO crmProjects (InstanceID, Name, IsClosed, Value, ValueCurrency) VALUES (@i, @n, @c, @v, 'USD')",
 				("i", instanceId), ("n", name), ("c", closed), ("v", value));
 			return Convert.ToInt32(Db.Scalar("SELECT MAX(ProjectID) FROM crmProjects"));
-		}
-
-		static int InsertCompany(string name)
-		{
-			Db.Exec("INSERT INTO crmCompanies (InstanceID, Name) VALUES (0, @n)", ("n", name));
-			return Convert.ToInt32(Db.Scalar("SELECT MAX(CompanyID) FROM crmCompanies"));
-		}
-
-		static int InsertContact(string firstName, string lastName)
-		{
-			Db.Exec("INSERT INTO crmContacts (InstanceID, FirstName, LastName, IsLead) VALUES (0, @f, @l, 0)", ("f", firstName), ("l", lastName));
-			return Convert.ToInt32(Db.Scalar("SELECT MAX(ContactID) FROM crmContacts"));
 		}
 
 		internal static void DeleteProject(int id)
@@ -47,18 +33,6 @@ namespace ZendeBex.Tests
 			foreach (var t in new[] { "crmComments", "crmTasks", "crmProjectCompanies", "crmProjectContacts", "crmProjectTags",
 				"crmCustomFieldProjectValues", "crmProjectViewHistory", "crmProjectSubscribers", "crmProjects" })
 				Db.Exec("DELETE FROM " + t + " WHERE ProjectID=@id", ("id", id));
-		}
-
-		static void DeleteCompany(int id)
-		{
-			foreach (var t in new[] { "crmComments", "crmCompanyViewHistory", "crmProjectCompanies", "crmCompanies" })
-				Db.Exec("DELETE FROM " + t + " WHERE CompanyID=@id", ("id", id));
-		}
-
-		static void DeleteContact(int id)
-		{
-			foreach (var t in new[] { "crmComments", "crmContactViewHistory", "crmProjectContacts", "crmContacts" })
-				Db.Exec("DELETE FROM " + t + " WHERE ContactID=@id", ("id", id));
 		}
 
 		static void DeleteTag(string name)
@@ -73,7 +47,7 @@ namespace ZendeBex.Tests
 			var b = Browser.SignIn();
 			string tag = Browser.Unique("ptag").ToLower().Replace(" ", "");
 			string tagged = Browser.Unique("Tagged"), closed = Browser.Unique("Closed");
-			int idT = NewProject(b, tagged, "", (P + "tbTags$tbTags", tag), (P + "ddlAssignTo", AdminId.ToString()));
+			int idT = NewProject(b, tagged, "", (P + "tbTags$tbTags", tag), (P + "ddlAssignTo", Crm.AdminId.ToString()));
 			int idC = InsertProject(closed, closed: true);
 			try
 			{
@@ -92,9 +66,9 @@ namespace ZendeBex.Tests
 				p = b.Get("Projects.aspx?TagID=" + (tagId + 100000));
 				Assert.DoesNotContain(tagged, p.Html);
 
-				p = b.Get("Projects.aspx?AssignedTo=" + AdminId);
+				p = b.Get("Projects.aspx?AssignedTo=" + Crm.AdminId);
 				Assert.Contains(tagged, p.Html);
-				p = b.Get("Projects.aspx?AssignedTo=" + (AdminId + 100000));
+				p = b.Get("Projects.aspx?AssignedTo=" + (Crm.AdminId + 100000));
 				Assert.DoesNotContain(tagged, p.Html);
 				Assert.Contains("No projects.", p.Html);
 			}
@@ -106,8 +80,8 @@ namespace ZendeBex.Tests
 		{
 			var b = Browser.SignIn();
 			string coName = Browser.Unique("Pco");
-			int companyId = InsertCompany(coName);
-			int contactId = InsertContact("Proj", Browser.Unique("Person"));
+			int companyId = Crm.InsertCompany(coName);
+			int contactId = Crm.InsertContact("Proj", Browser.Unique("Person"));
 			int fromCompany = 0, fromContact = 0;
 			try
 			{
@@ -126,7 +100,7 @@ namespace ZendeBex.Tests
 				Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM crmProjectContacts WHERE ProjectID=@p AND ContactID=@c",
 					("p", fromContact), ("c", contactId))));
 			}
-			finally { DeleteProject(fromCompany); DeleteProject(fromContact); DeleteCompany(companyId); DeleteContact(contactId); }
+			finally { DeleteProject(fromCompany); DeleteProject(fromContact); Crm.DeleteCompany(companyId); Crm.DeleteContact(contactId); }
 		}
 
 		[Fact]
@@ -157,13 +131,13 @@ namespace ZendeBex.Tests
 				var edit = b.Get("ProjectEdit.aspx?ProjectID=" + id);
 				Assert.Equal(name, edit.Form[P + "tbName"]);
 				var p = b.Submit(edit, P + "btnSubmit", (P + "tbName", name + " 2"), (P + "tbValue", "300"),
-					(P + "ddlAssignTo", AdminId.ToString()), (P + "cbClosed", "on"));
+					(P + "ddlAssignTo", Crm.AdminId.ToString()), (P + "cbClosed", "on"));
 				Assert.Contains("ProjectView.aspx?ProjectID=" + id, p.Url);
 				Assert.Contains("lblStatus\">Closed</span>", p.Html);
 				Assert.Equal(name + " 2", Db.Scalar("SELECT Name FROM crmProjects WHERE ProjectID=@id", ("id", id)));
 				Assert.Equal(true, Convert.ToBoolean(Db.Scalar("SELECT IsClosed FROM crmProjects WHERE ProjectID=@id", ("id", id))));
 				Assert.Equal(300m, Convert.ToDecimal(Db.Scalar("SELECT Value FROM crmProjects WHERE ProjectID=@id", ("id", id))));
-				Assert.Equal(AdminId, Convert.ToInt32(Db.Scalar("SELECT AssignedToUserID FROM crmProjects WHERE ProjectID=@id", ("id", id))));
+				Assert.Equal(Crm.AdminId, Convert.ToInt32(Db.Scalar("SELECT AssignedToUserID FROM crmProjects WHERE ProjectID=@id", ("id", id))));
 
 				// a value that is not a number is refused
 				p = b.Submit(b.Get("ProjectEdit.aspx?ProjectID=" + id), P + "btnSubmit", (P + "tbValue", "lots"));
@@ -197,8 +171,8 @@ namespace ZendeBex.Tests
 		{
 			var b = Browser.SignIn();
 			string coName = Browser.Unique("Member co"), last = Browser.Unique("Member");
-			int companyId = InsertCompany(coName);
-			int contactId = InsertContact("Mem", last);
+			int companyId = Crm.InsertCompany(coName);
+			int contactId = Crm.InsertContact("Mem", last);
 			int id = InsertProject(Browser.Unique("Members"));
 			try
 			{
@@ -217,7 +191,7 @@ namespace ZendeBex.Tests
 				Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM crmProjectCompanies WHERE ProjectID=@p", ("p", id))));
 				Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM crmProjectContacts WHERE ProjectID=@p", ("p", id))));
 			}
-			finally { DeleteProject(id); DeleteCompany(companyId); DeleteContact(contactId); }
+			finally { DeleteProject(id); Crm.DeleteCompany(companyId); Crm.DeleteContact(contactId); }
 		}
 
 		[Fact]
@@ -271,8 +245,8 @@ namespace ZendeBex.Tests
 		{
 			var b = Browser.SignIn();
 			string name = Browser.Unique("Linked");
-			int companyId = InsertCompany(Browser.Unique("Link co"));
-			int contactId = InsertContact("Link", Browser.Unique("Person"));
+			int companyId = Crm.InsertCompany(Browser.Unique("Link co"));
+			int contactId = Crm.InsertContact("Link", Browser.Unique("Person"));
 			int id = InsertProject(name, value: 70);
 			try
 			{
@@ -291,7 +265,7 @@ namespace ZendeBex.Tests
 				Assert.Contains("CompanyView.aspx?CompanyID=" + companyId, p.Html);
 				Assert.Contains("ContactView.aspx?ContactID=" + contactId, p.Html);
 			}
-			finally { DeleteProject(id); DeleteCompany(companyId); DeleteContact(contactId); }
+			finally { DeleteProject(id); Crm.DeleteCompany(companyId); Crm.DeleteContact(contactId); }
 		}
 
 		[Fact]
@@ -299,13 +273,13 @@ namespace ZendeBex.Tests
 		{
 			var b = Browser.SignIn();
 			string name = Browser.Unique("Print");
-			int id = NewProject(b, name, "", (P + "ddlAssignTo", AdminId.ToString()));
+			int id = NewProject(b, name, "", (P + "ddlAssignTo", Crm.AdminId.ToString()));
 			try
 			{
 				var p = b.Get("ProjectPrint.aspx?ProjectID=" + id);
 				Assert.Equal(200, p.Status);
 				Assert.Contains(name, p.Html);
-				Assert.Contains("ViewUser.aspx?UserID=" + AdminId, p.Html);
+				Assert.Contains("ViewUser.aspx?UserID=" + Crm.AdminId, p.Html);
 				Assert.Contains("trial version", p.Html);
 				Assert.DoesNotContain("id=\"menu\"", p.Html);
 			}

@@ -13,18 +13,6 @@ namespace ZendeBex.Tests
 	{
 		const string P = "ctl00$ContentPlaceHolder1$";
 
-		static int NewUser(string name, string password)
-		{
-			Db.Exec("INSERT INTO crmUsers (InstanceID, UserName, Email, Password, FirstName, LastName) VALUES (0, @n, @e, MD5(@p), 'Ann', 'Tester')",
-				("n", name), ("e", name + "@users.test"), ("p", password));
-			return Convert.ToInt32(Db.Scalar("SELECT UserID FROM crmUsers WHERE UserName=@n", ("n", name)));
-		}
-
-		static void DeleteUser(string name)
-		{
-			Db.Exec("DELETE FROM crmUsers WHERE UserName=@n", ("n", name));
-		}
-
 		// reads the picture of CaptchaImage.ashx: each character is drawn alone in its 24-pixel cell
 		static string ReadCaptcha(byte[] png)
 		{
@@ -101,7 +89,7 @@ namespace ZendeBex.Tests
 			finally
 			{
 				admin.Submit(admin.Get("AdminSettings.aspx"), P + "btnSave", (P + "chkAllowUserRegistration", null));
-				DeleteUser(name);
+				Crm.DeleteUser(name);
 			}
 		}
 
@@ -111,7 +99,7 @@ namespace ZendeBex.Tests
 			var admin = Browser.SignIn();
 			admin.Submit(admin.Get("AdminSettings.aspx"), P + "btnSave", (P + "tbFrom", "crm@localhost.test"), (P + "tbSMTPServer", "127.0.0.1"), (P + "tbSMTPPort", "2525"));
 			string name = "lost" + DateTime.Now.ToString("HHmmssfff");
-			NewUser(name, "old");
+			Crm.InsertUser(name, "old");
 			try
 			{
 				var b = new Browser();
@@ -128,7 +116,7 @@ namespace ZendeBex.Tests
 			}
 			finally
 			{
-				DeleteUser(name);
+				Crm.DeleteUser(name);
 			}
 		}
 
@@ -136,7 +124,7 @@ namespace ZendeBex.Tests
 		public void A_user_edits_the_profile_and_the_password()
 		{
 			string name = "prof" + DateTime.Now.ToString("HHmmssfff");
-			NewUser(name, "old");
+			Crm.InsertUser(name, "old");
 			try
 			{
 				var b = Browser.SignIn(name, "old");
@@ -153,7 +141,7 @@ namespace ZendeBex.Tests
 			}
 			finally
 			{
-				DeleteUser(name);
+				Crm.DeleteUser(name);
 			}
 		}
 
@@ -161,7 +149,7 @@ namespace ZendeBex.Tests
 		public void A_user_page_shows_the_email_to_admins_and_the_user_only()
 		{
 			string name = "view" + DateTime.Now.ToString("HHmmssfff");
-			int id = NewUser(name, "pw");
+			int id = Crm.InsertUser(name, "pw");
 			try
 			{
 				var p = Browser.SignIn().Get("ViewUser.aspx?UserID=" + id);
@@ -177,7 +165,7 @@ namespace ZendeBex.Tests
 			}
 			finally
 			{
-				DeleteUser(name);
+				Crm.DeleteUser(name);
 			}
 		}
 	}

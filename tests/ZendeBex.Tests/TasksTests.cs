@@ -12,30 +12,18 @@ namespace ZendeBex.Tests
 		const string T = P + "Tasks1$";
 		const string C = P + "Comments1$";
 
-		static int AdminId => Convert.ToInt32(Db.Scalar("SELECT UserID FROM crmUsers WHERE UserName='admin'"));
-
 		static int Insert(string sql, string table, string key, params (string name, object value)[] args)
 		{
 			Db.Exec(sql, args);
 			return Convert.ToInt32(Db.Scalar("SELECT MAX(" + key + ") FROM " + table));
 		}
 
-		static int InsertCompany(string name) =>
-			Insert("INSERT INTO crmCompanies (InstanceID, Name) VALUES (0, @n)", "crmCompanies", "CompanyID", ("n", name));
-
-		static int InsertContact(string lastName, int? companyId = null) =>
-			Insert("INSERT INTO crmContacts (InstanceID, FirstName, LastName, IsLead, CompanyID) VALUES (0, 'Tess', @l, 0, @c)", "crmContacts", "ContactID",
-				("l", lastName), ("c", companyId));
-
-		static int InsertProject(string name) =>
-			Insert("INSERT INTO crmProjects (InstanceID, Name) VALUES (0, @n)", "crmProjects", "ProjectID", ("n", name));
-
 		static int InsertTask(string text, int? companyId = null, int? contactId = null, DateTime? due = null, int? assignedTo = null,
 			bool completed = false, bool sendReminder = false, bool reminderSent = false)
 		{
 			return Insert(@"INSERT INTO crmTasks (InstanceID, UserID, AssignedToUserID, CompanyID, ContactID, TaskText, DueDate, IsCompleted, SendReminder, ReminderSent)
 				VALUES (0, @u, @a, @co, @ct, @t, @d, @done, @sr, @rs)", "crmTasks", "TaskID",
-				("u", AdminId), ("a", assignedTo), ("co", companyId), ("ct", contactId), ("t", text), ("d", due), ("done", completed),
+				("u", Crm.AdminId), ("a", assignedTo), ("co", companyId), ("ct", contactId), ("t", text), ("d", due), ("done", completed),
 				("sr", sendReminder), ("rs", reminderSent));
 		}
 
@@ -62,16 +50,16 @@ namespace ZendeBex.Tests
 		public void A_task_is_added_on_a_company_a_contact_and_a_project()
 		{
 			var b = Browser.SignIn();
-			int companyId = InsertCompany(Browser.Unique("Taskco")), contactId = InsertContact(Browser.Unique("Task")), projectId = InsertProject(Browser.Unique("Taskproj"));
+			int companyId = Crm.InsertCompany(Browser.Unique("Taskco")), contactId = Crm.InsertContact("Tess", Browser.Unique("Task")), projectId = ProjectsTests.InsertProject(Browser.Unique("Taskproj"));
 			try
 			{
 				string text = Browser.Unique("TJ call");
 				var p = b.Get("CompanyView.aspx?CompanyID=" + companyId + "&Tasks=1");
-				p = b.Submit(p, T + "btnAddTask", (T + "tbNewTask", text), (T + "tbDueDate", "2030-01-02"), (T + "ddlUsers", AdminId.ToString()));
+				p = b.Submit(p, T + "btnAddTask", (T + "tbNewTask", text), (T + "tbDueDate", "2030-01-02"), (T + "ddlUsers", Crm.AdminId.ToString()));
 				Assert.Contains(text, p.Html);
 				Assert.Contains("assigned to admin", p.Html);
 				Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM crmTasks WHERE CompanyID=@c AND TaskText=@t AND DueDate='2030-01-02' AND AssignedToUserID=@a AND UserID=@a",
-					("c", companyId), ("t", text), ("a", AdminId))));
+					("c", companyId), ("t", text), ("a", Crm.AdminId))));
 
 				text = Browser.Unique("TJ mail");
 				p = b.Get("ContactView.aspx?ContactID=" + contactId + "&Tasks=1");
@@ -96,20 +84,20 @@ namespace ZendeBex.Tests
 		public void A_note_is_turned_into_a_task_on_the_notes_project()
 		{
 			var b = Browser.SignIn();
-			int companyId = InsertCompany(Browser.Unique("Noteco")), projectId = InsertProject(Browser.Unique("Noteproj"));
+			int companyId = Crm.InsertCompany(Browser.Unique("Noteco")), projectId = ProjectsTests.InsertProject(Browser.Unique("Noteproj"));
 			Db.Exec("INSERT INTO crmProjectCompanies (ProjectID, CompanyID) VALUES (@p, @c)", ("p", projectId), ("c", companyId));
 			try
 			{
 				string text = Browser.Unique("TJ send the offer");
 				var p = b.Get("CompanyView.aspx?CompanyID=" + companyId);
 				p = b.Submit(p, C + "btnAddCommentNoAttach", (C + "tbNewComment", text), (C + "cbSetTask", "on"), (C + "tbDueDate", "2030-02-03"),
-					(C + "ddlProjects", projectId.ToString()), (C + "ddlUsers", AdminId.ToString()));
+					(C + "ddlProjects", projectId.ToString()), (C + "ddlUsers", Crm.AdminId.ToString()));
 				Assert.Contains(text, p.Html);
 
 				int taskId = Convert.ToInt32(Db.Scalar("SELECT TaskID FROM crmTasks WHERE TaskText=@t", ("t", text)));
 				Assert.Equal(companyId, Convert.ToInt32(TaskField(taskId, "CompanyID")));
 				Assert.Equal(projectId, Convert.ToInt32(TaskField(taskId, "ProjectID")));
-				Assert.Equal(AdminId, Convert.ToInt32(TaskField(taskId, "AssignedToUserID")));
+				Assert.Equal(Crm.AdminId, Convert.ToInt32(TaskField(taskId, "AssignedToUserID")));
 				Assert.Equal(new DateTime(2030, 2, 3), Convert.ToDateTime(TaskField(taskId, "DueDate")));
 
 				Assert.Contains(text, b.Get("ProjectView.aspx?ProjectID=" + projectId + "&Tasks=1").Html);
@@ -121,8 +109,8 @@ namespace ZendeBex.Tests
 		public void A_company_lists_its_contacts_tasks_and_closed_ones_only_on_request()
 		{
 			var b = Browser.SignIn();
-			int companyId = InsertCompany(Browser.Unique("Listco"));
-			int contactId = InsertContact(Browser.Unique("List"), companyId);
+			int companyId = Crm.InsertCompany(Browser.Unique("Listco"));
+			int contactId = Crm.InsertContact("Tess", Browser.Unique("List"), companyId: companyId);
 			string onContact = Browser.Unique("TJ task of the contact"), closed = Browser.Unique("TJ closed task"), elsewhere = Browser.Unique("TJ loose task");
 			InsertTask(onContact, contactId: contactId, due: new DateTime(2030, 1, 1));
 			InsertTask(closed, companyId: companyId, due: new DateTime(2030, 1, 2), completed: true);
@@ -155,7 +143,7 @@ namespace ZendeBex.Tests
 		public void The_task_list_heads_each_day_by_its_relative_name()
 		{
 			var b = Browser.SignIn();
-			int companyId = InsertCompany(Browser.Unique("Dayco"));
+			int companyId = Crm.InsertCompany(Browser.Unique("Dayco"));
 			foreach (int day in new[] { 0, -1, 1, -3 })
 				InsertTask(Browser.Unique("TJ day " + day), companyId, due: DateTime.Today.AddDays(day).AddHours(12));
 			InsertTask(Browser.Unique("TJ undated"), companyId);
@@ -172,12 +160,12 @@ namespace ZendeBex.Tests
 		public void The_dashboard_lists_open_tasks_and_only_mine_on_request()
 		{
 			var b = Browser.SignIn();
-			int companyId = InsertCompany(Browser.Unique("Dashco"));
+			int companyId = Crm.InsertCompany(Browser.Unique("Dashco"));
 			string mine = Browser.Unique("TJ mine"), nobodys = Browser.Unique("TJ unassigned"), done = Browser.Unique("TJ done");
 			// long overdue, so they come first among the dashboard's 20
-			InsertTask(mine, companyId, due: new DateTime(2000, 1, 1), assignedTo: AdminId);
+			InsertTask(mine, companyId, due: new DateTime(2000, 1, 1), assignedTo: Crm.AdminId);
 			InsertTask(nobodys, companyId, due: new DateTime(2000, 1, 1));
-			InsertTask(done, companyId, due: new DateTime(2000, 1, 1), assignedTo: AdminId, completed: true);
+			InsertTask(done, companyId, due: new DateTime(2000, 1, 1), assignedTo: Crm.AdminId, completed: true);
 			try
 			{
 				var p = b.Get("Default.aspx?Tasks=1");
@@ -198,18 +186,18 @@ namespace ZendeBex.Tests
 		public void A_task_is_edited_marked_done_and_undone_and_deleted()
 		{
 			var b = Browser.SignIn();
-			int companyId = InsertCompany(Browser.Unique("Editco"));
+			int companyId = Crm.InsertCompany(Browser.Unique("Editco"));
 			string text = Browser.Unique("TJ draft"), edited = Browser.Unique("TJ final");
 			int taskId = InsertTask(text, companyId, due: new DateTime(2030, 5, 5));
 			try
 			{
 				var p = b.Get("CompanyView.aspx?CompanyID=" + companyId + "&Tasks=1");
 				p = b.Submit(p, T + "btnEdit", (T + "fldEditedTaskId", taskId.ToString()), (T + "tbEditedTaskText", edited),
-					(T + "tbEditedTaskDate", "2030-06-06"), (T + "ddlUsersEditTask", AdminId.ToString()));
+					(T + "tbEditedTaskDate", "2030-06-06"), (T + "ddlUsersEditTask", Crm.AdminId.ToString()));
 				Assert.Contains(edited, p.Html);
 				Assert.DoesNotContain(text, p.Html);
 				Assert.Equal(new DateTime(2030, 6, 6), Convert.ToDateTime(TaskField(taskId, "DueDate")));
-				Assert.Equal(AdminId, Convert.ToInt32(TaskField(taskId, "AssignedToUserID")));
+				Assert.Equal(Crm.AdminId, Convert.ToInt32(TaskField(taskId, "AssignedToUserID")));
 
 				b.Raw("POST", "AjaxWebService.asmx/CompleteTask", "{\"taskId\":" + taskId + ",\"isCompleted\":true}", "application/json");
 				Assert.True(Convert.ToBoolean(TaskField(taskId, "IsCompleted")));
@@ -221,7 +209,7 @@ namespace ZendeBex.Tests
 				Assert.Contains(edited, p.Html);
 
 				// deleting takes the task's comments with it
-				Db.Exec("INSERT INTO crmTaskComments (TaskID, UserID, Body) VALUES (@t, @u, 'a comment')", ("t", taskId), ("u", AdminId));
+				Db.Exec("INSERT INTO crmTaskComments (TaskID, UserID, Body) VALUES (@t, @u, 'a comment')", ("t", taskId), ("u", Crm.AdminId));
 				p = b.Submit(p, T + "btnDelete", (T + "fldEditedTaskId", taskId.ToString()));
 				Assert.DoesNotContain(edited, p.Html);
 				Assert.Null(TaskField(taskId, "TaskID"));
@@ -234,7 +222,7 @@ namespace ZendeBex.Tests
 		public void Moving_the_due_date_of_a_reminded_task_brings_a_new_reminder()
 		{
 			var b = Browser.SignIn();
-			int companyId = InsertCompany(Browser.Unique("Moveco"));
+			int companyId = Crm.InsertCompany(Browser.Unique("Moveco"));
 			string text = Browser.Unique("TJ reminded");
 			int taskId = InsertTask(text, companyId, due: new DateTime(2030, 5, 5), sendReminder: true, reminderSent: true);
 			try
@@ -256,7 +244,7 @@ namespace ZendeBex.Tests
 		public void A_task_is_commented_and_its_comments_read()
 		{
 			var b = Browser.SignIn();
-			int companyId = InsertCompany(Browser.Unique("Commentco"));
+			int companyId = Crm.InsertCompany(Browser.Unique("Commentco"));
 			int taskId = InsertTask(Browser.Unique("TJ discuss"), companyId);
 			try
 			{
@@ -269,7 +257,7 @@ namespace ZendeBex.Tests
 				Assert.Contains("\"Date\":\"\\/Date(", json);
 				int first = json.IndexOf("\"Body\":\"first, \\\"quoted\\\"\""), second = json.IndexOf("\"Body\":\"second\"");
 				Assert.True(first > 0 && second > first, json);
-				Assert.Equal(AdminId, Convert.ToInt32(Db.Scalar("SELECT MAX(UserID) FROM crmTaskComments WHERE TaskID=@t", ("t", taskId))));
+				Assert.Equal(Crm.AdminId, Convert.ToInt32(Db.Scalar("SELECT MAX(UserID) FROM crmTaskComments WHERE TaskID=@t", ("t", taskId))));
 			}
 			finally { Delete(companyId); }
 		}
@@ -278,7 +266,7 @@ namespace ZendeBex.Tests
 		public void A_task_is_downloaded_as_iCalendar()
 		{
 			var b = Browser.SignIn();
-			int companyId = InsertCompany(Browser.Unique("Icalco"));
+			int companyId = Crm.InsertCompany(Browser.Unique("Icalco"));
 			string text = Browser.Unique("TJ meet");
 			int taskId = InsertTask(text, companyId, due: new DateTime(2030, 7, 8));
 			try
@@ -304,17 +292,17 @@ namespace ZendeBex.Tests
 			var b = Browser.SignIn();
 			b.Submit(b.Get("AdminSettings.aspx"), P + "btnSave", (P + "tbFrom", "crm@localhost.test"), (P + "tbSMTPServer", "127.0.0.1"), (P + "tbSMTPPort", "2525"));
 
-			int companyId = InsertCompany(Browser.Unique("Remindco"));
+			int companyId = Crm.InsertCompany(Browser.Unique("Remindco"));
 			DateTime yesterday = DateTime.Today.AddDays(-1);
 			string assigned = Browser.Unique("TJ due assigned"), unassigned = Browser.Unique("TJ due unassigned");
-			int assignedId = InsertTask(assigned, companyId, due: yesterday, assignedTo: AdminId, sendReminder: true);
+			int assignedId = InsertTask(assigned, companyId, due: yesterday, assignedTo: Crm.AdminId, sendReminder: true);
 			int unassignedId = InsertTask(unassigned, companyId, due: yesterday, sendReminder: true);
 			var silent = new[]
 			{
-				InsertTask(Browser.Unique("TJ not due"), companyId, due: DateTime.Today.AddDays(2), assignedTo: AdminId, sendReminder: true),
-				InsertTask(Browser.Unique("TJ no reminder"), companyId, due: yesterday, assignedTo: AdminId),
-				InsertTask(Browser.Unique("TJ done"), companyId, due: yesterday, assignedTo: AdminId, completed: true, sendReminder: true),
-				InsertTask(Browser.Unique("TJ already reminded"), companyId, due: yesterday, assignedTo: AdminId, sendReminder: true, reminderSent: true),
+				InsertTask(Browser.Unique("TJ not due"), companyId, due: DateTime.Today.AddDays(2), assignedTo: Crm.AdminId, sendReminder: true),
+				InsertTask(Browser.Unique("TJ no reminder"), companyId, due: yesterday, assignedTo: Crm.AdminId),
+				InsertTask(Browser.Unique("TJ done"), companyId, due: yesterday, assignedTo: Crm.AdminId, completed: true, sendReminder: true),
+				InsertTask(Browser.Unique("TJ already reminded"), companyId, due: yesterday, assignedTo: Crm.AdminId, sendReminder: true, reminderSent: true),
 			};
 			var silentTexts = silent.Select(id => (string)TaskField(id, "TaskText")).ToArray();
 			try
@@ -328,7 +316,7 @@ namespace ZendeBex.Tests
 						break;
 					System.Threading.Thread.Sleep(1000);
 				}
-				string to = "To: " + Db.Scalar("SELECT Email FROM crmUsers WHERE UserID=@u", ("u", AdminId));
+				string to = "To: " + Db.Scalar("SELECT Email FROM crmUsers WHERE UserID=@u", ("u", Crm.AdminId));
 				string mail = mails.Single(m => m.Contains("Subject: Task reminder: " + assigned)).Replace("\r\n", "\n");
 				Assert.Contains(to, mail);
 				string body = Encoding.UTF8.GetString(Convert.FromBase64String(mail.Substring(mail.IndexOf("\n\n") + 2).Replace("\n", "")));
