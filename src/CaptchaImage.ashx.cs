@@ -6,9 +6,7 @@ using System.Web.SessionState;
 
 namespace ZendeBex
 {
-	/// <summary>
-	/// Draws the registration code that Register keeps in Session["CaptchaImageText"] as a PNG picture.
-	/// </summary>
+	// Draws the registration code that Register keeps in Session["CaptchaImageText"] as a PNG picture.
 	public class CaptchaImage : IHttpHandler, IReadOnlySessionState
 	{
 		public void ProcessRequest(HttpContext context)

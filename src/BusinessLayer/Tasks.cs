@@ -15,17 +15,13 @@ namespace ZendeBex.BusinessLayer
 
 		private static bool _reminderJobInProgress = false;
 
-		/// <summary>
-		/// Adds a task to a contact, a company and/or a project
-		/// </summary>
-		/// <returns> ID of the new task </returns>
-		public static int AddTask(int? contactId, int? companyId, int? projectId, int userId, string text, DateTime? dueDate, bool sendReminder, int? assignedToUserId)
+		public static void AddTask(int? contactId, int? companyId, int? projectId, int userId, string text, DateTime? dueDate, bool sendReminder, int? assignedToUserId)
 		{
 			var cmd = DBUtils.GetNewCommandObject();
 			cmd.Connection.Open();
 
 			cmd.CommandText = @"INSERT INTO crmTasks (InstanceID, UserID, AssignedToUserID, CompanyID, ContactID, ProjectID, TaskText, DueDate, IsCompleted, SendReminder, ReminderSent)
-				VALUES (@InstanceID, @UserID, @AssignedToUserID, @CompanyID, @ContactID, @ProjectID, @TaskText, @DueDate, 0, @SendReminder, 0) SELECT @@IDENTITY";
+				VALUES (@InstanceID, @UserID, @AssignedToUserID, @CompanyID, @ContactID, @ProjectID, @TaskText, @DueDate, 0, @SendReminder, 0)";
 			cmd.Parameters.AddWithValue("@InstanceID", Instance.CurrentInstanceID);
 			cmd.Parameters.AddWithValue("@UserID", userId == 0 ? DBNull.Value : (object)userId);
 			cmd.Parameters.AddWithValue("@AssignedToUserID", assignedToUserId == null ? DBNull.Value : (object)assignedToUserId.Value);
@@ -36,19 +32,11 @@ namespace ZendeBex.BusinessLayer
 			cmd.Parameters.AddWithValue("@DueDate", dueDate == null ? DBNull.Value : (object)dueDate.Value);
 			cmd.Parameters.AddWithValue("@SendReminder", sendReminder);
 
-			int newId = Convert.ToInt32(cmd.ExecuteScalar());
+			cmd.ExecuteNonQuery();
 
 			cmd.Connection.Close();
-			return newId;
 		}
 
-		/// <summary>
-		/// Gets tasks for a given entity of a given type, ordered by due date (tasks without a due date last)
-		/// </summary>
-		/// <param name="entityId">Entity identifier. If NULL - return tasks for all entities</param>
-		/// <param name="numberOfTasksToShow">How many to get. All - if 0 specified</param>
-		/// <param name="showClosed">include completed tasks</param>
-		/// <param name="assignedToUserId">if set - only tasks assigned to this user</param>
 		public static DataTable GetTasks(int? entityId, EntityType entityType, int numberOfTasksToShow, bool showClosed, int? assignedToUserId)
 		{
 			var cmd = DBUtils.GetNewCommandObject();
@@ -91,8 +79,7 @@ namespace ZendeBex.BusinessLayer
 				cmd.Parameters.AddWithValue("@AssignedToUserID", assignedToUserId.Value);
 			}
 
-			// Admins bypass this restriction. Other users see only tasks on entities assigned to
-			// them or that they subscribe to.
+			// non-admins see only tasks on entities assigned to them or that they subscribe to
 			if (Settings.GetParticularInstanceSettingsObject(instanceId).ShowEntitiesToSubscribersOnly && !User.IsCurrentUserAdmin())
 			{
 				cmd.CommandText += @" AND (crmCompanies.AssignedToUserID=@CurrUserID OR crmCompanies.CompanyID IN (SELECT CompanyID FROM crmCompanySubscribers WHERE UserID=@CurrUserID)
@@ -112,34 +99,19 @@ namespace ZendeBex.BusinessLayer
 			reader.Close();
 			cmd.Connection.Close();
 
-			//the assignee's display name ("" when the task is not assigned)
-			table.Columns.Add("AssignedToName", typeof(string));
-			foreach (DataRow row in table.Rows)
-			{
-				row["AssignedToName"] = User.GetUserFullName(row["AssignedToUserName"], row["AssignedToFirstName"], row["AssignedToLastName"]);
-			}
-
 			return table;
 		}
 
-		/// <summary>
-		/// Edits a task. A null newOwnerUserId keeps the current assignee.
-		/// </summary>
 		public static void UpdateTask(int taskId, string text, DateTime dueDate, int? newOwnerUserId)
 		{
 			using (var conn = DBUtils.GetNewOpenConnection())
 			{
-				// ReminderSent comes first: a moved due date gets its own reminder.
-				conn.Execute(@"UPDATE crmTasks SET ReminderSent = CASE WHEN DueDate=@DueDate THEN ReminderSent ELSE 0 END,
-					TaskText=@TaskText, DueDate=@DueDate, AssignedToUserID=ISNULL(@AssignedToUserID, AssignedToUserID)
+				conn.Execute(@"UPDATE crmTasks SET TaskText=@TaskText, DueDate=@DueDate, AssignedToUserID=ISNULL(@AssignedToUserID, AssignedToUserID)
 					WHERE TaskID=@TaskID",
 					new { TaskID = taskId, TaskText = text, DueDate = dueDate, AssignedToUserID = newOwnerUserId });
 			}
 		}
 
-		/// <summary>
-		/// Deletes a task with its comments
-		/// </summary>
 		public static void DeleteTask(int taskId)
 		{
 			using (var conn = DBUtils.GetNewOpenConnection())
@@ -233,10 +205,6 @@ namespace ZendeBex.BusinessLayer
 			}
 		}
 
-		/// <summary>
-		/// Mails every due, open task marked "send reminder" once, to its assignee (to its creator when nobody is assigned).
-		/// Runs off-request: uses the instance's own settings and time only.
-		/// </summary>
 		private static void SendReminders(int instanceId)
 		{
 			var cmd = DBUtils.GetNewCommandObject();

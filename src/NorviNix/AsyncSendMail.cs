@@ -9,11 +9,6 @@ using System.Threading;
 
 namespace NorviNix
 {
-	/// <summary>
-	/// One outgoing mail over SMTP (System.Net.Mail), sent now or in the background. Everything
-	/// it needs, the attachment contents included, is copied when it is made, so it does not
-	/// depend on the request or on the caller's attachment streams afterwards.
-	/// </summary>
 	public class AsyncSendMail
 	{
 		private class AttachmentData
@@ -37,15 +32,7 @@ namespace NorviNix
 		private readonly string _replyTo;
 		private readonly bool _html;
 		private readonly List<AttachmentData> _attachments = new List<AttachmentData>();
-		private readonly bool _sendSeparately;
 
-		/// <param name="to">recipients; empty entries are left out, and with none left nothing is sent</param>
-		/// <param name="fromName">display name of the sender, may be null</param>
-		/// <param name="replyTo">reply-to address, may be null or ""</param>
-		/// <param name="html">the body is HTML</param>
-		/// <param name="attachments">may be null; their content is read now, the caller keeps the objects</param>
-		/// <param name="sendSeparately">one message per recipient, so recipients do not see each
-		/// other; otherwise one message to all of them</param>
 		public AsyncSendMail(string host, bool auth, string user, string password, int port, bool ssl,
 			string[] to, string from, string fromName, string subject, string body, string replyTo,
 			bool html, List<Attachment> attachments, bool sendSeparately)
@@ -56,64 +43,39 @@ namespace NorviNix
 			_password = password;
 			_port = port;
 			_ssl = ssl;
-			List<string> recipients = new List<string>();
-			if (to != null)
-				foreach (string address in to)
-					if (!string.IsNullOrWhiteSpace(address))
-						recipients.Add(address.Trim());
-			_to = recipients.ToArray();
+			_to = to;
 			_from = from;
 			_fromName = fromName;
 			_subject = subject;
 			_body = body;
 			_replyTo = replyTo;
 			_html = html;
-			_sendSeparately = sendSeparately;
 
 			if (attachments != null)
 				foreach (Attachment attachment in attachments)
-					if (attachment != null)
-						_attachments.Add(CopyAttachment(attachment));
+					_attachments.Add(CopyAttachment(attachment));
 		}
 
-		/// <summary>
-		/// Sends now. With suppressErrors false a failure is thrown to the caller; with true it
-		/// is logged and sending goes on with the next recipient.
-		/// </summary>
 		public void SendSynchronously(bool suppressErrors)
 		{
-			if (_to.Length == 0)
-				return;
-
-			List<string[]> messages = new List<string[]>();
-			if (_sendSeparately)
-				foreach (string address in _to)
-					messages.Add(new[] { address });
-			else
-				messages.Add(_to);
-
-			foreach (string[] recipients in messages)
+			// one message per recipient, so recipients do not see each other
+			foreach (string address in _to)
 			{
 				try
 				{
-					Send(recipients);
+					Send(address);
 				}
 				catch (Exception ex)
 				{
 					if (!suppressErrors)
 						throw;
-					ExceptionHandler.LogException("Error sending email '" + _subject + "' to " + string.Join(", ", recipients), ex);
+					ExceptionHandler.LogException("Error sending email '" + _subject + "' to " + address, ex);
 				}
 			}
 		}
 
-		/// <summary>
-		/// Sends in the background and returns at once. Failures are logged.
-		/// </summary>
 		public void SendAsynchronously()
 		{
-			if (_to.Length == 0)
-				return;
 			ThreadPool.QueueUserWorkItem(delegate
 			{
 				try
@@ -127,15 +89,14 @@ namespace NorviNix
 			});
 		}
 
-		private void Send(string[] recipients)
+		private void Send(string recipient)
 		{
 			using (MailMessage message = new MailMessage())
 			{
 				message.From = string.IsNullOrEmpty(_fromName)
 					? new MailAddress(_from)
 					: new MailAddress(_from, _fromName, Encoding.UTF8);
-				foreach (string address in recipients)
-					message.To.Add(new MailAddress(address));
+				message.To.Add(new MailAddress(recipient));
 				if (!string.IsNullOrWhiteSpace(_replyTo))
 					message.ReplyToList.Add(new MailAddress(_replyTo.Trim()));
 
@@ -159,10 +120,6 @@ namespace NorviNix
 			}
 		}
 
-		/// <summary>
-		/// The whole content of an attachment, read from the start of its stream; the stream is
-		/// left at its start again, so the caller can hand the same attachment on once more.
-		/// </summary>
 		private static AttachmentData CopyAttachment(Attachment attachment)
 		{
 			Stream stream = attachment.ContentStream;

@@ -9,9 +9,6 @@ namespace NorviNix
 		// Letters and digits without the look-alikes 0/O, 1/l/I.
 		private const string CodeChars = "abcdefghijkmnopqrstuvwxyzABCDEFGHJKLMNPQRSTUVWXYZ23456789";
 
-		/// <summary>
-		/// MD5 of the UTF-8 bytes of the text, as 32 lowercase hex digits.
-		/// </summary>
 		public static string MD5Hash(string text)
 		{
 			using (MD5 md5 = MD5.Create())
@@ -24,10 +21,6 @@ namespace NorviNix
 			}
 		}
 
-		/// <summary>
-		/// A random code of the given length made of letters and digits a user can type
-		/// (passwords, captcha text, shared secrets).
-		/// </summary>
 		public static string GenerateRandomCode(int length)
 		{
 			StringBuilder sb = new StringBuilder(length);

@@ -14,27 +14,16 @@ using MimeKit.Text;
 
 namespace NorviNix
 {
-	/// <summary>
-	/// An attachment taken from an incoming email
-	/// </summary>
 	public class EmailAttachment
 	{
 		public string FileName { get; set; }
 		public byte[] FileData { get; set; }
 	}
 
-	/// <summary>
-	/// Fetching incoming email (POP3/IMAP) and turning it into comment text and attachments
-	/// </summary>
 	public static class EmailProcessingHelpers
 	{
 		private const int BatchSize = 5;
 
-		/// <summary>
-		/// Fetches at most 5 messages. They are taken off the queue before they are returned:
-		/// POP3 deletes them from the server, IMAP takes unseen messages from INBOX and flags them seen.
-		/// So a message is never returned twice, even if processing it fails.
-		/// </summary>
 		public static IEnumerable<IMail> GetNext5Emails(ServerType type, string host, int port, bool ssl, string login, string password)
 		{
 			var result = new List<IMail>();
@@ -70,9 +59,6 @@ namespace NorviNix
 			return result;
 		}
 
-		/// <summary>
-		/// True for automatic mail: auto-replies, bounces, delivery reports, bulk and list mail, mail without a sender
-		/// </summary>
 		public static bool IsUselessMessage(IMail msg)
 		{
 			HeaderCollection headers = msg.Headers;
@@ -104,10 +90,6 @@ namespace NorviNix
 			return false;
 		}
 
-		/// <summary>
-		/// The message body as comment text (BBCode): the text part, or the HTML part turned into plain text.
-		/// </summary>
-		/// <param name="removeQuotedReplies">cut the quoted reply history ("> " lines, "On ... wrote:", "-----Original Message-----")</param>
 		public static string GetEmailBBCodeBody(IMail msg, bool removeQuotedReplies)
 		{
 			string text = msg.Text;
@@ -140,7 +122,6 @@ namespace NorviNix
 			var tokenizer = new HtmlTokenizer(new System.IO.StringReader(html));
 			HtmlToken token;
 			string skipUntil = null; //inside <script>, <style>, <head>
-			int quoteDepth = 0; //inside <blockquote>: lines get "> " like quoted plain text
 			while (tokenizer.ReadNextToken(out token))
 			{
 				if (token.Kind == HtmlTokenKind.Tag)
@@ -161,18 +142,12 @@ namespace NorviNix
 						sb.Append("\n\n");
 					else if (name == "td" || name == "th")
 						sb.Append(' ');
-					if (name == "blockquote" && !tag.IsEmptyElement)
-						quoteDepth = Math.Max(0, quoteDepth + (tag.IsEndTag ? -1 : 1));
 				}
 				else if (token.Kind == HtmlTokenKind.Data && skipUntil == null)
 				{
 					string data = Regex.Replace(((HtmlDataToken)token).Data, @"\s+", " ");
 					if (sb.Length == 0 || sb[sb.Length - 1] == '\n')
-					{
 						data = data.TrimStart();
-						if (data.Length > 0 && quoteDepth > 0)
-							data = new string('>', quoteDepth) + " " + data;
-					}
 					sb.Append(data);
 				}
 			}
@@ -186,9 +161,6 @@ namespace NorviNix
 			return msg.Attachments.Select(a => new EmailAttachment { FileName = a.FileName, FileData = a.Data }).ToList();
 		}
 
-		/// <summary>
-		/// Connects and logs in; throws when that fails
-		/// </summary>
 		public static void TestImap(string host, int port, string login, string password, bool ssl)
 		{
 			using (var client = new ImapClient())
@@ -199,9 +171,6 @@ namespace NorviNix
 			}
 		}
 
-		/// <summary>
-		/// Connects and logs in; throws when that fails
-		/// </summary>
 		public static void TestPop3(string host, int port, string login, string password, bool ssl)
 		{
 			using (var client = new Pop3Client())
@@ -212,9 +181,6 @@ namespace NorviNix
 			}
 		}
 
-		/// <summary>
-		/// Makes every line end of a pushed raw message CRLF (bare CR, bare LF and CR CR LF all count as one line end)
-		/// </summary>
 		public static string PrepareEmailForParsing(string message)
 		{
 			return Regex.Replace(message, @"\r*\n|\r", "\r\n");

@@ -1,30 +1,16 @@
 using System;
 using System.Configuration;
-using System.IO;
 using System.Web;
 
 namespace NorviNix
 {
-	/// <summary>
-	/// Logs errors and mails error reports. Nothing here throws: it is called from catch blocks,
-	/// from Application_Error and from timer threads.
-	/// Log: standard error, plus App_Data/errors.log when the application has an App_Data folder.
-	/// Mail: through the EmailErrorSMTPHost/Port/User/Password/UseSSL/From appSettings; reports for
-	/// support go to the EmailErrorTo appSetting (one address or several separated by commas).
-	/// </summary>
 	public static class ExceptionHandler
 	{
-		private static readonly object _logLock = new object();
-
 		public static void LogException(string message, Exception ex)
 		{
 			Log(message + Environment.NewLine + (ex != null ? ex.ToString() : ""));
 		}
 
-		/// <summary>
-		/// Logs the error and mails it, with the requested URL when there is a request, to
-		/// support (EmailErrorTo).
-		/// </summary>
 		public static void SendErrorReport(Exception ex)
 		{
 			try
@@ -49,9 +35,6 @@ namespace NorviNix
 			}
 		}
 
-		/// <summary>
-		/// Logs the text and mails it to support (EmailErrorTo).
-		/// </summary>
 		public static void SendErrorReport(string text)
 		{
 			try
@@ -64,9 +47,6 @@ namespace NorviNix
 			}
 		}
 
-		/// <summary>
-		/// Logs the text and mails it to the given recipients.
-		/// </summary>
 		public static void SendErrorReport(string text, string[] recipients)
 		{
 			try
@@ -121,17 +101,6 @@ namespace NorviNix
 			{
 				string line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " " + text + Environment.NewLine;
 				Console.Error.Write(line);
-
-				string appPath = HttpRuntime.AppDomainAppPath;
-				if (string.IsNullOrEmpty(appPath))
-					return;
-				string dataDir = Path.Combine(appPath, "App_Data");
-				if (!Directory.Exists(dataDir))
-					return;
-				lock (_logLock)
-				{
-					File.AppendAllText(Path.Combine(dataDir, "errors.log"), line);
-				}
 			}
 			catch
 			{

@@ -4,11 +4,6 @@ using System.Threading;
 
 namespace NorviNix
 {
-	/// <summary>
-	/// Keeps the application awake by requesting one of its own URLs every few minutes from a
-	/// background timer, and requests it once more when the application ends, so that it starts
-	/// again. Nothing here throws.
-	/// </summary>
 	public static class KeepAlive
 	{
 		private static readonly TimeSpan Interval = TimeSpan.FromMinutes(5);
@@ -19,18 +14,11 @@ namespace NorviNix
 		private static Timer _timer;
 		private static string _url;
 
-		/// <summary>
-		/// True once Start has run.
-		/// </summary>
 		public static bool IsKeepingAlive
 		{
 			get { return _timer != null; }
 		}
 
-		/// <summary>
-		/// Remembers the URL and requests it in the background every few minutes. Later calls do
-		/// nothing.
-		/// </summary>
 		public static void Start(string url)
 		{
 			try
@@ -48,9 +36,6 @@ namespace NorviNix
 			}
 		}
 
-		/// <summary>
-		/// Requests the remembered URL once, now.
-		/// </summary>
 		public static void FetchApplicationUrl()
 		{
 			Fetch(EndRequestTimeoutMs);

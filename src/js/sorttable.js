@@ -1,5 +1,5 @@
 // Sorts the rows of every table with class "sortable" by a column when its header is clicked;
-// a second click on the same header reverses the order. Numbers sort as numbers, the rest as text.
+// a second click on the same header reverses the order.
 (function () {
 	function cellText(row, index) {
 		var cell = row.cells[index];
@@ -7,9 +7,6 @@
 	}
 
 	function compare(a, b) {
-		var x = parseFloat(a), y = parseFloat(b);
-		if (!isNaN(x) && !isNaN(y) && String(x) == a && String(y) == b)
-			return x - y;
 		a = a.toLowerCase();
 		b = b.toLowerCase();
 		return a < b ? -1 : a > b ? 1 : 0;
@@ -35,8 +32,7 @@
 	}
 
 	function makeSortable(table) {
-		var header = table.tHead && table.tHead.rows.length ? table.tHead.rows[0] : table.rows[0];
-		if (!header) return;
+		var header = table.rows[0];
 		for (var i = 0; i < header.cells.length; i++) {
 			(function (index) {
 				header.cells[index].onclick = function () { sortBy(table, header, index); };

@@ -16,7 +16,7 @@ namespace Limilabs.Mail.Headers
 			_headers = headers.Select(h => new KeyValuePair<string, string>(h.Field, h.Value)).ToList();
 		}
 
-		/// <summary>The first value of the named header, or null when it is absent.</summary>
+		// The first value of the named header, or null when it is absent.
 		public string this[string name]
 		{
 			get
@@ -28,7 +28,7 @@ namespace Limilabs.Mail.Headers
 			}
 		}
 
-		/// <summary>Every value of the named header (empty when it is absent).</summary>
+		// Every value of the named header (empty when it is absent).
 		public IList<string> GetValues(string name)
 		{
 			return _headers.Where(h => string.Equals(h.Key, name, StringComparison.OrdinalIgnoreCase)).Select(h => h.Value).ToList();

@@ -10,13 +10,13 @@ namespace Limilabs.Mail
 	public interface IMail
 	{
 		IList<MailBox> From { get; }
-		/// <summary>Recipients; a group address is given as its member mailboxes.</summary>
+		// Recipients; a group address is given as its member mailboxes.
 		IList<MailAddress> To { get; }
 		string Subject { get; }
 		HeaderCollection Headers { get; }
-		/// <summary>The text/plain body, or null when there is none.</summary>
+		// The text/plain body, or null when there is none.
 		string Text { get; }
-		/// <summary>The text/html body, or null when there is none.</summary>
+		// The text/html body, or null when there is none.
 		string Html { get; }
 		IList<MimeData> Attachments { get; }
 	}
@@ -53,7 +53,7 @@ namespace Limilabs.Mail
 			get { return _message.HtmlBody; }
 		}
 
-		/// <summary>Parts marked as attachments or carrying a file name, and attached messages.</summary>
+		// Parts marked as attachments or carrying a file name, and attached messages.
 		public IList<MimeData> Attachments
 		{
 			get

@@ -23,7 +23,7 @@ namespace System.Data.SqlClient
 
 		public new SqlParameterCollection Parameters => _parameters;
 
-		/// <summary>The transaction, until it is committed or rolled back.</summary>
+		// The transaction, until it is committed or rolled back.
 		public new SqlTransaction Transaction
 		{
 			get { return _transaction != null && _transaction.IsActive ? _transaction : null; }
@@ -50,7 +50,7 @@ namespace System.Data.SqlClient
 				return command.ExecuteNonQuery();
 		}
 
-		/// <summary>The first column of the first row of the first result that has columns.</summary>
+		// The first column of the first row of the first result that has columns.
 		public override object ExecuteScalar()
 		{
 			using (SqlDataReader reader = ExecuteReader())
@@ -77,7 +77,7 @@ namespace System.Data.SqlClient
 			return new SqlParameter();
 		}
 
-		/// <summary>Nothing to stop: closing the reader reads what is left.</summary>
+		// Nothing to stop: closing the reader reads what is left.
 		public override void Cancel()
 		{
 		}

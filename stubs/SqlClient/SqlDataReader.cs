@@ -22,7 +22,7 @@ namespace System.Data.SqlClient
 			SkipResultsWithoutColumns(true);
 		}
 
-		/// <summary>As in SqlClient, the results of INSERT/UPDATE/DELETE in a batch are passed over.</summary>
+		// As in SqlClient, the results of INSERT/UPDATE/DELETE in a batch are passed over.
 		private bool SkipResultsWithoutColumns(bool more)
 		{
 			while (more && _inner.FieldCount == 0)

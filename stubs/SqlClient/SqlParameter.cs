@@ -29,7 +29,7 @@ namespace System.Data.SqlClient
 			Size = size;
 		}
 
-		/// <summary>Kept as given; MariaDB gets the value with the type the value has.</summary>
+		// Kept as given; MariaDB gets the value with the type the value has.
 		public SqlDbType SqlDbType { get; set; } = SqlDbType.NVarChar;
 
 		public override DbType DbType { get; set; } = DbType.String;
@@ -41,7 +41,7 @@ namespace System.Data.SqlClient
 		public override bool SourceColumnNullMapping { get; set; }
 		public override DataRowVersion SourceVersion { get; set; } = DataRowVersion.Current;
 
-		/// <summary>null means "not supplied" (as in SqlClient); DBNull.Value is NULL.</summary>
+		// null means "not supplied" (as in SqlClient); DBNull.Value is NULL.
 		public override object Value { get; set; }
 
 		public override void ResetDbType()

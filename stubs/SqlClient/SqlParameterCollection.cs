@@ -12,7 +12,7 @@ namespace System.Data.SqlClient
 	{
 		internal readonly List<SqlParameter> Items = new List<SqlParameter>();
 
-		/// <summary>"@name" in lower case, the form the command sends to MariaDB.</summary>
+		// "@name" in lower case, the form the command sends to MariaDB.
 		internal static string Normalize(string name)
 		{
 			return "@" + (name ?? "").TrimStart('@').ToLowerInvariant();

@@ -11,7 +11,7 @@ namespace System.Data.SqlClient
 		private readonly SqlConnection _connection;
 		internal readonly MySqlTransaction Inner;
 
-		/// <summary>False once committed or rolled back; a command then no longer uses it.</summary>
+		// False once committed or rolled back; a command then no longer uses it.
 		internal bool IsActive { get; private set; }
 
 		internal SqlTransaction(SqlConnection connection, MySqlTransaction inner)

@@ -33,10 +33,8 @@ namespace System.Data.SqlClient
 			public bool Is(string s) { return (Kind == Kind.Word || Kind == Kind.Punct) && string.Equals(Text, s, StringComparison.OrdinalIgnoreCase); }
 		}
 
-		/// <summary>
-		/// The MariaDB form of a T-SQL batch. The lower-cased names of the @parameters it refers to
-		/// are added to paramNames.
-		/// </summary>
+		// The MariaDB form of a T-SQL batch. The lower-cased names of the @parameters it refers to are added to
+		// paramNames.
 		public static string Translate(string sql, ICollection<string> paramNames)
 		{
 			List<Tok> t = Tokenize(sql ?? "");
@@ -167,7 +165,7 @@ namespace System.Data.SqlClient
 			}
 		}
 
-		/// <summary>The index of the ')' that closes the '(' at open (t.Count if none).</summary>
+		// The index of the ')' that closes the '(' at open (t.Count if none).
 		private static int MatchParen(List<Tok> t, int open)
 		{
 			int depth = 0;
@@ -191,10 +189,8 @@ namespace System.Data.SqlClient
 			return count;
 		}
 
-		/// <summary>
-		/// The end (exclusive) of the operand starting at i: a literal, a parameter, a (dotted)
-		/// name, a function call or a parenthesised expression; -1 if none starts there.
-		/// </summary>
+		// The end (exclusive) of the operand starting at i: a literal, a parameter, a (dotted) name, a function
+		// call or a parenthesised expression; -1 if none starts there.
 		private static int OperandEnd(List<Tok> t, int i)
 		{
 			if (i >= t.Count) return -1;
@@ -211,7 +207,7 @@ namespace System.Data.SqlClient
 			return j;
 		}
 
-		/// <summary>a + ' ' + b -> CONCAT(a, ' ', b) where one of the operands is a string literal.</summary>
+		// a + ' ' + b -> CONCAT(a, ' ', b) where one of the operands is a string literal.
 		private static void JoinStringsWithConcat(List<Tok> t)
 		{
 			for (int i = 0; i < t.Count; i++)
@@ -254,10 +250,8 @@ namespace System.Data.SqlClient
 			return sb.ToString();
 		}
 
-		/// <summary>
-		/// Splits the batch where a new statement starts without a ';', moves TOP n to a LIMIT and
-		/// wraps "if [not] exists (...) statement" in a compound statement.
-		/// </summary>
+		// Splits the batch where a new statement starts without a ';', moves TOP n to a LIMIT and wraps "if [not]
+		// exists (...) statement" in a compound statement.
 		private static string SplitStatements(List<Tok> t)
 		{
 			var statements = new List<string>();
@@ -344,7 +338,7 @@ namespace System.Data.SqlClient
 				+ " THEN " + Text(t, ifCondition, end).Trim() + "; END IF; END");
 		}
 
-		/// <summary>SELECT TOP n ... -> SELECT ... LIMIT n, the LIMIT going at the end of that SELECT.</summary>
+		// SELECT TOP n ... -> SELECT ... LIMIT n, the LIMIT going at the end of that SELECT.
 		private static void MoveTopToLimit(List<Tok> t, int start, int end)
 		{
 			for (int i = start; i < end; i++)

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace ZendeBex.Tests
 {
-	/// <summary>A page as the browser got it: its address, status, text and the values its form would post.</summary>
+	// A page as the browser got it: its address, status, text and the values its form would post.
 	public class WebPage
 	{
 		public string Url;
@@ -21,7 +21,7 @@ namespace ZendeBex.Tests
 		public Dictionary<string, string> Form = new Dictionary<string, string>();
 		public Dictionary<string, string> Buttons = new Dictionary<string, string>();
 
-		/// <summary>The posted name of the field or button whose ID is given (ctl00$ContentPlaceHolder1$tbName for "tbName").</summary>
+		// The posted name of the field or button whose ID is given (ctl00$ContentPlaceHolder1$tbName for "tbName").
 		public string Name(string id)
 		{
 			return Form.Keys.Concat(Buttons.Keys).FirstOrDefault(k => k == id || k.EndsWith("$" + id))
@@ -29,12 +29,12 @@ namespace ZendeBex.Tests
 		}
 	}
 
-	/// <summary>Drives the running site like a browser: keeps cookies, follows redirects and posts forms back.</summary>
+	// Drives the running site like a browser: keeps cookies, follows redirects and posts forms back.
 	public class Browser
 	{
 		public static string BaseUrl = "http://127.0.0.1:8080/";
 		readonly CookieContainer _cookies = new CookieContainer();
-		/// <summary>The Host header to send instead of BaseUrl's (a hosted instance: "name.localhost:8080").</summary>
+		// The Host header to send instead of BaseUrl's (a hosted instance: "name.localhost:8080").
 		public string Host;
 		static int _counter;
 
@@ -57,7 +57,7 @@ namespace ZendeBex.Tests
 			return Send("GET", path, null, null);
 		}
 
-		/// <summary>Posts the page's form with all its fields, the given overrides and the pressed button.</summary>
+		// Posts the page's form with all its fields, the given overrides and the pressed button.
 		public WebPage Submit(WebPage page, string button, params (string name, string value)[] fields)
 		{
 			var form = Fill(page, fields);
@@ -66,7 +66,7 @@ namespace ZendeBex.Tests
 			return Send("POST", page.Url, Encode(form), "application/x-www-form-urlencoded");
 		}
 
-		/// <summary>What __doPostBack(target, argument) posts.</summary>
+		// What __doPostBack(target, argument) posts.
 		public WebPage PostBack(WebPage page, string eventTarget, string eventArgument = "", params (string name, string value)[] fields)
 		{
 			var form = Fill(page, fields);
@@ -75,7 +75,7 @@ namespace ZendeBex.Tests
 			return Send("POST", page.Url, Encode(form), "application/x-www-form-urlencoded");
 		}
 
-		/// <summary>Posts the page's form as multipart with one file.</summary>
+		// Posts the page's form as multipart with one file.
 		public WebPage Upload(WebPage page, string button, string fileField, string fileName, byte[] content, params (string name, string value)[] fields)
 		{
 			var form = Fill(page, fields);
@@ -93,13 +93,13 @@ namespace ZendeBex.Tests
 			return Send("POST", page.Url, body.ToArray(), "multipart/form-data; boundary=" + boundary);
 		}
 
-		/// <summary>A plain request; returns the response text.</summary>
+		// A plain request; returns the response text.
 		public string Raw(string method, string path, string body = null, string contentType = null)
 		{
 			return Send(method, path, body == null ? null : Encoding.UTF8.GetBytes(body), contentType).Html;
 		}
 
-		/// <summary>The response body as bytes (a picture, a file), in this browser's session.</summary>
+		// The response body as bytes (a picture, a file), in this browser's session.
 		public byte[] Download(string path)
 		{
 			var req = (HttpWebRequest)WebRequest.Create(new Uri(new Uri(BaseUrl), path));
@@ -172,7 +172,7 @@ namespace ZendeBex.Tests
 			return m.Success ? WebUtility.HtmlDecode(m.Groups[2].Success ? m.Groups[2].Value : m.Groups[3].Value) : null;
 		}
 
-		/// <summary>The fields a browser would post: inputs, checked boxes, selected options, text areas; buttons apart.</summary>
+		// The fields a browser would post: inputs, checked boxes, selected options, text areas; buttons apart.
 		static void ParseForm(WebPage page)
 		{
 			string html = page.Html;
@@ -210,7 +210,7 @@ namespace ZendeBex.Tests
 		}
 	}
 
-	/// <summary>The site's database, for setting up and checking what a job left behind.</summary>
+	// The site's database, for setting up and checking what a job left behind.
 	public static class Db
 	{
 		public static string ConnectionString = "Server=127.0.0.1;Port=3307;Database=zendebex;User ID=crm;Password=crm;Allow User Variables=true;Convert Zero Datetime=true";
@@ -242,7 +242,7 @@ namespace ZendeBex.Tests
 		}
 	}
 
-	/// <summary>The mails the local SMTP sink kept, one file each.</summary>
+	// The mails the local SMTP sink kept, one file each.
 	public static class MailSink
 	{
 		public static string Folder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", ".run", "mail"));
@@ -260,7 +260,7 @@ namespace ZendeBex.Tests
 				foreach (var f in Directory.GetFiles(Folder)) File.Delete(f);
 		}
 
-		/// <summary>Waits up to 20 seconds for a mail containing the text (mail is sent in the background).</summary>
+		// Waits up to 20 seconds for a mail containing the text (mail is sent in the background).
 		public static string WaitFor(string text)
 		{
 			for (int i = 0; i < 40; i++)

@@ -3,10 +3,8 @@ using Xunit;
 
 namespace ZendeBex.Tests
 {
-	/// <summary>
-	/// The CRM and the help desk: the company's link to it (through the help desk's stand-in on 127.0.0.1:8081,
-	/// stubs/helpdesk), the company list it reads and the sign-in it sends users through.
-	/// </summary>
+	// The CRM and the help desk: the company's link to it (through the help desk's stand-in on 127.0.0.1:8081,
+	// stubs/helpdesk), the company list it reads and the sign-in it sends users through.
 	public class HelpDeskTests
 	{
 		// what stubs/helpdesk/web.config keeps: its shared secret and CRM company 1 = help desk company 101

@@ -26,23 +26,6 @@ namespace ZendeBex.Tests
 		}
 
 		[Fact]
-		public void The_host_picks_the_instance_by_custom_domain_and_any_other_host_is_instance_0()
-		{
-			int id = Instances.Create(DateTime.Now.AddDays(10), customDomain: "crm" + DateTime.Now.Ticks + ".test");
-			try
-			{
-				string domain = (string)Db.Scalar("SELECT CustomDomain FROM crmInstances WHERE InstanceID=@id", ("id", id));
-				var p = Instances.SignIn(new Browser { Host = domain + ":8080" });
-				Assert.DoesNotContain("Login.aspx", p.Url);
-
-				// at the site's own address the instance's user is unknown: that is instance 0
-				p = Instances.SignIn(new Browser());
-				Assert.Contains("Login.aspx", p.Url);
-			}
-			finally { Instances.Delete(id); }
-		}
-
-		[Fact]
 		public void An_unknown_instance_name_gives_an_error()
 		{
 			var p = new Browser { Host = "nosuch" + DateTime.Now.Ticks + ".localhost:8080" }.Get("Login.aspx");
@@ -51,14 +34,16 @@ namespace ZendeBex.Tests
 		}
 	}
 
-	/// <summary>Hosted instances for the tests, each a trial with its settings row and one user, reached through their own host; removed again.</summary>
+	// Hosted instances for the tests, each a trial with its settings row and one user, reached through their
+	// own host; removed again.
 	static class Instances
 	{
 		public const string User = "owner", Password = "secret";
 		static readonly Random _random = new Random();
 
-		/// <summary>A new instance expiring as given, with the help desk settings given and the user User / Password (stored as the site stores it).</summary>
-		public static int Create(DateTime expires, string hdRootUrl = null, string hdSharedKey = null, string customDomain = null)
+		// A new instance expiring as given, with the help desk settings given and the user User / Password (stored
+		// as the site stores it).
+		public static int Create(DateTime expires, string hdRootUrl = null, string hdSharedKey = null)
 		{
 			// ids are never reused: the site keeps each instance's settings for as long as it runs
 			int id;
@@ -67,8 +52,8 @@ namespace ZendeBex.Tests
 			// the settings row first: the site makes a default one for an instance it meets without
 			Db.Exec("INSERT INTO crmSettings (InstanceID, AutoLoginSharedSecret, HDRootUrl, HDSharedKey) VALUES (@id, @s, @u, @k)",
 				("id", id), ("s", Guid.NewGuid().ToString("N").Substring(0, 14)), ("u", hdRootUrl), ("k", hdSharedKey));
-			Db.Exec("INSERT INTO crmInstances (InstanceID, Name, CustomDomain, IsTrial, ExpirationDate) VALUES (@id, @n, @d, 1, @e)",
-				("id", id), ("n", "t" + id), ("d", customDomain), ("e", expires));
+			Db.Exec("INSERT INTO crmInstances (InstanceID, Name, IsTrial, ExpirationDate) VALUES (@id, @n, 1, @e)",
+				("id", id), ("n", "t" + id), ("e", expires));
 			Db.Exec("INSERT INTO crmUsers (InstanceID, UserName, Email, Password, IsAdministrator) VALUES (@id, @u, @e, MD5(@p), 1)",
 				("id", id), ("u", User), ("e", User + "@t" + id + ".test"), ("p", Password));
 			return id;

@@ -292,7 +292,8 @@ namespace ZendeBex.Tests
 			return fields.Select(f => (P + f.id, f.value)).ToArray();
 		}
 
-		/// <summary>Saves the settings page with the given fields changed (null unchecks a box); returns the page as it was before.</summary>
+		// Saves the settings page with the given fields changed (null unchecks a box); returns the page as it was
+		// before.
 		static WebPage SaveSettings(Browser b, params (string id, string value)[] fields)
 		{
 			var before = b.Get("AdminSettings.aspx");
@@ -302,7 +303,7 @@ namespace ZendeBex.Tests
 			return before;
 		}
 
-		/// <summary>Saves the settings page with every field as it was before.</summary>
+		// Saves the settings page with every field as it was before.
 		static void RestoreSettings(Browser b, WebPage before)
 		{
 			var p = b.Get("AdminSettings.aspx");
@@ -328,7 +329,8 @@ namespace ZendeBex.Tests
 				"\"\nContent-Transfer-Encoding: base64\n\n" + Convert.ToBase64String(Encoding.UTF8.GetBytes(fileText)) + "\n--b1--\n").ToString();
 		}
 
-		/// <summary>Puts a message into the mailbox as a mail server would: written in tmp/, moved to new/, owned by dovecot's user.</summary>
+		// Puts a message into the mailbox as a mail server would: written in tmp/, moved to new/, owned by
+		// dovecot's user.
 		static void Deliver(string eml)
 		{
 			foreach (var d in new[] { "tmp", "new", "cur" })
@@ -352,7 +354,7 @@ namespace ZendeBex.Tests
 					File.Delete(f);
 		}
 
-		/// <summary>Asks every second until the answer is not null, for at most the given seconds.</summary>
+		// Asks every second until the answer is not null, for at most the given seconds.
 		static object Poll(Func<object> ask, int seconds = 120)
 		{
 			var end = DateTime.Now.AddSeconds(seconds);
@@ -365,7 +367,8 @@ namespace ZendeBex.Tests
 			}
 		}
 
-		/// <summary>The first mail the sink kept for the recipient, with its base64 parts decoded after it; null after 20 seconds.</summary>
+		// The first mail the sink kept for the recipient, with its base64 parts decoded after it; null after 20
+		// seconds.
 		static string WaitForMail(string recipient)
 		{
 			string raw = MailSink.WaitFor("X-Rcpt-Args: <" + recipient + ">");
@@ -380,7 +383,7 @@ namespace ZendeBex.Tests
 			return sb.ToString();
 		}
 
-		/// <summary>Removes the contacts and leads with these addresses, their notes and the notes' files.</summary>
+		// Removes the contacts and leads with these addresses, their notes and the notes' files.
 		static void DeleteContacts(params string[] emails)
 		{
 			foreach (string email in emails)

@@ -10,7 +10,7 @@ namespace ZendeBex.Tests
 	{
 		const string P = "ctl00$ContentPlaceHolder1$";
 
-		/// <summary>Creates a project through ProjectEdit.aspx (with the query given) and returns its id.</summary>
+		// Creates a project through ProjectEdit.aspx (with the query given) and returns its id.
 		static int NewProject(Browser b, string name, string query = "", params (string name, string value)[] fields)
 		{
 			var p = b.Get("ProjectEdit.aspx" + query);

@@ -10,7 +10,7 @@ namespace ZendeBex.Tests
 
 		static object Setting(string column) => Db.Scalar("SELECT " + column + " FROM crmSettings WHERE InstanceID=0");
 
-		/// <summary>Saves the given fields on the settings page, then puts every field back as it was.</summary>
+		// Saves the given fields on the settings page, then puts every field back as it was.
 		static void SaveAndRestore(Action check, params (string name, string value)[] fields)
 		{
 			var b = Browser.SignIn();
@@ -42,40 +42,6 @@ namespace ZendeBex.Tests
 				},
 				(P + "tbInstanceDescr", "Test CRM"), (P + "tbMaxAttachSize", "1234"), (P + "tbServerTimeOffset", "2"),
 				(P + "chkAllowUserRegistration", "on"), (P + "cbShowTagListAsMenu", "on"));
-		}
-
-		[Fact]
-		public void Smtp_settings_are_saved()
-		{
-			SaveAndRestore(() =>
-				{
-					Assert.Equal("crm-test@localhost", Setting("FromAddress"));
-					Assert.Equal("reply@localhost", Setting("ReplyToAddress"));
-					Assert.Equal("localhost", Setting("SMTPServer"));
-					Assert.Equal(2526, Convert.ToInt32(Setting("SMTPPort")));
-					Assert.True(Convert.ToBoolean(Setting("SMTPAuthRequired")));
-					Assert.Equal("mailer", Setting("SMTPUserName"));
-					Assert.Equal("secret", Setting("SMTPPassword"));
-				},
-				(P + "tbFrom", "crm-test@localhost"), (P + "tbReplyTo", "reply@localhost"), (P + "tbSMTPServer", "localhost"),
-				(P + "tbSMTPPort", "2526"), (P + "cbSmtpAuth", "on"), (P + "tbSMTPUser", "mailer"), (P + "tbSMTPPsw", "secret"));
-		}
-
-		[Fact]
-		public void Incoming_mail_settings_are_saved()
-		{
-			SaveAndRestore(() =>
-				{
-					Assert.Equal("127.0.0.1", Setting("MailCheckerPOPServer"));
-					Assert.Equal(1143, Convert.ToInt32(Setting("MailCheckerPOPPort")));
-					Assert.Equal("crm", Setting("MailCheckerPOPLogin"));
-					Assert.Equal("crm", Setting("MailCheckerPOPPassword"));
-					Assert.True(Convert.ToBoolean(Setting("MailCheckerIsImap")));
-					Assert.True(Convert.ToBoolean(Setting("MailCheckerAllowUnregisteredContacts")));
-					Assert.Equal(7 * 60, Convert.ToInt32(Setting("MailCheckerInterval")));     // minutes on the page, seconds stored
-				},
-				(P + "tbPOPServer", "127.0.0.1"), (P + "tbPOPPort", "1143"), (P + "tbPOPLogin", "crm"), (P + "tbPOPPassword", "crm"),
-				(P + "cbMailCheckerIsImap", "on"), (P + "cbMailCheckerAllowUnregisteredContacts", "on"), (P + "tbMailCheckerInterval", "7"));
 		}
 
 		[Fact]

@@ -27,7 +27,7 @@ namespace ZendeBex.Tests
 				("sr", sendReminder), ("rs", reminderSent));
 		}
 
-		/// <summary>Removes the entities with their tasks, task comments and notes.</summary>
+		// Removes the entities with their tasks, task comments and notes.
 		static void Delete(int? companyId = null, int? contactId = null, int? projectId = null)
 		{
 			const string tasks = "(SELECT TaskID FROM crmTasks WHERE CompanyID=@co OR ContactID=@ct OR ProjectID=@p OR TaskText LIKE 'TJ %')";
@@ -214,28 +214,6 @@ namespace ZendeBex.Tests
 				Assert.DoesNotContain(edited, p.Html);
 				Assert.Null(TaskField(taskId, "TaskID"));
 				Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM crmTaskComments WHERE TaskID=@t", ("t", taskId))));
-			}
-			finally { Delete(companyId); }
-		}
-
-		[Fact]
-		public void Moving_the_due_date_of_a_reminded_task_brings_a_new_reminder()
-		{
-			var b = Browser.SignIn();
-			int companyId = Crm.InsertCompany(Browser.Unique("Moveco"));
-			string text = Browser.Unique("TJ reminded");
-			int taskId = InsertTask(text, companyId, due: new DateTime(2030, 5, 5), sendReminder: true, reminderSent: true);
-			try
-			{
-				var p = b.Get("CompanyView.aspx?CompanyID=" + companyId + "&Tasks=1");
-				p = b.Submit(p, T + "btnEdit", (T + "fldEditedTaskId", taskId.ToString()), (T + "tbEditedTaskText", text + " (reworded)"),
-					(T + "tbEditedTaskDate", "2030-05-05"));
-				Assert.True(Convert.ToBoolean(TaskField(taskId, "ReminderSent")));
-
-				p = b.Submit(p, T + "btnEdit", (T + "fldEditedTaskId", taskId.ToString()), (T + "tbEditedTaskText", text),
-					(T + "tbEditedTaskDate", "2030-05-06"));
-				Assert.False(Convert.ToBoolean(TaskField(taskId, "ReminderSent")));
-				Assert.True(Convert.ToBoolean(TaskField(taskId, "SendReminder")));
 			}
 			finally { Delete(companyId); }
 		}

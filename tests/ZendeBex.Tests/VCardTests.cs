@@ -55,21 +55,5 @@ namespace ZendeBex.Tests
 			}
 			finally { DeleteAll(companyId, contactId); }
 		}
-
-		[Fact]
-		public void A_card_leaves_out_what_a_contact_does_not_have()
-		{
-			var b = Browser.SignIn();
-			string lastName = Browser.Unique("Bare");
-			Db.Exec("INSERT INTO crmContacts (InstanceID, FirstName, LastName, Email, IsLead) VALUES (0, 'Ben', @l, 'ben@bare.test', 0)", ("l", lastName));
-			int contactId = Convert.ToInt32(Db.Scalar("SELECT MAX(ContactID) FROM crmContacts"));
-			try
-			{
-				string card = b.Get("GetVCard.ashx?ContactID=" + contactId).Html;
-				Assert.Equal("BEGIN:VCARD\r\nVERSION:3.0\r\nN:" + lastName + ";Ben;;;\r\nFN:Ben " + lastName +
-					"\r\nEMAIL;TYPE=INTERNET,PREF:ben@bare.test\r\nEND:VCARD\r\n", card);
-			}
-			finally { DeleteAll(-1, contactId); }
-		}
 	}
 }

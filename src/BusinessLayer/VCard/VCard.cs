@@ -5,10 +5,6 @@ using System.Text;
 
 namespace ZendeBex.BusinessLayer.VCard
 {
-	/// <summary>
-	/// A vCard (version 3.0) of a contact or a company, written by WriteToString.
-	/// Names may be null (a company card); empty values are left out.
-	/// </summary>
 	public class VCard
 	{
 		public string GivenName { get; set; }
@@ -17,18 +13,10 @@ namespace ZendeBex.BusinessLayer.VCard
 		public string Org { get; set; }
 		public string Title { get; set; }
 
-		public List<Address> Addresses { get; set; }
-		public List<PhoneNumber> Phones { get; set; }
-		public List<EmailAddress> Emails { get; set; }
-		public List<URL> URLs { get; set; }
-
-		public VCard()
-		{
-			Addresses = new List<Address>();
-			Phones = new List<PhoneNumber>();
-			Emails = new List<EmailAddress>();
-			URLs = new List<URL>();
-		}
+		public List<Address> Addresses { get; } = new List<Address>();
+		public List<PhoneNumber> Phones { get; } = new List<PhoneNumber>();
+		public List<EmailAddress> Emails { get; } = new List<EmailAddress>();
+		public List<URL> URLs { get; } = new List<URL>();
 
 		public string WriteToString()
 		{
@@ -64,7 +52,7 @@ namespace ZendeBex.BusinessLayer.VCard
 					continue;
 				var types = new List<string>();
 				types.Add(HomeWorkTypeName(phone.HomeWorkTypes));
-				foreach (PhoneTypes t in new[] { PhoneTypes.VOICE, PhoneTypes.FAX, PhoneTypes.MSG, PhoneTypes.CELL, PhoneTypes.PAGER })
+				foreach (PhoneTypes t in new[] { PhoneTypes.VOICE, PhoneTypes.CELL })
 				{
 					if ((phone.PhoneTypes & t) == t)
 						types.Add(t.ToString());
@@ -97,26 +85,18 @@ namespace ZendeBex.BusinessLayer.VCard
 			return type == HomeWorkTypes.None ? null : type.ToString();
 		}
 
-		/// <summary>
-		/// ";TYPE=A,B" from the non-null names, "" when there are none
-		/// </summary>
 		private static string TypeParam(params string[] types)
 		{
 			string list = String.Join(",", types.Where(x => x != null));
 			return list == "" ? "" : ";TYPE=" + list;
 		}
 
-		/// <summary>
-		/// A phone number or a URI is not text: it keeps its commas and semicolons, only line breaks go
-		/// </summary>
+		// a phone number or a URI keeps its commas and semicolons, only line breaks go
 		private static string OneLine(string value)
 		{
 			return value.Trim().Replace("\r", "").Replace("\n", "");
 		}
 
-		/// <summary>
-		/// Escapes a text value (RFC 2426): backslash, comma, semicolon and line breaks
-		/// </summary>
 		private static string Escape(string value)
 		{
 			if (value == null)
