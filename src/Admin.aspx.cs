@@ -45,7 +45,7 @@ namespace ZendeBex
 				try
 				{
 					System.Net.WebClient wc = new System.Net.WebClient();
-					System.IO.Stream str = wc.OpenRead("http://www.jitbit.com/getversion.ashx?ProductID=37");
+					System.IO.Stream str = wc.OpenRead(System.Configuration.ConfigurationManager.AppSettings["VersionCheckUrl"]);
 					string serverVersion = new System.IO.StreamReader(str).ReadToEnd();
 					str.Close();
 

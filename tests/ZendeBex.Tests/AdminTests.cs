@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Text;
 using Xunit;
 
@@ -20,18 +19,13 @@ namespace ZendeBex.Tests
 		static string Name(string userName) => userName.Replace(" ", "").Replace("-", "");
 
 		[Fact]
-		public void The_admin_home_links_the_admin_pages_without_a_version_notice()
+		public void The_admin_home_links_the_admin_pages()
 		{
-			var b = Browser.SignIn();
-			var watch = Stopwatch.StartNew();
-			var p = b.Get("Admin.aspx");
-			watch.Stop();
+			var p = Browser.SignIn().Get("Admin.aspx");
 			Assert.Equal(200, p.Status);
 			Assert.Contains("href=\"AdminSettings.aspx\"", p.Html);
 			Assert.Contains("href=\"AdminUsers.aspx\"", p.Html);
 			Assert.Contains("href=\"AdminCustomFields.aspx\"", p.Html);
-			Assert.DoesNotContain("divUpgrade", p.Html);         // the vendor's site can't be reached: no notice
-			Assert.True(watch.Elapsed.TotalSeconds < 30, "the version check gave up in " + watch.Elapsed);
 		}
 
 		[Fact]

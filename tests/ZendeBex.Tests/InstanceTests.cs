@@ -26,6 +26,34 @@ namespace ZendeBex.Tests
 		}
 
 		[Fact]
+		public void The_notice_beside_the_logo_shows_expiry_and_upgrade_to_an_instance_administrator_only()
+		{
+			int id = Instances.Create(DateTime.Now.AddDays(3));
+			Db.Exec("INSERT INTO crmUsers (InstanceID, UserName, Email, Password, IsAdministrator) VALUES (@id, 'plain', 'plain@t.test', MD5('pw'), 0)", ("id", id));
+			try
+			{
+				string html = Instances.SignIn(new Browser { Host = Instances.Host(id) }).Html;
+				Assert.Contains(">upgrade</a>", html);
+				Assert.Contains("expires on " + DateTime.Now.AddDays(3).ToShortDateString(), html);
+				Assert.Contains("see full version pricing", html);
+
+				var b = new Browser { Host = Instances.Host(id) };
+				var p = b.Get("Login.aspx");
+				html = b.Submit(p, p.Name("btnLogin"), (p.Name("tbUsername"), "plain"), (p.Name("tbPassword"), "pw")).Html;
+				Assert.DoesNotContain(">upgrade</a>", html);
+				Assert.DoesNotContain("expires on", html);
+				Assert.Contains("see full version pricing", html);
+
+				// instance 0 shows the trial notice alone, to its administrator too
+				html = Browser.SignIn().Get("Default.aspx").Html;
+				Assert.DoesNotContain(">upgrade</a>", html);
+				Assert.DoesNotContain("expires on", html);
+				Assert.Contains("see full version pricing", html);
+			}
+			finally { Instances.Delete(id); }
+		}
+
+		[Fact]
 		public void An_unknown_instance_name_gives_an_error()
 		{
 			var p = new Browser { Host = "nosuch" + DateTime.Now.Ticks + ".localhost:8080" }.Get("Login.aspx");
