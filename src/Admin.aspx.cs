@@ -44,14 +44,16 @@ namespace ZendeBex
 
 				try
 				{
-					System.Net.WebClient wc = new System.Net.WebClient();
-					System.IO.Stream str = wc.OpenRead(System.Configuration.ConfigurationManager.AppSettings["VersionCheckUrl"]);
-					string serverVersion = new System.IO.StreamReader(str).ReadToEnd();
-					str.Close();
+					using (System.Net.WebClient wc = new System.Net.WebClient())
+					using (System.IO.Stream str = wc.OpenRead(System.Configuration.ConfigurationManager.AppSettings["VersionCheckUrl"]))
+					{
+						string serverVersion = new System.IO.StreamReader(str).ReadToEnd();
+						str.Close();
 
-					// Prefix match: the local version only needs to start with the server string
-					// to count as current.
-					isNewVersionAvailable = !ZendeBexMaster.GetVersion().StartsWith(serverVersion);
+						// Prefix match: the local version only needs to start with the server string
+						// to count as current.
+						isNewVersionAvailable = !ZendeBexMaster.GetVersion().StartsWith(serverVersion);
+					}
 				}
 				catch
 				{

@@ -165,6 +165,15 @@ namespace ZendeBex
 
 		protected void btnSave_Click(object sender, System.EventArgs e)
 		{
+			int number;
+			if (!int.TryParse(tbMaxAttachSize.Text, out number) || !int.TryParse(tbServerTimeOffset.Text, out number) || !int.TryParse(tbMailCheckerInterval.Text, out number)
+				|| !int.TryParse(tbPOPPort.Text, out number) || (!cbUseDefaultSMTP.Checked && !int.TryParse(tbSMTPPort.Text, out number)))
+			{
+				divTestEmail.Visible = true;
+				divTestEmail.InnerHtml = "Sizes, offsets, intervals and ports must be whole numbers. Nothing was saved.";
+				return;
+			}
+
 			Settings.AllowUserRegistration = chkAllowUserRegistration.Checked;
 
 			Settings.MaxAttachSize = int.Parse(tbMaxAttachSize.Text);
@@ -228,6 +237,13 @@ namespace ZendeBex
 			divTestEmail.InnerHtml = "Sending test email to 'info@crm-vendor.example'...<br>";
 
 			var testingEmail = hiddenTestEmail.Value;
+
+			int port;
+			if (!cbUseDefaultSMTP.Checked && !int.TryParse(tbSMTPPort.Text, out port))
+			{
+				divTestEmail.InnerHtml = "The port must be a whole number.";
+				return;
+			}
 
 			Settings.UseDefaultSmtp = cbUseDefaultSMTP.Checked;
 			if (!cbUseDefaultSMTP.Checked)

@@ -47,21 +47,23 @@ namespace ZendeBex
 			else
 			{
 				//vanilla ADO, no linq
-				var cmd = DBUtils.GetNewCommandObject();
-
-				cmd.CommandText = isContact ? "SELECT * FROM crmContactImages WHERE ContactID=" + contactId : "SELECT * FROM crmCompanyImages WHERE CompanyID=" + companyId;
-				cmd.Connection.Open();
-				var reader = cmd.ExecuteReader();
-				if (reader.Read())
+				using (var cmd = DBUtils.GetNewCommandObject())
+				using (cmd.Connection)
 				{
-					loadedFromDb.FileData = (byte[])reader["ImageFileData"];
-					loadedFromDb.FileName = reader["ImageFileName"].ToString();
+					cmd.CommandText = isContact ? "SELECT * FROM crmContactImages WHERE ContactID=" + contactId : "SELECT * FROM crmCompanyImages WHERE CompanyID=" + companyId;
+					cmd.Connection.Open();
+					var reader = cmd.ExecuteReader();
+					if (reader.Read())
+					{
+						loadedFromDb.FileData = (byte[])reader["ImageFileData"];
+						loadedFromDb.FileName = reader["ImageFileName"].ToString();
+					}
+					else
+					{
+						loadedFromDb.UseDefault = true;
+					}
+					cmd.Connection.Close();
 				}
-				else
-				{
-					loadedFromDb.UseDefault = true;
-				}
-				cmd.Connection.Close();
 
 				//cache it for 15 mins!
 				HttpRuntime.Cache.Add(cacheKey, loadedFromDb, null, DateTime.Now.AddMinutes(15), System.Web.Caching.Cache.NoSlidingExpiration,

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Text;
+using System.Web;
 using System.Web.UI.WebControls;
 using NorviNix;
 using ZendeBex.BusinessLayer;
@@ -65,13 +66,13 @@ namespace ZendeBex
             if (hasContact)
             {
                 result.Append(string.Format("<a href='ContactView.aspx?ContactID={0}{1}'>{2}&nbsp;{3}</a> ", row["ContactID"],
-                                            (this is Tasks ? "&Tasks=1" : ""), row["FirstName"], row["LastName"]));
+                                            (this is Tasks ? "&Tasks=1" : ""), HttpUtility.HtmlEncode(row["FirstName"].ToString()), HttpUtility.HtmlEncode(row["LastName"].ToString())));
             }
 
             if (row.Row.Table.Columns.Contains("CompanyID") && row["CompanyID"].ToString() != "" && ShowCompanyLinks)
             {
                 var c = string.Format("<a href='CompanyView.aspx?CompanyID={0}{1}'>{2}</a>", row["CompanyID"],
-                                      (this is Tasks ? "&Tasks=1" : ""), row["CompanyName"].ToString().Replace(" ", "&nbsp;"));
+                                      (this is Tasks ? "&Tasks=1" : ""), HttpUtility.HtmlEncode(row["CompanyName"].ToString()).Replace(" ", "&nbsp;"));
                 if (hasContact)
                     c = "(" + c + ")";
 
@@ -81,7 +82,7 @@ namespace ZendeBex
             if (row.Row.Table.Columns.Contains("ProjectID") && row["ProjectID"].ToString() != "" && ShowProjectLinks)
             {
                 result.Append(string.Format("<a href='ProjectView.aspx?ProjectID={0}{1}'>{2}&nbsp;project</a> ", row["ProjectID"],
-                    (this is Tasks ? "&Tasks=1" : ""), row["ProjectName"].ToString().Replace(" ", "&nbsp;")));
+                    (this is Tasks ? "&Tasks=1" : ""), HttpUtility.HtmlEncode(row["ProjectName"].ToString()).Replace(" ", "&nbsp;")));
             }
 
             if (result.ToString() == "regarding&nbsp;")

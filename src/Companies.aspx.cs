@@ -128,33 +128,33 @@ namespace ZendeBex
 
                 iRowCount++;
                 Response.Write("\"");
-                Response.Write(dataRow["Name"]);
+                Response.Write(dataRow["Name"].ToString().Replace("\"", "\"\""));
                 Response.Write("\",\"");
-                Response.Write(dataRow["Email"]);
+                Response.Write(dataRow["Email"].ToString().Replace("\"", "\"\""));
                 Response.Write("\",\"");
-                Response.Write(dataRow["Website"]);
+                Response.Write(dataRow["Website"].ToString().Replace("\"", "\"\""));
                 Response.Write("\",\"");
-                Response.Write(dataRow["Phone"]);
+                Response.Write(dataRow["Phone"].ToString().Replace("\"", "\"\""));
                 Response.Write("\",\"");
-                Response.Write(dataRow["Fax"]);
+                Response.Write(dataRow["Fax"].ToString().Replace("\"", "\"\""));
                 Response.Write("\",\"");
-                Response.Write(dataRow["MobilePhone"]);
+                Response.Write(dataRow["MobilePhone"].ToString().Replace("\"", "\"\""));
                 Response.Write("\",\"");
-                Response.Write(dataRow["Address1"]);
+                Response.Write(dataRow["Address1"].ToString().Replace("\"", "\"\""));
                 Response.Write("\",\"");
-                Response.Write(dataRow["Address2"]);
+                Response.Write(dataRow["Address2"].ToString().Replace("\"", "\"\""));
                 Response.Write("\",\"");
-                Response.Write(dataRow["City"]);
+                Response.Write(dataRow["City"].ToString().Replace("\"", "\"\""));
                 Response.Write("\",\"");
-                Response.Write(dataRow["StateRegion"]);
+                Response.Write(dataRow["StateRegion"].ToString().Replace("\"", "\"\""));
                 Response.Write("\",\"");
-                Response.Write(dataRow["Country"]);
+                Response.Write(dataRow["Country"].ToString().Replace("\"", "\"\""));
                 Response.Write("\",\"");
-                Response.Write(dataRow["PostalCode"]);
+                Response.Write(dataRow["PostalCode"].ToString().Replace("\"", "\"\""));
                 Response.Write("\",\"");
-                Response.Write(dataRow["Comments"]);
+                Response.Write(dataRow["Comments"].ToString().Replace("\"", "\"\""));
                 Response.Write("\",\"");
-                Response.Write(TagUtils.GetCompanyTagsString(Convert.ToInt32(dataRow["CompanyID"]), Cmd));
+                Response.Write(TagUtils.GetCompanyTagsString(Convert.ToInt32(dataRow["CompanyID"]), Cmd).Replace("\"", "\"\""));
                 Response.Write("\"");
             }
 

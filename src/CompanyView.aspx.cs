@@ -160,8 +160,9 @@ namespace ZendeBex
 			Cmd.CommandText = @"SELECT crmCompanies.*, crmUsers.UserName AS AssigneeUsername
 				FROM crmCompanies
 				LEFT JOIN crmUsers ON crmUsers.UserID=crmCompanies.AssignedToUserID
-				WHERE CompanyID=@CompanyID";
+				WHERE CompanyID=@CompanyID AND crmCompanies.InstanceID=@InstanceID";
 			Cmd.Parameters.AddWithValue("@CompanyID", _companyId);
+			Cmd.Parameters.AddWithValue("@InstanceID", NorviNix.Instance.CurrentInstanceID);
 
 			var r = Cmd.ExecuteReader();
 
@@ -185,8 +186,11 @@ namespace ZendeBex
 					Comments1.ShowSendToConpamyContactCheckbox = false;
 				}
 
-				aWebsite.HRef = r["Website"].ToString();
-				aWebsite.InnerText = r["Website"].ToString();
+				var website = r["Website"].ToString();
+				//only a web address becomes the link target
+				if (website.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || website.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+					aWebsite.HRef = website;
+				aWebsite.InnerText = website;
 				lblPhone.Text = HttpUtility.HtmlEncode(r["Phone"].ToString());
 				lblFax.Text = HttpUtility.HtmlEncode(r["Fax"].ToString());
 				lblMobilePhone.Text = HttpUtility.HtmlEncode(r["MobilePhone"].ToString());
@@ -197,8 +201,8 @@ namespace ZendeBex
 				lblCountry.Text = HttpUtility.HtmlEncode(r["Country"].ToString());
 				lblComments.Text = HttpUtility.HtmlEncode(r["Comments"].ToString()).Replace("\n", "<br/>");
 
-				var addresslink = r["City"].ToString() + "+" + r["Country"].ToString() + "+" + r["StateRegion"].ToString() + "+" + r["PostalCode"].ToString() +
-					"+" + r["Address1"].ToString() + "+" + r["Address2"].ToString();
+				var addresslink = HttpUtility.UrlEncode(r["City"].ToString()) + "+" + HttpUtility.UrlEncode(r["Country"].ToString()) + "+" + HttpUtility.UrlEncode(r["StateRegion"].ToString()) + "+" + HttpUtility.UrlEncode(r["PostalCode"].ToString()) +
+					"+" + HttpUtility.UrlEncode(r["Address1"].ToString()) + "+" + HttpUtility.UrlEncode(r["Address2"].ToString());
 				linkMap.HRef = "http://maps.google.com/maps?q=" + addresslink.Replace(" ", "+");
 
 				if (r["AssigneeUsername"].ToString() != "")
@@ -206,6 +210,13 @@ namespace ZendeBex
 					lnkAssignedTo.InnerText = r["AssigneeUsername"].ToString();
 					lnkAssignedTo.HRef = "ViewUser.aspx?UserID=" + r["AssignedToUserID"];
 				}
+			}
+			else
+			{
+				//not a company of this instance
+				r.Close();
+				Cn.Close();
+				Response.End();
 			}
 
 			r.Close();

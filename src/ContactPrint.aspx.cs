@@ -50,8 +50,9 @@ namespace ZendeBex
                 FROM crmContacts
                 LEFT JOIN crmCompanies ON crmContacts.CompanyID=crmCompanies.CompanyID
                 LEFT JOIN crmUsers ON crmUsers.UserID=crmContacts.AssignedToUserID
-                WHERE ContactID=@ContactID";
+                WHERE ContactID=@ContactID AND crmContacts.InstanceID=@InstanceID";
             Cmd.Parameters.AddWithValue("@ContactID", _contactId);
+            Cmd.Parameters.AddWithValue("@InstanceID", NorviNix.Instance.CurrentInstanceID);
             SqlDataReader r = Cmd.ExecuteReader();
             
             if (r.Read())

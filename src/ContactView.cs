@@ -141,9 +141,10 @@ namespace ZendeBex
 				FROM crmContacts
 				LEFT JOIN crmCompanies ON crmContacts.CompanyID=crmCompanies.CompanyID
 				LEFT JOIN crmUsers ON crmUsers.UserID=crmContacts.AssignedToUserID
-				WHERE ContactID=@ContactID";
+				WHERE ContactID=@ContactID AND crmContacts.InstanceID=@InstanceID";
 
 			Cmd.Parameters.AddWithValue("@ContactID", _contactId);
+			Cmd.Parameters.AddWithValue("@InstanceID", NorviNix.Instance.CurrentInstanceID);
 			SqlDataReader reader = Cmd.ExecuteReader();
 			if (reader.Read())
 			{
@@ -179,12 +180,12 @@ namespace ZendeBex
 				lblCity.Text = HttpUtility.HtmlEncode(reader["City"].ToString());
 				lblCountry.Text = HttpUtility.HtmlEncode(reader["Country"].ToString());
 
-				String srcAddr = reader["City"].ToString() + "+" +
-								 reader["Country"].ToString() + "+" +
-								 reader["StateRegion"].ToString() + "+" +
-								 reader["PostalCode"].ToString() + "+" +
-								 reader["Address1"].ToString() + "+" +
-								 reader["Address2"].ToString();
+				String srcAddr = HttpUtility.UrlEncode(reader["City"].ToString()) + "+" +
+								 HttpUtility.UrlEncode(reader["Country"].ToString()) + "+" +
+								 HttpUtility.UrlEncode(reader["StateRegion"].ToString()) + "+" +
+								 HttpUtility.UrlEncode(reader["PostalCode"].ToString()) + "+" +
+								 HttpUtility.UrlEncode(reader["Address1"].ToString()) + "+" +
+								 HttpUtility.UrlEncode(reader["Address2"].ToString());
 				linkMap.HRef = "http://maps.google.com/maps?q=" + srcAddr.Replace(" ", "+");
 				
 				if (reader["AssigneeUsername"].ToString() != "")
@@ -215,6 +216,13 @@ namespace ZendeBex
 					lblTitle.Visible = false;
 
 				lblComments.Text = HttpUtility.HtmlEncode(reader["Comments"].ToString()).Replace("\n", "<br/>");
+			}
+			else
+			{
+				//not a contact of this instance
+				reader.Close();
+				Cn.Close();
+				Response.End();
 			}
 			reader.Close();
 

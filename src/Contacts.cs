@@ -130,53 +130,53 @@ namespace ZendeBex
 				i++;
 
 				Response.Write("\"");
-				Response.Write(row["FirstName"]);
+				Response.Write(row["FirstName"].ToString().Replace("\"", "\"\""));
 
 				Response.Write("\",\"");
-				Response.Write(row["LastName"]);
+				Response.Write(row["LastName"].ToString().Replace("\"", "\"\""));
 
 				Response.Write("\",\"");
-				Response.Write(row["Title"]);
+				Response.Write(row["Title"].ToString().Replace("\"", "\"\""));
 
 				Response.Write("\",\"");
-				Response.Write(row["Email"]);
+				Response.Write(row["Email"].ToString().Replace("\"", "\"\""));
 
 				Response.Write("\",\"");
-				Response.Write(row["Phone"]);
+				Response.Write(row["Phone"].ToString().Replace("\"", "\"\""));
 
 				Response.Write("\",\"");
-				Response.Write(row["Fax"]);
+				Response.Write(row["Fax"].ToString().Replace("\"", "\"\""));
 
 				Response.Write("\",\"");
-				Response.Write(row["MobilePhone"]);
+				Response.Write(row["MobilePhone"].ToString().Replace("\"", "\"\""));
 
 				Response.Write("\",\"");
-				Response.Write(row["Address1"]);
+				Response.Write(row["Address1"].ToString().Replace("\"", "\"\""));
 
 				Response.Write("\",\"");
-				Response.Write(row["Address2"]);
+				Response.Write(row["Address2"].ToString().Replace("\"", "\"\""));
 
 				Response.Write("\",\"");
-				Response.Write(row["City"]);
+				Response.Write(row["City"].ToString().Replace("\"", "\"\""));
 
 				Response.Write("\",\"");
-				Response.Write(row["StateRegion"]);
+				Response.Write(row["StateRegion"].ToString().Replace("\"", "\"\""));
 
 				Response.Write("\",\"");
-				Response.Write(row["Country"]);
+				Response.Write(row["Country"].ToString().Replace("\"", "\"\""));
 
 				Response.Write("\",\"");
-				Response.Write(row["PostalCode"]);
+				Response.Write(row["PostalCode"].ToString().Replace("\"", "\"\""));
 
 				Response.Write("\",\"");
-				Response.Write(row["Comments"]);
+				Response.Write(row["Comments"].ToString().Replace("\"", "\"\""));
 
 				Response.Write("\",\"");
-				Response.Write(row["CompanyName"]);
+				Response.Write(row["CompanyName"].ToString().Replace("\"", "\"\""));
 
 				Response.Write("\",\"");
 				//getting tags
-				Response.Write(TagUtils.GetContactTagsString(Convert.ToInt32(row["ContactID"]), Cmd));
+				Response.Write(TagUtils.GetContactTagsString(Convert.ToInt32(row["ContactID"]), Cmd).Replace("\"", "\"\""));
 
 				Response.Write("\"");
 			}

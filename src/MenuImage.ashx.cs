@@ -43,11 +43,14 @@ namespace ZendeBex
             remapTable[0].OldColor = System.Drawing.ColorTranslator.FromHtml("#D5783A");
             remapTable[0].NewColor = System.Drawing.ColorTranslator.FromHtml("#" + Settings.MenuBarTabColor);
 
-            ImageAttributes imageAttr = new ImageAttributes();
-            imageAttr.SetRemapTable(remapTable);
-            Rectangle rect = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
-            System.Drawing.Graphics.FromImage(bitmap).DrawImage(bitmap, rect, 0, 0, rect.Width, rect.Height,
-                GraphicsUnit.Pixel, imageAttr);
+            using (ImageAttributes imageAttr = new ImageAttributes())
+            {
+                imageAttr.SetRemapTable(remapTable);
+                Rectangle rect = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
+                using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bitmap))
+                    g.DrawImage(bitmap, rect, 0, 0, rect.Width, rect.Height,
+                        GraphicsUnit.Pixel, imageAttr);
+            }
 
 
 

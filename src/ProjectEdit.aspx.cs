@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Text;
+using System.Web;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using NorviNix;
@@ -35,14 +36,14 @@ namespace ZendeBex
                     trRelated.Visible = true;
                     int companyId = int.Parse(Request.QueryString["CompanyID"]);
                     lblRelated.Text = "<a target='_blank' href='CompanyView.aspx?CompanyID=" + companyId + "'>@" +
-                                  Company.GetCompanyName(companyId) + "</a> will be involved with this project";
+                                  HttpUtility.HtmlEncode(Company.GetCompanyName(companyId)) + "</a> will be involved with this project";
                 }
                 else if (!String.IsNullOrEmpty(Request.QueryString["ContactID"]))
                 {
                     trRelated.Visible = true;
                     int contactId = int.Parse(Request.QueryString["ContactID"]);
                     lblRelated.Text = "<a target='_blank' href='ContactView.aspx?ContactID=" + contactId + "'>@" +
-                                  Contact.GetContactFullName(contactId) + "</a> will be involved with this project";
+                                  HttpUtility.HtmlEncode(Contact.GetContactFullName(contactId)) + "</a> will be involved with this project";
                 }
                 
                 

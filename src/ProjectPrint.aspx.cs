@@ -1,4 +1,5 @@
 using System;
+using System.Web;
 using NorviNix;
 using ZendeBex;
 using ZendeBex.BusinessLayer;
@@ -24,19 +25,20 @@ namespace ZendeBex
             Cmd.CommandText = @"SELECT crmProjects.*, crmUsers.UserName AS AssigneeUsername
                 FROM crmProjects
                 LEFT JOIN crmUsers ON crmUsers.UserID=crmProjects.AssignedToUserID
-                WHERE ProjectID=@ProjectID";
+                WHERE ProjectID=@ProjectID AND crmProjects.InstanceID=@InstanceID";
 
             Cmd.Parameters.AddWithValue("@ProjectID", _projectId);
+            Cmd.Parameters.AddWithValue("@InstanceID", Instance.CurrentInstanceID);
             var reader = Cmd.ExecuteReader();
             if (reader.Read())
             {
                 var name = reader["Name"].ToString();
-                lblName.Text = name;
-                lblName2.Text = name;
+                lblName.Text = HttpUtility.HtmlEncode(name);
+                lblName2.Text = HttpUtility.HtmlEncode(name);
 
                 if (reader["AssigneeUsername"].ToString()!="")
                 {
-                    lnkAssignedTo.InnerHtml = reader["AssigneeUsername"].ToString();
+                    lnkAssignedTo.InnerText = reader["AssigneeUsername"].ToString();
                     lnkAssignedTo.HRef = "ViewUser.aspx?UserID=" + reader["AssignedToUserID"];
                 }
 

@@ -167,8 +167,8 @@ namespace ZendeBex
 			{
 				var name = reader["Name"].ToString();
 
-				lblName.Text = name;
-				lblName2.Text = name;
+				lblName.Text = HttpUtility.HtmlEncode(name);
+				lblName2.Text = HttpUtility.HtmlEncode(name);
 				
 				this.Title = name;
 
@@ -179,7 +179,7 @@ namespace ZendeBex
 				
 				if (reader["AssigneeUsername"].ToString()!="")
 				{
-					lnkAssignedTo.InnerHtml=reader["AssigneeUsername"].ToString();
+					lnkAssignedTo.InnerText=reader["AssigneeUsername"].ToString();
 					lnkAssignedTo.HRef="ViewUser.aspx?UserID="+reader["AssignedToUserID"];
 				}
 			}

@@ -46,6 +46,9 @@ namespace ZendeBex
 				return;
 			}
 
+			//a solved code is good for one registration only
+			Session["CaptchaImageText"]=CryptoUtils.GenerateRandomCode(6);
+
 			try
 			{
 				BusinessLayer.User.AddNewUser(txUsername.Text, txPsw.Text, txEmail.Text, tbFirstName.Text, tbLastName.Text,"","",NorviNix.Instance.CurrentInstanceID);

@@ -34,7 +34,9 @@ namespace ZendeBex
         protected void Page_Load(object sender, EventArgs e)
         {
             divAdd.Visible = !ReadOnly;
-            btnShowClosed.Visible = !ShowClosedBtnHidden;
+            //the hide button's visibility is kept in view state and tells whether closed tasks are shown
+            _showClosed = btnHideClosed.Visible;
+            btnShowClosed.Visible = !ShowClosedBtnHidden && !_showClosed;
             divContactsCompanies.Visible = ShowAttachToContactOrCompany;
             spanProject.Visible = ShowAttachToProject;
 
@@ -136,7 +138,7 @@ namespace ZendeBex
             }
             catch { /*ignore*/}
 
-            BusinessLayer.Tasks.UpdateTask(taskId, tbEditedTaskText.Text, DateTime.Parse(tbEditedTaskDate.Text), newOwnerUserId);
+            BusinessLayer.Tasks.UpdateTask(taskId, tbEditedTaskText.Text, tbEditedTaskDate.Text.Length > 0 ? DateTime.Parse(tbEditedTaskDate.Text) : (DateTime?)null, newOwnerUserId);
             GetTasks(0,false,true);
         }
 

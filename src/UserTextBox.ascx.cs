@@ -36,7 +36,8 @@ namespace ZendeBex
             {
                 if (!String.IsNullOrEmpty(tbUserName.Text))
                 {
-                   if(!String.IsNullOrEmpty(hiddenUserId.Value)) return int.Parse(hiddenUserId.Value);
+                   //the hidden id counts only while the box still shows that user's name
+                   if(!String.IsNullOrEmpty(hiddenUserId.Value) && User.GetUserNameById(int.Parse(hiddenUserId.Value)) == tbUserName.Text) return int.Parse(hiddenUserId.Value);
 
                    return User.GetUserIDByUsername(tbUserName.Text, Instance.CurrentInstanceID);
                 }
@@ -63,6 +64,8 @@ namespace ZendeBex
                 {
                     hiddenUserId.Value = id.ToString();
                 }
+                else
+                    hiddenUserId.Value = "";
             }
         }
 

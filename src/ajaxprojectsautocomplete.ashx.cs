@@ -24,6 +24,7 @@ namespace ZendeBex
 				return;//!
 
 			using (var cmd = DBUtils.GetNewCommandObject(null))
+			using (cmd.Connection)
 			{
 				cmd.Connection.Open();
 

@@ -7,7 +7,7 @@ namespace ZendeBex
 	using System.Web;
 	using NorviNix;
 
-	public class ajaxsearchsimilarcontacts: IHttpHandler
+	public class ajaxsearchsimilarcontacts: IHttpHandler, System.Web.SessionState.IReadOnlySessionState
 	{
 		public void ProcessRequest(HttpContext context)
 		{
@@ -27,30 +27,40 @@ namespace ZendeBex
             response.Write("[");
             var entryAdded = false;
 
-			SqlCommand cmd = DBUtils.GetNewCommandObject(null);
-			cmd.Connection.Open();
-			cmd.CommandText = "SELECT TOP 20 FirstName, LastName, ContactID FROM "+
-				"crmContacts WHERE InstanceID=@InstanceID AND (FirstName LIKE @Name OR LastName LIKE @Name OR "+
-				"FirstName + ' ' + LastName LIKE @Name OR "+
-				"LastName + ' ' + FirstName LIKE @Name)";
-
-			cmd.Parameters.AddWithValue("@InstanceID", NorviNix.Instance.CurrentInstanceID);
-			cmd.Parameters.AddWithValue("@Name", "%" + query + "%");
-			var dr = cmd.ExecuteReader();
-			while (dr.Read())
+			using (SqlCommand cmd = DBUtils.GetNewCommandObject(null))
+			using (cmd.Connection)
 			{
-				if (!entryAdded)
-					entryAdded = true;
-				else
-                    response.Write(",");
+				cmd.Connection.Open();
+				cmd.CommandText = "SELECT TOP 20 FirstName, LastName, ContactID FROM "+
+					"crmContacts WHERE InstanceID=@InstanceID AND (FirstName LIKE @Name OR LastName LIKE @Name OR "+
+					"FirstName + ' ' + LastName LIKE @Name OR "+
+					"LastName + ' ' + FirstName LIKE @Name)";
 
-				response.Write(String.Format("{{\"FirstName\":\"{0}\",\"LastName\":\"{1}\", \"id\":\"{2}\"}}",
-					dr["FirstName"].ToString(), 
-					dr["LastName"].ToString(),  
-					dr["ContactID"].ToString()));
+				cmd.Parameters.AddWithValue("@InstanceID", NorviNix.Instance.CurrentInstanceID);
+				cmd.Parameters.AddWithValue("@Name", "%" + query + "%");
+
+				if (ZendeBex.BusinessLayer.Settings.ShowEntitiesToSubscribersOnly && !ZendeBex.BusinessLayer.User.IsCurrentUserAdmin())
+				{
+					cmd.CommandText += " AND (crmContacts.AssignedToUserID=@CurrUserID OR crmContacts.ContactID IN (SELECT ContactID FROM crmContactSubscribers WHERE UserID=@CurrUserID)) ";
+					cmd.Parameters.AddWithValue("@CurrUserID", ZendeBex.BusinessLayer.User.CurrentUserID);
+				}
+
+				var dr = cmd.ExecuteReader();
+				while (dr.Read())
+				{
+					if (!entryAdded)
+						entryAdded = true;
+					else
+	                    response.Write(",");
+
+					response.Write(String.Format("{{\"FirstName\":\"{0}\",\"LastName\":\"{1}\", \"id\":\"{2}\"}}",
+						HttpUtility.JavaScriptStringEncode(dr["FirstName"].ToString()), 
+						HttpUtility.JavaScriptStringEncode(dr["LastName"].ToString()),  
+						dr["ContactID"].ToString()));
+				}
+				dr.Close();
+				cmd.Connection.Close();
 			}
-			dr.Close();
-			cmd.Connection.Close();
 
             response.Write("]");	
 		}

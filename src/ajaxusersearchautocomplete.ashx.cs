@@ -31,34 +31,37 @@ namespace ZendeBex
 			Response.Write("[");//!
 			var hasData = false;
 
-			var cn = DBUtils.GetNewCommandObject(null);
-			cn.Connection.Open();
+			using (var cn = DBUtils.GetNewCommandObject(null))
+			using (cn.Connection)
+			{
+				cn.Connection.Open();
 
 			
-			cn.CommandText = @"SELECT TOP 20 crmUsers.UserName, crmUsers.UserID
-				FROM crmUsers
-				WHERE crmUsers.InstanceID=" + Instance.CurrentInstanceID + @"
-				AND crmUsers.Disabled=0
-				AND (crmUsers.UserName LIKE @UserName)
-				ORDER BY crmUsers.UserName";
+				cn.CommandText = @"SELECT TOP 20 crmUsers.UserName, crmUsers.UserID
+					FROM crmUsers
+					WHERE crmUsers.InstanceID=" + Instance.CurrentInstanceID + @"
+					AND crmUsers.Disabled=0
+					AND (crmUsers.UserName LIKE @UserName)
+					ORDER BY crmUsers.UserName";
 
-			cn.Parameters.AddWithValue("@UserName", "%" + searchTerm + "%");
+				cn.Parameters.AddWithValue("@UserName", "%" + searchTerm + "%");
 
-			var reader = cn.ExecuteReader();
+				var reader = cn.ExecuteReader();
 
-			while (reader.Read())
-			{
-				if (!hasData)
-					hasData = true;
-				else
-					Response.Write(",");
-				Response.Write(string.Format("{{\"value\":\"{0}\", \"userid\":\"{1}\"}}", HttpUtility.JavaScriptStringEncode(User.RemoveDomainFromUsername(reader["UserName"].ToString())), reader["UserID"]));
+				while (reader.Read())
+				{
+					if (!hasData)
+						hasData = true;
+					else
+						Response.Write(",");
+					Response.Write(string.Format("{{\"value\":\"{0}\", \"userid\":\"{1}\"}}", HttpUtility.JavaScriptStringEncode(User.RemoveDomainFromUsername(reader["UserName"].ToString())), reader["UserID"]));
 				
+				}
+
+				reader.Close();
+
+				cn.Connection.Close();
 			}
-
-			reader.Close();
-
-			cn.Connection.Close();
 			
 			Response.Write("]");//!
 		}

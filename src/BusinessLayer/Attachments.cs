@@ -44,22 +44,24 @@ namespace ZendeBex.BusinessLayer
 			if (attachment.FileData != null && instanceId != null && attachment.FileData.Length > Settings.GetParticularInstanceSettingsObject(instanceId.Value).MaxAttachSize * 1024)
 				return;
 
-			var cn = new SqlConnection(DBUtils._connStr);
-			var cmd = new SqlCommand { Connection = cn };
-			cn.Open();
+			using (var cn = new SqlConnection(DBUtils._connStr))
+			{
+				var cmd = new SqlCommand { Connection = cn };
+				cn.Open();
 
-			cmd.CommandText = @"INSERT INTO crmFileAttachments (CommentID, FileName, FileData, GoogleDriveUrl)
+				cmd.CommandText = @"INSERT INTO crmFileAttachments (CommentID, FileName, FileData, GoogleDriveUrl)
 					VALUES (@CommentID, @FileName, @FileData, @GoogleDriveUrl)";
-			cmd.Parameters.AddWithValue("@CommentID", commentId);
-			cmd.Parameters.AddWithValue("@FileName", attachment.FileName);
-			if (attachment.FileData == null)
-				cmd.Parameters.Add(new SqlParameter("@FileData", SqlDbType.Image) { Value = DBNull.Value });
-			else
-				cmd.Parameters.AddWithValue("@FileData", attachment.FileData);
-			cmd.Parameters.AddWithValue("@GoogleDriveUrl", attachment.GoogleDriveUrl ?? (object)DBNull.Value);
-			cmd.ExecuteNonQuery();
+				cmd.Parameters.AddWithValue("@CommentID", commentId);
+				cmd.Parameters.AddWithValue("@FileName", attachment.FileName);
+				if (attachment.FileData == null)
+					cmd.Parameters.Add(new SqlParameter("@FileData", SqlDbType.Image) { Value = DBNull.Value });
+				else
+					cmd.Parameters.AddWithValue("@FileData", attachment.FileData);
+				cmd.Parameters.AddWithValue("@GoogleDriveUrl", attachment.GoogleDriveUrl ?? (object)DBNull.Value);
+				cmd.ExecuteNonQuery();
 
-			cn.Close();
+				cn.Close();
+			}
 		}
 
 		public static void DeleteFile(int fileId)

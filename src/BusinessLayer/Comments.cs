@@ -75,178 +75,180 @@ namespace ZendeBex.BusinessLayer
 			if (companyId != null && contactId != null) 
 				throw new Exception("Cant add a comment to both company and contact, specify company OR contact");
 
-			SqlConnection conn = new SqlConnection(DBUtils._connStr);
-            SqlCommand cmd = new SqlCommand();
-            cmd.Connection = conn;
+			using (SqlConnection conn = new SqlConnection(DBUtils._connStr))
+			{
+                SqlCommand cmd = new SqlCommand();
+                cmd.Connection = conn;
 
-			//get the name and instanceid of the entity
-			string entityLink;
-			String name, email;
+				//get the name and instanceid of the entity
+				string entityLink;
+				String name, email;
 
-			// The entity lookup goes contact first, then company, then project. A project-only
-			// note has an empty email, so no customer copy is ever sent for it.
-			if (contactId != null)
-			{
-                entityLink = "ContactView.aspx?ContactID=" + contactId; //relative link!
-				cmd.CommandText = "SELECT InstanceID, FirstName + ' ' + LastName as Name, Email FROM crmContacts WHERE ContactID=@ContactID";
-				cmd.Parameters.Clear();
-				cmd.Parameters.AddWithValue("@ContactID", contactId);
-			}
-			else if (companyId != null)
-			{
-				entityLink = "CompanyView.aspx?CompanyID=" + companyId; //relative link!
-				cmd.CommandText = "SELECT InstanceID, Name, Email FROM crmCompanies WHERE CompanyID=@CompanyID";
-				cmd.Parameters.Clear();
-				cmd.Parameters.AddWithValue("@CompanyID", companyId);
-			}
-			else if (projectId != null)
-			{
-				entityLink = "ProjectView.aspx?ProjectID=" + projectId; //relative link!
-				cmd.CommandText = "SELECT InstanceID, Name, '' as Email FROM crmProjects WHERE ProjectID=@ProjectID";
-				cmd.Parameters.Clear();
-				cmd.Parameters.AddWithValue("@ProjectID", projectId);
-			}
-			else
-				return 0;
+				// The entity lookup goes contact first, then company, then project. A project-only
+				// note has an empty email, so no customer copy is ever sent for it.
+				if (contactId != null)
+				{
+                    entityLink = "ContactView.aspx?ContactID=" + contactId; //relative link!
+					cmd.CommandText = "SELECT InstanceID, FirstName + ' ' + LastName as Name, Email FROM crmContacts WHERE ContactID=@ContactID";
+					cmd.Parameters.Clear();
+					cmd.Parameters.AddWithValue("@ContactID", contactId);
+				}
+				else if (companyId != null)
+				{
+					entityLink = "CompanyView.aspx?CompanyID=" + companyId; //relative link!
+					cmd.CommandText = "SELECT InstanceID, Name, Email FROM crmCompanies WHERE CompanyID=@CompanyID";
+					cmd.Parameters.Clear();
+					cmd.Parameters.AddWithValue("@CompanyID", companyId);
+				}
+				else if (projectId != null)
+				{
+					entityLink = "ProjectView.aspx?ProjectID=" + projectId; //relative link!
+					cmd.CommandText = "SELECT InstanceID, Name, '' as Email FROM crmProjects WHERE ProjectID=@ProjectID";
+					cmd.Parameters.Clear();
+					cmd.Parameters.AddWithValue("@ProjectID", projectId);
+				}
+				else
+					return 0;
 
-			conn.Open();
-			SqlDataReader reader = cmd.ExecuteReader();
-			// An unknown entity ID also returns 0, before any insert, project link or mail.
-			if (!reader.Read())
-			{
-				reader.Close();
-				conn.Close();
-				return 0;
-			}
+				conn.Open();
+				SqlDataReader reader = cmd.ExecuteReader();
+				// An unknown entity ID also returns 0, before any insert, project link or mail.
+				if (!reader.Read())
+				{
+					reader.Close();
+					conn.Close();
+					return 0;
+				}
 			
-			int instanceId = Convert.ToInt32(reader["InstanceID"]);
-			name = reader["Name"].ToString();
-			email = reader["Email"].ToString();
-			reader.Close();
+				int instanceId = Convert.ToInt32(reader["InstanceID"]);
+				name = reader["Name"].ToString();
+				email = reader["Email"].ToString();
+				reader.Close();
 
-			string currUserName = User.GetUserNameById(userId);
+				string currUserName = User.GetUserNameById(userId);
 
-			// Noting a company or contact under a project also links that entity to the project,
-			// so the note shows up in both places.
-			if (companyId != null && projectId != null)
-			{
-				Project.AddCompanyToProject((int)projectId, (int)companyId);
-			}
-
-			if (contactId != null && projectId != null)
-			{
-				Project.AddContactToProject((int)projectId, (int)contactId);
-			}
-
-			// The mail attachments are built once and reused for the customer copy and the
-			// subscriber notification. Files with null FileData are left out of the mail but are
-			// still passed to the attachment store below.
-			List<Attachment> mailAttachments = null;
-			if (attachments != null)
-			{
-				mailAttachments = new List<Attachment>();
-				foreach (FileAttachment fa in attachments)
+				// Noting a company or contact under a project also links that entity to the project,
+				// so the note shows up in both places.
+				if (companyId != null && projectId != null)
 				{
-					if (fa.FileData != null)
-						mailAttachments.Add(new Attachment(new MemoryStream(fa.FileData), fa.FileName));
+					Project.AddCompanyToProject((int)projectId, (int)companyId);
 				}
-			}
 
-			// An entity without an email gets no copy, even when one is requested.
-			if (sendCopyToCompanyOrContact && (email != ""))
-			{
-				string sig = User.GetUserSignature(userId); 
-				// With no subject given, the copy uses "Attn. " followed by the entity name, for
-				// example "Attn. Acme".
-				if (String.IsNullOrWhiteSpace(emailSubject)) emailSubject = "Attn. " + name;
-				if (!String.IsNullOrWhiteSpace(sig)) sig = "\n\n" + sig;
-				SendMail.Send(new string[] {email}, emailSubject, comment + sig, null, currUserName, 
-					null, false, mailAttachments);
-				// The marker is appended after sending, so the customer never sees it. It is
-				// stored and goes into the subscriber notification.
-				comment = comment + "\n[i]a copy of this note has been sent to [b]" + name + "[/b][/i]";
-			}
-
-			//insert record
-			cmd.CommandText = @"INSERT INTO crmComments (CompanyID, ContactID, ProjectID, UserID, Body, CommentType, CommentDate, InstanceID) VALUES (@CompanyID, @ContactID, @ProjectID, @UserID, @Body, @CommentType, @CommentDate, @InstanceID) SELECT @@IDENTITY";
-			cmd.Parameters.Clear();
-			cmd.Parameters.AddWithValue("@ContactID", contactId == null ? (object)DBNull.Value : (object)contactId.Value);
-			cmd.Parameters.AddWithValue("@CompanyID", companyId == null ? (object)DBNull.Value : (object)companyId.Value);
-			cmd.Parameters.AddWithValue("@ProjectID", projectId == null ? (object)DBNull.Value : (object)projectId.Value);
-			cmd.Parameters.AddWithValue("@InstanceID", instanceId);
-			// A userId of 0 is stored as NULL. The outgoing-email notes in SendMail pass 0 here.
-			cmd.Parameters.AddWithValue("@UserID", userId == 0 ? DBNull.Value : (object)userId);
-			cmd.Parameters.AddWithValue("@Body", comment);
-			cmd.Parameters.AddWithValue("@CommentType", (int) type);
-			// With no date given, the note is stamped with the instance's current time from
-			// GetCurrTime.
-			cmd.Parameters.AddWithValue("@CommentDate", commentDate != null ? (DateTime)commentDate: VariousUtils.GetCurrTime(instanceId));
-
-			int newId = Convert.ToInt32(cmd.ExecuteScalar());
-
-			// The parameters are cleared once, so @LatestCommentID is shared by every UPDATE
-			// below. Each block adds only its own ID parameter.
-			cmd.Parameters.Clear();
-			cmd.Parameters.AddWithValue("@LatestCommentID", newId);
-
-			//if it's a contact - refresh "latest comment" value
-			if (contactId != null)
-			{
-                cmd.CommandText = "UPDATE crmContacts SET LatestCommentID=@LatestCommentID WHERE ContactID=@ContactID";
-				cmd.Parameters.AddWithValue("@ContactID", (int)contactId);
-				cmd.ExecuteNonQuery();
-			}
-			//if it's a company - refresh "latest comment" value
-			if (companyId != null)
-			{
-				cmd.CommandText = "UPDATE crmCompanies SET LatestCommentID=@LatestCommentID WHERE CompanyID=@CompanyID";
-				cmd.Parameters.AddWithValue("@CompanyID", (int)companyId);
-				cmd.ExecuteNonQuery();
-			}
-			//if it's a project - refresh "latest comment" value
-			if (projectId != null)
-			{
-				cmd.CommandText = "UPDATE crmProjects SET LatestCommentID=@LatestCommentID WHERE ProjectID=@ProjectID";
-				cmd.Parameters.AddWithValue("@ProjectID", (int)projectId);
-				cmd.ExecuteNonQuery();
-			}
-
-			//add attachments
-			if (attachments != null)
-			{
-				// Attachments are stored after the insert because they need newId.
-				foreach (FileAttachment fa in attachments)
+				if (contactId != null && projectId != null)
 				{
-					Attachments.AddAttachmentToComment(newId, fa, instanceId);
+					Project.AddContactToProject((int)projectId, (int)contactId);
 				}
+
+				// The mail attachments are built once and reused for the customer copy and the
+				// subscriber notification. Files with null FileData are left out of the mail but are
+				// still passed to the attachment store below.
+				List<Attachment> mailAttachments = null;
+				if (attachments != null)
+				{
+					mailAttachments = new List<Attachment>();
+					foreach (FileAttachment fa in attachments)
+					{
+						if (fa.FileData != null)
+							mailAttachments.Add(new Attachment(new MemoryStream(fa.FileData), fa.FileName));
+					}
+				}
+
+				// An entity without an email gets no copy, even when one is requested.
+				if (sendCopyToCompanyOrContact && (email != ""))
+				{
+					string sig = User.GetUserSignature(userId); 
+					// With no subject given, the copy uses "Attn. " followed by the entity name, for
+					// example "Attn. Acme".
+					if (String.IsNullOrWhiteSpace(emailSubject)) emailSubject = "Attn. " + name;
+					if (!String.IsNullOrWhiteSpace(sig)) sig = "\n\n" + sig;
+					SendMail.Send(new string[] {email}, emailSubject, comment + sig, null, currUserName, 
+						null, false, mailAttachments);
+					// The marker is appended after sending, so the customer never sees it. It is
+					// stored and goes into the subscriber notification.
+					comment = comment + "\n[i]a copy of this note has been sent to [b]" + name + "[/b][/i]";
+				}
+
+				//insert record
+				cmd.CommandText = @"INSERT INTO crmComments (CompanyID, ContactID, ProjectID, UserID, Body, CommentType, CommentDate, InstanceID) VALUES (@CompanyID, @ContactID, @ProjectID, @UserID, @Body, @CommentType, @CommentDate, @InstanceID) SELECT @@IDENTITY";
+				cmd.Parameters.Clear();
+				cmd.Parameters.AddWithValue("@ContactID", contactId == null ? (object)DBNull.Value : (object)contactId.Value);
+				cmd.Parameters.AddWithValue("@CompanyID", companyId == null ? (object)DBNull.Value : (object)companyId.Value);
+				cmd.Parameters.AddWithValue("@ProjectID", projectId == null ? (object)DBNull.Value : (object)projectId.Value);
+				cmd.Parameters.AddWithValue("@InstanceID", instanceId);
+				// A userId of 0 is stored as NULL. The outgoing-email notes in SendMail pass 0 here.
+				cmd.Parameters.AddWithValue("@UserID", userId == 0 ? DBNull.Value : (object)userId);
+				cmd.Parameters.AddWithValue("@Body", comment);
+				cmd.Parameters.AddWithValue("@CommentType", (int) type);
+				// With no date given, the note is stamped with the instance's current time from
+				// GetCurrTime.
+				cmd.Parameters.AddWithValue("@CommentDate", commentDate != null ? (DateTime)commentDate: VariousUtils.GetCurrTime(instanceId));
+
+				int newId = Convert.ToInt32(cmd.ExecuteScalar());
+
+				// The parameters are cleared once, so @LatestCommentID is shared by every UPDATE
+				// below. Each block adds only its own ID parameter.
+				cmd.Parameters.Clear();
+				cmd.Parameters.AddWithValue("@LatestCommentID", newId);
+
+				//if it's a contact - refresh "latest comment" value
+				if (contactId != null)
+				{
+                    cmd.CommandText = "UPDATE crmContacts SET LatestCommentID=@LatestCommentID WHERE ContactID=@ContactID";
+					cmd.Parameters.AddWithValue("@ContactID", (int)contactId);
+					cmd.ExecuteNonQuery();
+				}
+				//if it's a company - refresh "latest comment" value
+				if (companyId != null)
+				{
+					cmd.CommandText = "UPDATE crmCompanies SET LatestCommentID=@LatestCommentID WHERE CompanyID=@CompanyID";
+					cmd.Parameters.AddWithValue("@CompanyID", (int)companyId);
+					cmd.ExecuteNonQuery();
+				}
+				//if it's a project - refresh "latest comment" value
+				if (projectId != null)
+				{
+					cmd.CommandText = "UPDATE crmProjects SET LatestCommentID=@LatestCommentID WHERE ProjectID=@ProjectID";
+					cmd.Parameters.AddWithValue("@ProjectID", (int)projectId);
+					cmd.ExecuteNonQuery();
+				}
+
+				//add attachments
+				if (attachments != null)
+				{
+					// Attachments are stored after the insert because they need newId.
+					foreach (FileAttachment fa in attachments)
+					{
+						Attachments.AddAttachmentToComment(newId, fa, instanceId);
+					}
+				}
+
+				List<string> emailsToSendTo = new List<string>();
+
+				//notify subscribers
+				if (companyId != null)
+					emailsToSendTo.AddRange(Subscribers.GetSubscriberEmails((int) companyId, EntityType.Company, cmd, userId));
+				if (contactId != null)
+					emailsToSendTo.AddRange(Subscribers.GetSubscriberEmails((int) contactId, EntityType.Contact, cmd, userId));
+				if (projectId != null)
+					emailsToSendTo.AddRange(Subscribers.GetSubscriberEmails((int) projectId, EntityType.Project, cmd, userId));
+
+				conn.Close();
+
+				// An entity and its project can share subscribers. Without this step, a person
+				// subscribed to both would get two notifications.
+				emailsToSendTo = emailsToSendTo.Distinct().ToList(); //clean up from duplicates
+
+				//send notifications
+				entityLink = VariousUtils.GetApplicationURL(instanceId) + "/" + entityLink; //absolute link
+				string msgBody = $"'{name}' has been updated:\n{comment}\n\nTo view the updates please visit: {entityLink}";
+				string subj = "CRM-update: " + name;
+
+				// With no subscribers the array is empty, and Send returns without sending anything.
+				SendMail.Send(emailsToSendTo.ToArray(), subj, msgBody, null, currUserName, 
+					instanceId, false, mailAttachments);
+
+				return newId;
 			}
-
-			List<string> emailsToSendTo = new List<string>();
-
-			//notify subscribers
-			if (companyId != null)
-				emailsToSendTo.AddRange(Subscribers.GetSubscriberEmails((int) companyId, EntityType.Company, cmd, userId));
-			if (contactId != null)
-				emailsToSendTo.AddRange(Subscribers.GetSubscriberEmails((int) contactId, EntityType.Contact, cmd, userId));
-			if (projectId != null)
-				emailsToSendTo.AddRange(Subscribers.GetSubscriberEmails((int) projectId, EntityType.Project, cmd, userId));
-
-			conn.Close();
-
-			// An entity and its project can share subscribers. Without this step, a person
-			// subscribed to both would get two notifications.
-			emailsToSendTo = emailsToSendTo.Distinct().ToList(); //clean up from duplicates
-
-			//send notifications
-			entityLink = VariousUtils.GetApplicationURL(instanceId) + "/" + entityLink; //absolute link
-			string msgBody = $"'{name}' has been updated:\n{comment}\n\nTo view the updates please visit: {entityLink}";
-			string subj = "CRM-update: " + name;
-
-			// With no subscribers the array is empty, and Send returns without sending anything.
-			SendMail.Send(emailsToSendTo.ToArray(), subj, msgBody, null, currUserName, 
-				instanceId, false, mailAttachments);
-
-			return newId;
 		}
 
 		/// <summary>

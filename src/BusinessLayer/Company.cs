@@ -110,15 +110,18 @@ namespace ZendeBex.BusinessLayer
 		/// </summary>
 		public static void AssignCompanyToUser(int companyId, Nullable<int> userId)
 		{
-			SqlCommand cmd = DBUtils.GetNewCommandObject(null);
-			cmd.Connection.Open();
+			using (SqlCommand cmd = DBUtils.GetNewCommandObject(null))
+			using (cmd.Connection)
+			{
+				cmd.Connection.Open();
 
-			cmd.CommandText = "UPDATE crmCompanies SET AssignedToUserID=@AssignedToUserID WHERE CompanyID=@CompanyID";
-			cmd.Parameters.AddWithValue("@CompanyID", companyId);
-			cmd.Parameters.AddWithValue("@AssignedToUserID", userId.HasValue ? userId.Value : (object)DBNull.Value);
+				cmd.CommandText = "UPDATE crmCompanies SET AssignedToUserID=@AssignedToUserID WHERE CompanyID=@CompanyID";
+				cmd.Parameters.AddWithValue("@CompanyID", companyId);
+				cmd.Parameters.AddWithValue("@AssignedToUserID", userId.HasValue ? userId.Value : (object)DBNull.Value);
 
-			cmd.ExecuteNonQuery();
-			cmd.Connection.Close();
+				cmd.ExecuteNonQuery();
+				cmd.Connection.Close();
+			}
 		}
 
 		/// <summary>
@@ -129,6 +132,7 @@ namespace ZendeBex.BusinessLayer
 		{
 
 			using (SqlCommand cmd = DBUtils.GetNewCommandObject(null))
+			using (cmd.Connection)
 			{
 
 				string commandTextTop =
@@ -344,6 +348,7 @@ namespace ZendeBex.BusinessLayer
 				cmd.Connection.Close();
 
 				System.Web.HttpRuntime.Cache.Remove("companyImage" + companyId);
+				System.Web.HttpRuntime.Cache.Remove("CompanyCustomAvatar" + companyId);
 			}
 		}
 

@@ -152,6 +152,7 @@ namespace ZendeBex.BusinessLayer
             )
         {
             using (SqlCommand cmd = NorviNix.DBUtils.GetNewCommandObject())
+            using (cmd.Connection)
             {
                 var mainSelect =
                     @"SELECT crmContacts.*, crmContacts.FirstName+' '+crmContacts.LastName as Name, crmCompanies.Name as CompanyName, crmCompanies.CompanyID,
@@ -349,6 +350,7 @@ namespace ZendeBex.BusinessLayer
 
                 cmd.Connection.Close();
                 HttpRuntime.Cache.Remove("contactImage" + contactId);
+                HttpRuntime.Cache.Remove("ContactCustomAvatar" + contactId);
             }
         }
 

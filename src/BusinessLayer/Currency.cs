@@ -15,7 +15,7 @@ namespace ZendeBex.BusinessLayer
             _regionInfos = new SortedDictionary<string, RegionInfo>();
             foreach (CultureInfo cInfo in cInfos)
             {
-                var rInfo = new RegionInfo(cInfo.LCID);
+                var rInfo = new RegionInfo(cInfo.Name);
                 // Many cultures share a currency; the first region seen for each code is kept.
                 if (!_regionInfos.ContainsKey(rInfo.ISOCurrencySymbol))
                     _regionInfos.Add(rInfo.ISOCurrencySymbol, rInfo);

@@ -16,60 +16,63 @@ namespace ZendeBex.BusinessLayer
 			if(entityType != EntityType.Company && entityType != EntityType.Contact && entityType != EntityType.Project)
 				return;
 			
-			SqlCommand cmd = DBUtils.GetNewCommandObject();
-			cmd.Connection.Open();
-
-			if(value != null)
+			using (SqlCommand cmd = DBUtils.GetNewCommandObject())
+			using (cmd.Connection)
 			{
-				string tableName = "";
-				string idName = "";
-				switch(entityType)
+				cmd.Connection.Open();
+
+				if(value != null)
 				{
-					case EntityType.Company: 
-						tableName = "crmCustomFieldCompanyValues";
-						idName = "CompanyID";
-						break;
-					case EntityType.Contact: 
-						tableName = "crmCustomFieldContactValues";
-						idName = "ContactID";
-						break;
-					case EntityType.Project: 
-						tableName = "crmCustomFieldProjectValues";
-						idName = "ProjectID";
-						break;
-				}
+					string tableName = "";
+					string idName = "";
+					switch(entityType)
+					{
+						case EntityType.Company: 
+							tableName = "crmCustomFieldCompanyValues";
+							idName = "CompanyID";
+							break;
+						case EntityType.Contact: 
+							tableName = "crmCustomFieldContactValues";
+							idName = "ContactID";
+							break;
+						case EntityType.Project: 
+							tableName = "crmCustomFieldProjectValues";
+							idName = "ProjectID";
+							break;
+					}
 
-				CustomFieldType fieldType = GetFieldType(fieldId, cmd);
-				SqlDbType sqlFieldType = System.Data.SqlDbType.VarChar;
-				switch (fieldType)
-				{
-					case CustomFieldType.Text :
-						sqlFieldType = SqlDbType.VarChar;
-						break;
-					case CustomFieldType.SelectionCombo :
-						sqlFieldType = SqlDbType.Int;
-						break;
-					case CustomFieldType.Date:
-						sqlFieldType = SqlDbType.DateTime;
-						break;
-				}
+					CustomFieldType fieldType = GetFieldType(fieldId, cmd);
+					SqlDbType sqlFieldType = System.Data.SqlDbType.VarChar;
+					switch (fieldType)
+					{
+						case CustomFieldType.Text :
+							sqlFieldType = SqlDbType.VarChar;
+							break;
+						case CustomFieldType.SelectionCombo :
+							sqlFieldType = SqlDbType.Int;
+							break;
+						case CustomFieldType.Date:
+							sqlFieldType = SqlDbType.DateTime;
+							break;
+					}
 
-				cmd.CommandText = string.Format("SELECT " + idName + " FROM " + tableName + " WHERE " + idName + "={0} AND FieldID={1}", entityId, fieldId);
-				if(cmd.ExecuteScalar() == null) //add
-					cmd.CommandText = "INSERT INTO " + tableName + " (" + idName + ", FieldID, Value) VALUES (@ID, @FieldID, @Value)";
-				else //update
-					cmd.CommandText = "UPDATE " + tableName + " SET Value=@Value WHERE " + idName + "=@ID and FieldID=@FieldID";
+					cmd.CommandText = string.Format("SELECT " + idName + " FROM " + tableName + " WHERE " + idName + "={0} AND FieldID={1}", entityId, fieldId);
+					if(cmd.ExecuteScalar() == null) //add
+						cmd.CommandText = "INSERT INTO " + tableName + " (" + idName + ", FieldID, Value) VALUES (@ID, @FieldID, @Value)";
+					else //update
+						cmd.CommandText = "UPDATE " + tableName + " SET Value=@Value WHERE " + idName + "=@ID and FieldID=@FieldID";
 
-				cmd.Parameters.AddWithValue("@ID", entityId);
-				cmd.Parameters.AddWithValue("@FieldID", fieldId);					
-				cmd.Parameters.Add(new SqlParameter("@Value", sqlFieldType) { Value = value });
+					cmd.Parameters.AddWithValue("@ID", entityId);
+					cmd.Parameters.AddWithValue("@FieldID", fieldId);					
+					cmd.Parameters.Add(new SqlParameter("@Value", sqlFieldType) { Value = value });
 				
-				cmd.ExecuteNonQuery();
-			}
-			else //remove value from db
-				DeleteFieldValue(fieldId, entityId, entityType, cmd);
+					cmd.ExecuteNonQuery();
+				}
+				else //remove value from db
+					DeleteFieldValue(fieldId, entityId, entityType, cmd);
 
-			cmd.Connection.Close();
+				cmd.Connection.Close();
+			}
 		}
 
 		private static void DeleteFieldValue(int fieldId, int entityId, EntityType entityType, SqlCommand cmd)
@@ -121,34 +124,37 @@ namespace ZendeBex.BusinessLayer
 			}
 
 			var resultTable = new DataTable();
-			var cmd = DBUtils.GetNewCommandObject();
-			cmd.Connection.Open();
-
-			string selectStatement = "SELECT crmCustomFields.FieldName, crmCustomFields.FieldID,\r\n\t\t\t\tcrmCustomFields.Mandatory, crmCustomFields.Type";
-			string fromSection = " FROM crmCustomFields " ;
-			string whereSection = " WHERE crmCustomFields.InstanceID=" + instanceId;
-
-			if(entityType != EntityType.None && entityId.HasValue && entityId.Value!=0)
+			using (var cmd = DBUtils.GetNewCommandObject())
+			using (cmd.Connection)
 			{
-				selectStatement += string.Format(", {0}.Value ", tableName) ;
-				fromSection += " " + (returnUnsetFields ? "LEFT" : "INNER") + string.Format(
-					" JOIN {0} ON crmCustomFields.FieldID={0}.FieldID AND {0}.{1} = {2}",
-					tableName, idName, entityId.Value);
-			}else
-				selectStatement += ", '' as Value";
+				cmd.Connection.Open();
 
-			if(entityType==EntityType.Company)
-				whereSection += " AND crmCustomFields.UsedForCompanies=1 ";
-			if(entityType==EntityType.Contact)
-				whereSection += " AND crmCustomFields.UsedForContacts=1 ";
-			if(entityType == EntityType.Project)
-				whereSection += " AND crmCustomFields.UsedForProjects=1 ";
+				string selectStatement = "SELECT crmCustomFields.FieldName, crmCustomFields.FieldID,\r\n\t\t\t\tcrmCustomFields.Mandatory, crmCustomFields.Type";
+				string fromSection = " FROM crmCustomFields " ;
+				string whereSection = " WHERE crmCustomFields.InstanceID=" + instanceId;
 
-			cmd.CommandText = selectStatement + fromSection + whereSection + " ORDER BY crmCustomFields.OrderByNumber";
-			var dr = cmd.ExecuteReader();
-			resultTable.Load(dr);
-			dr.Close();
-			cmd.Connection.Close();
+				if(entityType != EntityType.None && entityId.HasValue && entityId.Value!=0)
+				{
+					selectStatement += string.Format(", {0}.Value ", tableName) ;
+					fromSection += " " + (returnUnsetFields ? "LEFT" : "INNER") + string.Format(
+						" JOIN {0} ON crmCustomFields.FieldID={0}.FieldID AND {0}.{1} = {2}",
+						tableName, idName, entityId.Value);
+				}else
+					selectStatement += ", '' as Value";
+
+				if(entityType==EntityType.Company)
+					whereSection += " AND crmCustomFields.UsedForCompanies=1 ";
+				if(entityType==EntityType.Contact)
+					whereSection += " AND crmCustomFields.UsedForContacts=1 ";
+				if(entityType == EntityType.Project)
+					whereSection += " AND crmCustomFields.UsedForProjects=1 ";
+
+				cmd.CommandText = selectStatement + fromSection + whereSection + " ORDER BY crmCustomFields.OrderByNumber";
+				var dr = cmd.ExecuteReader();
+				resultTable.Load(dr);
+				dr.Close();
+				cmd.Connection.Close();
+			}
 
 			return resultTable;
 		}
@@ -218,19 +224,22 @@ namespace ZendeBex.BusinessLayer
 
 		public static void DeleteField(int fieldId)
 		{
-			var cmd = DBUtils.GetNewCommandObject();
-			cmd.Connection.Open();
-			cmd.CommandText = "DELETE FROM crmCustomFieldOptions WHERE FieldID=" + fieldId;
-			cmd.ExecuteNonQuery();
-			cmd.CommandText = "DELETE FROM crmCustomFieldCompanyValues WHERE FieldID=" + fieldId;
-			cmd.ExecuteNonQuery();
-			cmd.CommandText = "DELETE FROM crmCustomFieldContactValues WHERE FieldID=" + fieldId;
-			cmd.ExecuteNonQuery();
-			cmd.CommandText = "DELETE FROM crmCustomFieldProjectValues WHERE FieldID=" + fieldId;
-			cmd.ExecuteNonQuery();
-			cmd.CommandText = "DELETE FROM crmCustomFields WHERE FieldID=" + fieldId;
-			cmd.ExecuteNonQuery();
-			cmd.Connection.Close();
+			using (var cmd = DBUtils.GetNewCommandObject())
+			using (cmd.Connection)
+			{
+				cmd.Connection.Open();
+				cmd.CommandText = "DELETE FROM crmCustomFieldOptions WHERE FieldID=" + fieldId;
+				cmd.ExecuteNonQuery();
+				cmd.CommandText = "DELETE FROM crmCustomFieldCompanyValues WHERE FieldID=" + fieldId;
+				cmd.ExecuteNonQuery();
+				cmd.CommandText = "DELETE FROM crmCustomFieldContactValues WHERE FieldID=" + fieldId;
+				cmd.ExecuteNonQuery();
+				cmd.CommandText = "DELETE FROM crmCustomFieldProjectValues WHERE FieldID=" + fieldId;
+				cmd.ExecuteNonQuery();
+				cmd.CommandText = "DELETE FROM crmCustomFields WHERE FieldID=" + fieldId;
+				cmd.ExecuteNonQuery();
+				cmd.Connection.Close();
+			}
 		}
 
 		public static DataTable GetFieldOptions(int fieldId)

@@ -33,9 +33,9 @@ namespace ZendeBex.BusinessLayer
 
         public static string FormatCompanyName(string name, int? hdCompanyId)
         {
-            //no hd-crm integration, return raw name
+            //no hd-crm integration, return the name without a link
             if (!hdCompanyId.HasValue || hdCompanyId.Value == -1 || string.IsNullOrEmpty(Settings.HDRootUrl) || string.IsNullOrEmpty(Settings.HDSharedKey))
-                return name;
+                return HttpUtility.HtmlEncode(name);
 
             string queryBeforeEncoding = string.Format("?FromCompanyID={0}", hdCompanyId);
             string linkUrl;
@@ -47,10 +47,10 @@ namespace ZendeBex.BusinessLayer
                 var userHash = CryptoUtils.MD5Hash(username + "none" + Settings.HDSharedKey);
                 queryBeforeEncoding = HttpUtility.UrlEncode(queryBeforeEncoding);
                 linkUrl = string.Format(GetNormalizedHdUrl() + "AutoLogin.aspx?ReturnUrl={0}&userHash={1}&email=none&username={2}",
-                                                queryBeforeEncoding, userHash, username);
+                                                queryBeforeEncoding, userHash, HttpUtility.UrlEncode(username));
             }
 
-            return string.Format("<a href=\"{0}\" target=\"_blank\">{1}</a>", linkUrl, name);
+            return string.Format("<a href=\"{0}\" target=\"_blank\">{1}</a>", linkUrl, HttpUtility.HtmlEncode(name));
         }
 	}
 }

@@ -25,39 +25,49 @@ namespace ZendeBex.BusinessLayer
 		/// </summary>
 		public static void DeleteProject(int projectId)
 		{
-			var cmd = DBUtils.GetNewCommandObject();
+			using (var cmd = DBUtils.GetNewCommandObject())
+			using (cmd.Connection)
+			{
+				cmd.Connection.Open();
 
-			cmd.Connection.Open();
+				//delete comments
+				cmd.CommandText = "DELETE FROM crmComments WHERE ProjectID=" + projectId + " AND CompanyID IS NULL AND ContactID IS NULL";
+				cmd.ExecuteNonQuery();
 
-			//delete comments
-			cmd.CommandText = "DELETE FROM crmComments WHERE ProjectID=" + projectId + " AND CompanyID IS NULL AND ContactID IS NULL";
-			cmd.ExecuteNonQuery();
+				//delete task comments
+				cmd.CommandText = "DELETE FROM crmTaskComments WHERE TaskID IN (SELECT TaskID FROM crmTasks WHERE ProjectID=" + projectId + " AND CompanyID IS NULL AND ContactID IS NULL)";
+				cmd.ExecuteNonQuery();
 
-			//delete task comments
-			cmd.CommandText = "DELETE FROM crmTaskComments WHERE TaskID IN (SELECT TaskID FROM crmTasks WHERE ProjectID=" + projectId + " AND CompanyID IS NULL AND ContactID IS NULL)";
-			cmd.ExecuteNonQuery();
+				//delete tasks
+				cmd.CommandText = "DELETE FROM crmTasks WHERE ProjectID=" + projectId + " AND CompanyID IS NULL AND ContactID IS NULL";
+				cmd.ExecuteNonQuery();
 
-			//delete tasks
-			cmd.CommandText = "DELETE FROM crmTasks WHERE ProjectID=" + projectId + " AND CompanyID IS NULL AND ContactID IS NULL";
-			cmd.ExecuteNonQuery();
+				//delete company links
+				cmd.CommandText = "DELETE FROM crmProjectCompanies WHERE ProjectID=" + projectId;
+				cmd.ExecuteNonQuery();
 
-			//delete company links
-			cmd.CommandText = "DELETE FROM crmProjectCompanies WHERE ProjectID=" + projectId;
-			cmd.ExecuteNonQuery();
+				//delete contact links
+				cmd.CommandText = "DELETE FROM crmProjectContacts WHERE ProjectID=" + projectId;
+				cmd.ExecuteNonQuery();
 
-			//delete view history
-			cmd.CommandText = "DELETE FROM crmProjectViewHistory WHERE ProjectID=" + projectId;
-			cmd.ExecuteNonQuery();
+				//delete tag links
+				cmd.CommandText = "DELETE FROM crmProjectTags WHERE ProjectID=" + projectId;
+				cmd.ExecuteNonQuery();
 
-			//delete subscribers
-			cmd.CommandText = "DELETE FROM crmProjectSubscribers WHERE ProjectID=" + projectId;
-			cmd.ExecuteNonQuery();
+				//delete view history
+				cmd.CommandText = "DELETE FROM crmProjectViewHistory WHERE ProjectID=" + projectId;
+				cmd.ExecuteNonQuery();
 
-			//delete project
-			cmd.CommandText = "DELETE FROM crmProjects WHERE ProjectID=" + projectId;
-			cmd.ExecuteNonQuery();
+				//delete subscribers
+				cmd.CommandText = "DELETE FROM crmProjectSubscribers WHERE ProjectID=" + projectId;
+				cmd.ExecuteNonQuery();
 
-			cmd.Connection.Close();
+				//delete project
+				cmd.CommandText = "DELETE FROM crmProjects WHERE ProjectID=" + projectId;
+				cmd.ExecuteNonQuery();
+
+				cmd.Connection.Close();
+			}
 		}
 
 		/// <summary>
@@ -291,7 +301,7 @@ namespace ZendeBex.BusinessLayer
 				LEFT JOIN crmUsers ON crmUsers.UserID=crmProjects.AssignedToUserID ";
 
 				cmd.Parameters.Clear();
-				cmd.CommandText = sql + suffix + " WHERE crmProjects.IsClosed=@IsClosed AND crmProjects.InstanceID=" + Instance.CurrentInstanceID;
+				cmd.CommandText = sql + suffix + " WHERE crmProjects.IsClosed=@IsClosed AND crmProjects.InstanceID=" + instanceId;
 
 				if (tagId != null)
 				{

@@ -131,20 +131,22 @@ namespace ZendeBex.BusinessLayer
 				_instanceSettingsList = new Dictionary<int, InstanceSettings>();
 
 				_instanceSettingsList =	new Dictionary<int, InstanceSettings>();
-				SqlConnection conn = DBUtils.GetNewConnection();
-				conn.Open();
-				// Loads every tenant row in one pass, so later lookups do not touch the database
-				// for known tenants.
-				SqlDataReader dr = DBUtils.ExecuteReader(conn, "SELECT * FROM crmSettings");
-				while (dr.Read())
+				using (SqlConnection conn = DBUtils.GetNewConnection())
 				{
-					// InstanceID is read separately because it is the dictionary key. A second row
-					// with the same InstanceID makes Add throw and aborts the whole load.
-					int idInstance = (int)dr["InstanceID"];
-					var inst = new InstanceSettings(dr);
-					_instanceSettingsList.Add(idInstance, inst);
+					conn.Open();
+					// Loads every tenant row in one pass, so later lookups do not touch the database
+					// for known tenants.
+					SqlDataReader dr = DBUtils.ExecuteReader(conn, "SELECT * FROM crmSettings");
+					while (dr.Read())
+					{
+						// InstanceID is read separately because it is the dictionary key. A second row
+						// with the same InstanceID makes Add throw and aborts the whole load.
+						int idInstance = (int)dr["InstanceID"];
+						var inst = new InstanceSettings(dr);
+						_instanceSettingsList.Add(idInstance, inst);
+					}
+					conn.Close();
 				}
-				conn.Close();
 
 				// Tenants listed by Instance.GetInstanceIDs that have no row yet get one created
 				// here with defaults.
@@ -167,13 +169,16 @@ namespace ZendeBex.BusinessLayer
 			{
 				// A cache miss re-scans all tenant ids. A tenant created after startup is picked
 				// up on first access, and its settings row is inserted then.
-				if (!_instanceSettingsList.ContainsKey(instanceId))
-					InitMissingInstances();  // instance does not exists yet
+				lock (typeof(Settings))
+				{
+					if (!_instanceSettingsList.ContainsKey(instanceId))
+						InitMissingInstances();  // instance does not exists yet
 
-				if (_instanceSettingsList.ContainsKey(instanceId))
-					return _instanceSettingsList[instanceId];
-				else
-					return null; 
+					if (_instanceSettingsList.ContainsKey(instanceId))
+						return _instanceSettingsList[instanceId];
+					else
+						return null; 
+				}
 			}
 			#endregion
 
@@ -186,32 +191,34 @@ namespace ZendeBex.BusinessLayer
 			private InstanceSettings(int instanceId)	//create settings for a new instance
 			{
 				InstanceID = instanceId;
-				SqlConnection conn = DBUtils.GetNewConnection();
-				SqlCommand cmd = new SqlCommand();
-				cmd.Connection = conn;
-				conn.Open();
-				cmd.CommandText = "SELECT * FROM crmSettings WHERE InstanceID=@instanceID";
-				// SQL Server matches parameter names without regard to case, so this one parameter
-				// also serves the INSERT and the second SELECT that reuse the command.
-				cmd.Parameters.AddWithValue("@InstanceID", InstanceID);
-				SqlDataReader dr = cmd.ExecuteReader();
-				if (!dr.HasRows)
+				using (SqlConnection conn = DBUtils.GetNewConnection())
 				{
+					SqlCommand cmd = new SqlCommand();
+					cmd.Connection = conn;
+					conn.Open();
+					cmd.CommandText = "SELECT * FROM crmSettings WHERE InstanceID=@instanceID";
+					// SQL Server matches parameter names without regard to case, so this one parameter
+					// also serves the INSERT and the second SELECT that reuse the command.
+					cmd.Parameters.AddWithValue("@InstanceID", InstanceID);
+					SqlDataReader dr = cmd.ExecuteReader();
+					if (!dr.HasRows)
+					{
+						dr.Close();
+						// Only InstanceID and a random 14-character AutoLoginSharedSecret are
+						// supplied. Every other column takes whatever the table gives a new row.
+						cmd.CommandText = "INSERT INTO crmSettings (InstanceID, AutoLoginSharedSecret) VALUES(@InstanceID, @secret)";
+						cmd.Parameters.AddWithValue("@secret", CryptoUtils.GenerateRandomCode(14));
+						cmd.ExecuteNonQuery();
+						// Re-reads the inserted row so the object holds exactly what was stored,
+						// including values the database filled in.
+						cmd.CommandText = "SELECT * FROM crmSettings WHERE InstanceID=@InstanceID";
+						dr = cmd.ExecuteReader();
+					}
+					dr.Read();
+					InitProperteisFromDataReader(dr);
 					dr.Close();
-					// Only InstanceID and a random 14-character AutoLoginSharedSecret are
-					// supplied. Every other column takes whatever the table gives a new row.
-					cmd.CommandText = "INSERT INTO crmSettings (InstanceID, AutoLoginSharedSecret) VALUES(@InstanceID, @secret)";
-					cmd.Parameters.AddWithValue("@secret", CryptoUtils.GenerateRandomCode(14));
-					cmd.ExecuteNonQuery();
-					// Re-reads the inserted row so the object holds exactly what was stored,
-					// including values the database filled in.
-					cmd.CommandText = "SELECT * FROM crmSettings WHERE InstanceID=@InstanceID";
-					dr = cmd.ExecuteReader();
+					conn.Close();
 				}
-				dr.Read();
-				InitProperteisFromDataReader(dr);
-				dr.Close();
-				conn.Close();
 			}
 
 			/// <summary>
@@ -325,99 +332,101 @@ namespace ZendeBex.BusinessLayer
 					System.Web.HttpContext.Current.Application["MenuBgImage" + InstanceID] = null;	// forces image redraw
 				}
 				catch { }
-				SqlConnection conn = new SqlConnection(DBUtils._connStr);
-				SqlCommand cmd = new SqlCommand();
-				cmd.Connection = conn;
-				conn.Open();
-				// A tenant with no row matches nothing, and the UPDATE changes zero rows without
-				// an error.
-				cmd.CommandText = @"UPDATE crmSettings SET
-					FromAddress=@FromAddress,
-					SMTPServer=@SMTPServer,
-					SMTPAuthRequired=@SMTPAuthRequired,
-					SMTPUserName=@SMTPUserName, 
-					SMTPPassword=@SMTPPassword,
-					SMTPPort=@SMTPPort,
-					SMTPUseSSL=@SMTPUseSSL,
-					AllowUserRegistration=@AllowUserRegistration,
-					Lang=@Lang,
-					MaxAttachSize=@MaxAttachSize,
-					HeaderBGColor=@HeaderBGColor,
-					MenuBarBGColor=@MenuBarBGColor,
-					UseDefaultSmtp=@UseDefaultSmtp,
-					LogoImage=@LogoImage,
-					ServerTimeOffset=@ServerTimeOffset,
-					MenuBarTabColor=@MenuBarTabColor,
-					MailCheckerEnabled=@MailCheckerEnabled,
-					MailCheckerInterval=@MailCheckerInterval,
-					MailCheckerPOPServer=@MailCheckerPOPServer,
-					MailCheckerPOPPort=@MailCheckerPOPPort,
-					MailCheckerPOPLogin=@MailCheckerPOPLogin,
-					MailCheckerPOPPassword=@MailCheckerPOPPassword,
-					MailCheckerUseSSL=@MailCheckerUseSSL,
-					ShowTagListAsMenu=@ShowTagListAsMenu,
-					AutoLoginSharedSecret=@AutoLoginSharedSecret,
-					Title = @Title,
-					MailCheckerIsImap=@MailCheckerIsImap,
-					ReplyToAddress=@ReplyToAddress,
-					HDRootUrl = @HDRootUrl,
-					HDSharedKey = @HDSharedKey,
-					ShowEntitiesToSubscribersOnly = @ShowEntitiesToSubscribersOnly,
-					MailCheckerAllowUnregisteredContacts = @MailCheckerAllowUnregisteredContacts
-					WHERE InstanceID=@InstanceID";
-				// Every @name in the statement needs a parameter added below. A missing one makes
-				// ExecuteNonQuery fail.
-				cmd.Parameters.Clear();
-				cmd.Parameters.AddWithValue("@InstanceID", InstanceID);
-				cmd.Parameters.AddWithValue("@AllowUserRegistration", AllowUserRegistration);
-				cmd.Parameters.AddWithValue("@Lang", Language);
-				cmd.Parameters.AddWithValue("@MaxAttachSize", MaxAttachSize);
-				// Null strings are sent as DBNull, because a parameter whose value is null is
-				// treated as not supplied.
-				cmd.Parameters.AddWithValue("@FromAddress", DBUtils.NullToDBNull(FromAddress));
-				cmd.Parameters.AddWithValue("@SMTPServer", DBUtils.NullToDBNull(SMTPServer));
-				cmd.Parameters.AddWithValue("@SMTPAuthRequired", SMTPAuth);
-				cmd.Parameters.AddWithValue("@SMTPUserName", DBUtils.NullToDBNull(SMTPUser));
-				cmd.Parameters.AddWithValue("@SMTPPassword", DBUtils.NullToDBNull(SMTPPassword));
-				cmd.Parameters.AddWithValue("@SMTPPort", SMTPPort);
-				cmd.Parameters.AddWithValue("@SMTPUseSSL", SMTPUseSSL);
-				cmd.Parameters.AddWithValue("@HeaderBGColor", DBUtils.NullToDBNull(HeaderBGColor));
-				cmd.Parameters.AddWithValue("@MenuBarBGColor", DBUtils.NullToDBNull(MenuBarBGColor));
-				cmd.Parameters.AddWithValue("@MenuBarTabColor", DBUtils.NullToDBNull(MenuBarTabColor));
-				cmd.Parameters.AddWithValue("@UseDefaultSmtp", UseDefaultSmtp);
+				using (SqlConnection conn = new SqlConnection(DBUtils._connStr))
+				{
+					SqlCommand cmd = new SqlCommand();
+					cmd.Connection = conn;
+					conn.Open();
+					// A tenant with no row matches nothing, and the UPDATE changes zero rows without
+					// an error.
+					cmd.CommandText = @"UPDATE crmSettings SET
+						FromAddress=@FromAddress,
+						SMTPServer=@SMTPServer,
+						SMTPAuthRequired=@SMTPAuthRequired,
+						SMTPUserName=@SMTPUserName, 
+						SMTPPassword=@SMTPPassword,
+						SMTPPort=@SMTPPort,
+						SMTPUseSSL=@SMTPUseSSL,
+						AllowUserRegistration=@AllowUserRegistration,
+						Lang=@Lang,
+						MaxAttachSize=@MaxAttachSize,
+						HeaderBGColor=@HeaderBGColor,
+						MenuBarBGColor=@MenuBarBGColor,
+						UseDefaultSmtp=@UseDefaultSmtp,
+						LogoImage=@LogoImage,
+						ServerTimeOffset=@ServerTimeOffset,
+						MenuBarTabColor=@MenuBarTabColor,
+						MailCheckerEnabled=@MailCheckerEnabled,
+						MailCheckerInterval=@MailCheckerInterval,
+						MailCheckerPOPServer=@MailCheckerPOPServer,
+						MailCheckerPOPPort=@MailCheckerPOPPort,
+						MailCheckerPOPLogin=@MailCheckerPOPLogin,
+						MailCheckerPOPPassword=@MailCheckerPOPPassword,
+						MailCheckerUseSSL=@MailCheckerUseSSL,
+						ShowTagListAsMenu=@ShowTagListAsMenu,
+						AutoLoginSharedSecret=@AutoLoginSharedSecret,
+						Title = @Title,
+						MailCheckerIsImap=@MailCheckerIsImap,
+						ReplyToAddress=@ReplyToAddress,
+						HDRootUrl = @HDRootUrl,
+						HDSharedKey = @HDSharedKey,
+						ShowEntitiesToSubscribersOnly = @ShowEntitiesToSubscribersOnly,
+						MailCheckerAllowUnregisteredContacts = @MailCheckerAllowUnregisteredContacts
+						WHERE InstanceID=@InstanceID";
+					// Every @name in the statement needs a parameter added below. A missing one makes
+					// ExecuteNonQuery fail.
+					cmd.Parameters.Clear();
+					cmd.Parameters.AddWithValue("@InstanceID", InstanceID);
+					cmd.Parameters.AddWithValue("@AllowUserRegistration", AllowUserRegistration);
+					cmd.Parameters.AddWithValue("@Lang", Language);
+					cmd.Parameters.AddWithValue("@MaxAttachSize", MaxAttachSize);
+					// Null strings are sent as DBNull, because a parameter whose value is null is
+					// treated as not supplied.
+					cmd.Parameters.AddWithValue("@FromAddress", DBUtils.NullToDBNull(FromAddress));
+					cmd.Parameters.AddWithValue("@SMTPServer", DBUtils.NullToDBNull(SMTPServer));
+					cmd.Parameters.AddWithValue("@SMTPAuthRequired", SMTPAuth);
+					cmd.Parameters.AddWithValue("@SMTPUserName", DBUtils.NullToDBNull(SMTPUser));
+					cmd.Parameters.AddWithValue("@SMTPPassword", DBUtils.NullToDBNull(SMTPPassword));
+					cmd.Parameters.AddWithValue("@SMTPPort", SMTPPort);
+					cmd.Parameters.AddWithValue("@SMTPUseSSL", SMTPUseSSL);
+					cmd.Parameters.AddWithValue("@HeaderBGColor", DBUtils.NullToDBNull(HeaderBGColor));
+					cmd.Parameters.AddWithValue("@MenuBarBGColor", DBUtils.NullToDBNull(MenuBarBGColor));
+					cmd.Parameters.AddWithValue("@MenuBarTabColor", DBUtils.NullToDBNull(MenuBarTabColor));
+					cmd.Parameters.AddWithValue("@UseDefaultSmtp", UseDefaultSmtp);
 
-				cmd.Parameters.AddWithValue("@ServerTimeOffset", ServerTimeOffset);
+					cmd.Parameters.AddWithValue("@ServerTimeOffset", ServerTimeOffset);
 
-				cmd.Parameters.AddWithValue("@MailCheckerEnabled", MailCheckerEnabled);
-				cmd.Parameters.AddWithValue("@MailCheckerInterval", MailCheckerInterval);
-				cmd.Parameters.AddWithValue("@MailCheckerPOPServer", MailCheckerPOPServer);
-				cmd.Parameters.AddWithValue("@MailCheckerPOPPort", MailCheckerPOPPort);
-				cmd.Parameters.AddWithValue("@MailCheckerPOPLogin", MailCheckerPOPLogin);
-				cmd.Parameters.AddWithValue("@MailCheckerPOPPassword", MailCheckerPOPPassword);
-				cmd.Parameters.AddWithValue("@MailCheckerUseSSL", MailCheckerUseSSL);
-				cmd.Parameters.AddWithValue("@ShowTagListAsMenu", ShowTagListAsMenu);
-				cmd.Parameters.AddWithValue("@AutoLoginSharedSecret", AutoLoginSharedSecret);
-				cmd.Parameters.AddWithValue("@MailCheckerIsImap", MailCheckerIsImap);
-				cmd.Parameters.AddWithValue("@ReplyToAddress", ReplyToAddress);
+					cmd.Parameters.AddWithValue("@MailCheckerEnabled", MailCheckerEnabled);
+					cmd.Parameters.AddWithValue("@MailCheckerInterval", MailCheckerInterval);
+					cmd.Parameters.AddWithValue("@MailCheckerPOPServer", MailCheckerPOPServer);
+					cmd.Parameters.AddWithValue("@MailCheckerPOPPort", MailCheckerPOPPort);
+					cmd.Parameters.AddWithValue("@MailCheckerPOPLogin", MailCheckerPOPLogin);
+					cmd.Parameters.AddWithValue("@MailCheckerPOPPassword", MailCheckerPOPPassword);
+					cmd.Parameters.AddWithValue("@MailCheckerUseSSL", MailCheckerUseSSL);
+					cmd.Parameters.AddWithValue("@ShowTagListAsMenu", ShowTagListAsMenu);
+					cmd.Parameters.AddWithValue("@AutoLoginSharedSecret", AutoLoginSharedSecret);
+					cmd.Parameters.AddWithValue("@MailCheckerIsImap", MailCheckerIsImap);
+					cmd.Parameters.AddWithValue("@ReplyToAddress", ReplyToAddress);
 
-				cmd.Parameters.AddWithValue("@Title", Title);
+					cmd.Parameters.AddWithValue("@Title", Title);
 
-				cmd.Parameters.AddWithValue("@HDRootUrl", HDRootUrl);
-				cmd.Parameters.AddWithValue("@HDSharedKey", HDSharedKey);
+					cmd.Parameters.AddWithValue("@HDRootUrl", HDRootUrl);
+					cmd.Parameters.AddWithValue("@HDSharedKey", HDSharedKey);
 
-				cmd.Parameters.AddWithValue("@ShowEntitiesToSubscribersOnly", ShowEntitiesToSubscribersOnly);
+					cmd.Parameters.AddWithValue("@ShowEntitiesToSubscribersOnly", ShowEntitiesToSubscribersOnly);
 
-				cmd.Parameters.AddWithValue("@MailCheckerAllowUnregisteredContacts", MailCheckerAllowUnregisteredContacts);	
+					cmd.Parameters.AddWithValue("@MailCheckerAllowUnregisteredContacts", MailCheckerAllowUnregisteredContacts);	
 
-				// A size of -1 maps the parameter to varbinary(max), so logos of any length are
-				// sent whole. The type is fixed here so a null logo, sent as DBNull, still binds
-				// as binary.
-				SqlParameter par = new SqlParameter("@LogoImage", System.Data.SqlDbType.VarBinary, -1);
-				par.Value = DBUtils.NullToDBNull(LogoImage);
-				cmd.Parameters.Add(par);
+					// A size of -1 maps the parameter to varbinary(max), so logos of any length are
+					// sent whole. The type is fixed here so a null logo, sent as DBNull, still binds
+					// as binary.
+					SqlParameter par = new SqlParameter("@LogoImage", System.Data.SqlDbType.VarBinary, -1);
+					par.Value = DBUtils.NullToDBNull(LogoImage);
+					cmd.Parameters.Add(par);
 
-				cmd.ExecuteNonQuery();
-				conn.Close();
+					cmd.ExecuteNonQuery();
+					conn.Close();
+				}
 			}
 		}
 	}

@@ -71,25 +71,28 @@ namespace ZendeBex.BusinessLayer
 		{
 			// One command and connection are shared by every step below; each helper resets the
 			// parameters before setting its own.
-			SqlCommand cmd = DBUtils.GetNewCommandObject(null);
+			using (SqlCommand cmd = DBUtils.GetNewCommandObject(null))
+			using (cmd.Connection)
+			{
 
-			//open the connection, because several DB cals need one.
-			cmd.Connection.Open();
+				//open the connection, because several DB cals need one.
+				cmd.Connection.Open();
 
-			//remove all existing tags 
-			UnTagContact(contactId, cmd);
+				//remove all existing tags 
+				UnTagContact(contactId, cmd);
 
-			//retrieve list of tag id from tag string
-			var tagIds = GetTagsFromTagString(tags, instanceId, cmd);
+				//retrieve list of tag id from tag string
+				var tagIds = GetTagsFromTagString(tags, instanceId, cmd);
 
-			//assign contact by tags
-			foreach (int tagId in tagIds)
-				TagContact(contactId, tagId, cmd);
+				//assign contact by tags
+				foreach (int tagId in tagIds)
+					TagContact(contactId, tagId, cmd);
 
-			//delete unused tags
-			DeleteUnusedTags(instanceId, cmd);
+				//delete unused tags
+				DeleteUnusedTags(instanceId, cmd);
 
-			cmd.Connection.Close();
+				cmd.Connection.Close();
+			}
 		}
 
 		/// <summary>
@@ -97,25 +100,28 @@ namespace ZendeBex.BusinessLayer
 		/// </summary>
 		public static void TagProject(string tags, int instanceId, int projectId)
 		{
-			var cmd = DBUtils.GetNewCommandObject(null);
+			using (var cmd = DBUtils.GetNewCommandObject(null))
+			using (cmd.Connection)
+			{
 
-			//open the connection, because several DB cals need one.
-			cmd.Connection.Open();
+				//open the connection, because several DB cals need one.
+				cmd.Connection.Open();
 
-			//remove all existing tags 
-			UnTagProject(projectId, cmd);
+				//remove all existing tags 
+				UnTagProject(projectId, cmd);
 
-			//retrieve list of tag id from tag string
-			var tagIds = GetTagsFromTagString(tags, instanceId, cmd);
+				//retrieve list of tag id from tag string
+				var tagIds = GetTagsFromTagString(tags, instanceId, cmd);
 
-			//assign project by tags
-			foreach (int tagId in tagIds)
-				TagProject(projectId, tagId, cmd);
+				//assign project by tags
+				foreach (int tagId in tagIds)
+					TagProject(projectId, tagId, cmd);
 
-			//delete unused tags
-			DeleteUnusedTags(instanceId, cmd);
+				//delete unused tags
+				DeleteUnusedTags(instanceId, cmd);
 
-			cmd.Connection.Close();
+				cmd.Connection.Close();
+			}
 		}
 
 		/// <summary>
@@ -150,24 +156,27 @@ namespace ZendeBex.BusinessLayer
 		/// </summary>
 		public static void TagCompany(string tags, int instanceId, int companyId)
 		{
-			var cmd = DBUtils.GetNewCommandObject(null);
+			using (var cmd = DBUtils.GetNewCommandObject(null))
+			using (cmd.Connection)
+			{
 
-			cmd.Connection.Open();
+				cmd.Connection.Open();
 
-			//remove all existing tags 
-			UnTagCompany(companyId, cmd);
+				//remove all existing tags 
+				UnTagCompany(companyId, cmd);
 
-			//retrieve list of tag id from tag string
-			var tagIds = GetTagsFromTagString(tags, instanceId, cmd);
+				//retrieve list of tag id from tag string
+				var tagIds = GetTagsFromTagString(tags, instanceId, cmd);
 
-			//assign company by tags
-			foreach (int tagId in tagIds)
-				TagCompany(companyId, tagId, cmd);
+				//assign company by tags
+				foreach (int tagId in tagIds)
+					TagCompany(companyId, tagId, cmd);
 
-			//delete unused tags
-			DeleteUnusedTags(instanceId, cmd);
+				//delete unused tags
+				DeleteUnusedTags(instanceId, cmd);
 
-			cmd.Connection.Close();
+				cmd.Connection.Close();
+			}
 		}
 
 		#region Private Members

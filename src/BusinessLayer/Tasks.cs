@@ -102,7 +102,7 @@ namespace ZendeBex.BusinessLayer
 			return table;
 		}
 
-		public static void UpdateTask(int taskId, string text, DateTime dueDate, int? newOwnerUserId)
+		public static void UpdateTask(int taskId, string text, DateTime? dueDate, int? newOwnerUserId)
 		{
 			using (var conn = DBUtils.GetNewOpenConnection())
 			{

@@ -102,6 +102,7 @@ namespace ZendeBex.BusinessLayer
 					return; //do not write to DB for every click
 
 				using (var cmd = DBUtils.GetNewCommandObject(null))
+				using (cmd.Connection)
 				{
 					cmd.CommandText = "UPDATE crmUsers SET LastSeen=@LastSeen, IPAddress=@IPAddress WHERE UserID=@UserID";
 					cmd.Parameters.AddWithValue("@LastSeen", VariousUtils.GetCurrTime());
@@ -202,38 +203,40 @@ namespace ZendeBex.BusinessLayer
 			if (!UpdateUserEmail(userID, email))
 				throw new EmailAlreadyTakenException();
 			
-			var cmd = DBUtils.GetNewCommandObject(null);
-
-			cmd.CommandText = "UPDATE crmUsers SET UserName=@UserName, FirstName=@FirstName, LastName=@LastName, Phone=@Phone, Location=@Location ";
+			using (var cmd = DBUtils.GetNewCommandObject(null))
+			using (cmd.Connection)
+			{
+				cmd.CommandText = "UPDATE crmUsers SET UserName=@UserName, FirstName=@FirstName, LastName=@LastName, Phone=@Phone, Location=@Location ";
 			
-			if (notes != null)
-			{
-				cmd.CommandText += ", Notes=@Notes";
-				cmd.Parameters.AddWithValue("@Notes", notes);
-			}
+				if (notes != null)
+				{
+					cmd.CommandText += ", Notes=@Notes";
+					cmd.Parameters.AddWithValue("@Notes", notes);
+				}
 
-			if (emailSignature != null)
-			{
-				cmd.CommandText += ", EmailSignature=@EmailSignature ";
-				cmd.Parameters.AddWithValue("@EmailSignature", emailSignature);
-			}
+				if (emailSignature != null)
+				{
+					cmd.CommandText += ", EmailSignature=@EmailSignature ";
+					cmd.Parameters.AddWithValue("@EmailSignature", emailSignature);
+				}
 
-			if (disabled != null)
-			{
-				cmd.CommandText += ", Disabled=@Disabled";
-				cmd.Parameters.AddWithValue("@Disabled", disabled.Value);
-			}
+				if (disabled != null)
+				{
+					cmd.CommandText += ", Disabled=@Disabled";
+					cmd.Parameters.AddWithValue("@Disabled", disabled.Value);
+				}
 			
-			cmd.Parameters.AddWithValue("@UserName", username);
-			cmd.Parameters.AddWithValue("@FirstName", firstName);
-			cmd.Parameters.AddWithValue("@LastName", lastName);
-			cmd.Parameters.AddWithValue("@Phone", phone);
-			cmd.Parameters.AddWithValue("@Location", location);
-			cmd.CommandText += " WHERE UserID=" + userID;
+				cmd.Parameters.AddWithValue("@UserName", username);
+				cmd.Parameters.AddWithValue("@FirstName", firstName);
+				cmd.Parameters.AddWithValue("@LastName", lastName);
+				cmd.Parameters.AddWithValue("@Phone", phone);
+				cmd.Parameters.AddWithValue("@Location", location);
+				cmd.CommandText += " WHERE UserID=" + userID;
 
-			cmd.Connection.Open();
-			cmd.ExecuteNonQuery();
-			cmd.Connection.Close();
+				cmd.Connection.Open();
+				cmd.ExecuteNonQuery();
+				cmd.Connection.Close();
+			}
 		}
 
 		public static void UpdatePassword(int userID, string newPassword)
@@ -439,89 +442,95 @@ namespace ZendeBex.BusinessLayer
 			CustomFieldsToShowInProjects = new List<int>();
 
 			//get this user's settings
-			SqlCommand cmd = DBUtils.GetNewCommandObject(null);
-			cmd.CommandText = "SELECT * FROM crmUserGridColumns WHERE UserID=@UserID";
-			cmd.Parameters.AddWithValue("@UserID", userId);
-			cmd.Connection.Open();
-			SqlDataReader reader = cmd.ExecuteReader();
-			if (reader.Read())
+			using (SqlCommand cmd = DBUtils.GetNewCommandObject(null))
+			using (cmd.Connection)
 			{
-				ShowEmailColumn = (bool)reader["ShowEmailColumn"];
-				ShowPhoneColumn = (bool)reader["ShowPhoneColumn"];
-				ShowFaxColumn = (bool)reader["ShowFaxColumn"];
-				ShowAddressColumn = (bool)reader["ShowAddressColumn"];
-				ShowCityColumn = (bool)reader["ShowCityColumn"];
-				ShowStateColumn = (bool)reader["ShowStateColumn"];
-				ShowCountryColumn = (bool)reader["ShowCountryColumn"];
-				ShowLastNoteColumn = (bool)reader["ShowLastNoteColumn"];
-				ShowAssigneeColumn = (bool)reader["ShowAssigneeColumn"];
+				cmd.CommandText = "SELECT * FROM crmUserGridColumns WHERE UserID=@UserID";
+				cmd.Parameters.AddWithValue("@UserID", userId);
+				cmd.Connection.Open();
+				SqlDataReader reader = cmd.ExecuteReader();
+				if (reader.Read())
+				{
+					ShowEmailColumn = (bool)reader["ShowEmailColumn"];
+					ShowPhoneColumn = (bool)reader["ShowPhoneColumn"];
+					ShowFaxColumn = (bool)reader["ShowFaxColumn"];
+					ShowAddressColumn = (bool)reader["ShowAddressColumn"];
+					ShowCityColumn = (bool)reader["ShowCityColumn"];
+					ShowStateColumn = (bool)reader["ShowStateColumn"];
+					ShowCountryColumn = (bool)reader["ShowCountryColumn"];
+					ShowLastNoteColumn = (bool)reader["ShowLastNoteColumn"];
+					ShowAssigneeColumn = (bool)reader["ShowAssigneeColumn"];
 
-				foreach (string str in reader["CustomFieldsToShowInContacts"].ToString().Split(new [] {";"},StringSplitOptions.RemoveEmptyEntries)) {
-					int id;
-					if(int.TryParse(str, out id))
-						CustomFieldsToShowInContacts.Add(id);
-				}
+					foreach (string str in reader["CustomFieldsToShowInContacts"].ToString().Split(new [] {";"},StringSplitOptions.RemoveEmptyEntries)) {
+						int id;
+						if(int.TryParse(str, out id))
+							CustomFieldsToShowInContacts.Add(id);
+					}
 
-				foreach (string str in reader["CustomFieldsToShowInCompanies"].ToString().Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries)) {
-					int id;
-					if (int.TryParse(str, out id))
-						CustomFieldsToShowInCompanies.Add(id);
+					foreach (string str in reader["CustomFieldsToShowInCompanies"].ToString().Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries)) {
+						int id;
+						if (int.TryParse(str, out id))
+							CustomFieldsToShowInCompanies.Add(id);
+					}
 				}
-			}
-			reader.Close();
+				reader.Close();
 			
-			cmd.Connection.Close();
+				cmd.Connection.Close();
+			}
 		}
 
 		public void SaveToDatabase()
 		{
-			SqlCommand cmd = DBUtils.GetNewCommandObject(null);
-			cmd.Connection.Open();
-			cmd.CommandText = "DELETE FROM crmUserGridColumns WHERE UserID=@UserID";
-			cmd.Parameters.AddWithValue("@UserID", _userId);
-			cmd.ExecuteNonQuery();
-			
-			cmd.Parameters.Clear();
-			cmd.CommandText=@"INSERT INTO crmUserGridColumns
-					(ShowEmailColumn, ShowPhoneColumn, ShowFaxColumn, ShowAddressColumn,
-					ShowCityColumn, ShowStateColumn, ShowCountryColumn, ShowLastNoteColumn, ShowAssigneeColumn, UserID,
-					CustomFieldsToShowInContacts, CustomFieldsToShowInCompanies)
-				VALUES (@ShowEmailColumn, @ShowPhoneColumn, @ShowFaxColumn, @ShowAddressColumn,
-					@ShowCityColumn, @ShowStateColumn, @ShowCountryColumn, @ShowLastNoteColumn, @ShowAssigneeColumn, @UserID,
-					@CustomFieldsToShowInContacts, @CustomFieldsToShowInCompanies)";
-
-			cmd.Parameters.AddWithValue("@UserID", _userId);
-			cmd.Parameters.AddWithValue("@ShowEmailColumn", ShowEmailColumn);
-			cmd.Parameters.AddWithValue("@ShowPhoneColumn", ShowPhoneColumn);
-			cmd.Parameters.AddWithValue("@ShowFaxColumn", ShowFaxColumn);
-			cmd.Parameters.AddWithValue("@ShowAddressColumn", ShowAddressColumn);
-			cmd.Parameters.AddWithValue("@ShowCityColumn", ShowCityColumn);
-			cmd.Parameters.AddWithValue("@ShowStateColumn", ShowStateColumn);
-			cmd.Parameters.AddWithValue("@ShowCountryColumn", ShowCountryColumn);
-			cmd.Parameters.AddWithValue("@ShowLastNoteColumn", ShowLastNoteColumn);
-			cmd.Parameters.AddWithValue("@ShowAssigneeColumn", ShowAssigneeColumn);
-			
-			if (CustomFieldsToShowInContacts.Count == 0)
-				cmd.Parameters.AddWithValue("@CustomFieldsToShowInContacts", "");
-			else
+			using (SqlCommand cmd = DBUtils.GetNewCommandObject(null))
+			using (cmd.Connection)
 			{
-				var joined = CustomFieldsToShowInContacts.Select(x => x.ToString()).Aggregate((i, j) => i + ";" + j);
+				cmd.Connection.Open();
+				cmd.CommandText = "DELETE FROM crmUserGridColumns WHERE UserID=@UserID";
+				cmd.Parameters.AddWithValue("@UserID", _userId);
+				cmd.ExecuteNonQuery();
+			
+				cmd.Parameters.Clear();
+				cmd.CommandText=@"INSERT INTO crmUserGridColumns
+						(ShowEmailColumn, ShowPhoneColumn, ShowFaxColumn, ShowAddressColumn,
+						ShowCityColumn, ShowStateColumn, ShowCountryColumn, ShowLastNoteColumn, ShowAssigneeColumn, UserID,
+						CustomFieldsToShowInContacts, CustomFieldsToShowInCompanies)
+					VALUES (@ShowEmailColumn, @ShowPhoneColumn, @ShowFaxColumn, @ShowAddressColumn,
+						@ShowCityColumn, @ShowStateColumn, @ShowCountryColumn, @ShowLastNoteColumn, @ShowAssigneeColumn, @UserID,
+						@CustomFieldsToShowInContacts, @CustomFieldsToShowInCompanies)";
 
-				cmd.Parameters.AddWithValue("@CustomFieldsToShowInContacts", joined);
+				cmd.Parameters.AddWithValue("@UserID", _userId);
+				cmd.Parameters.AddWithValue("@ShowEmailColumn", ShowEmailColumn);
+				cmd.Parameters.AddWithValue("@ShowPhoneColumn", ShowPhoneColumn);
+				cmd.Parameters.AddWithValue("@ShowFaxColumn", ShowFaxColumn);
+				cmd.Parameters.AddWithValue("@ShowAddressColumn", ShowAddressColumn);
+				cmd.Parameters.AddWithValue("@ShowCityColumn", ShowCityColumn);
+				cmd.Parameters.AddWithValue("@ShowStateColumn", ShowStateColumn);
+				cmd.Parameters.AddWithValue("@ShowCountryColumn", ShowCountryColumn);
+				cmd.Parameters.AddWithValue("@ShowLastNoteColumn", ShowLastNoteColumn);
+				cmd.Parameters.AddWithValue("@ShowAssigneeColumn", ShowAssigneeColumn);
+			
+				if (CustomFieldsToShowInContacts.Count == 0)
+					cmd.Parameters.AddWithValue("@CustomFieldsToShowInContacts", "");
+				else
+				{
+					var joined = CustomFieldsToShowInContacts.Select(x => x.ToString()).Aggregate((i, j) => i + ";" + j);
+
+					cmd.Parameters.AddWithValue("@CustomFieldsToShowInContacts", joined);
+				}
+
+
+				if (CustomFieldsToShowInCompanies.Count == 0)
+					cmd.Parameters.AddWithValue("@CustomFieldsToShowInCompanies", "");
+				else
+				{
+					var joined = CustomFieldsToShowInCompanies.Select(x => x.ToString()).Aggregate((i, j) => i + ";" + j);
+
+					cmd.Parameters.AddWithValue("@CustomFieldsToShowInCompanies", joined);
+				}
+
+				cmd.ExecuteNonQuery();
+				cmd.Connection.Close();
 			}
-
-
-			if (CustomFieldsToShowInCompanies.Count == 0)
-				cmd.Parameters.AddWithValue("@CustomFieldsToShowInCompanies", "");
-			else
-			{
-				var joined = CustomFieldsToShowInCompanies.Select(x => x.ToString()).Aggregate((i, j) => i + ";" + j);
-
-				cmd.Parameters.AddWithValue("@CustomFieldsToShowInCompanies", joined);
-			}
-
-			cmd.ExecuteNonQuery();
-			cmd.Connection.Close();
 		}
 	}
 }

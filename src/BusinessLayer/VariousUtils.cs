@@ -58,7 +58,8 @@ namespace ZendeBex.BusinessLayer
  
 			// Uses Reflection to getthe field info for this value.
 			// Try casting it to a DescriptionAttribute
-			// Return the description or null.            
+			// Return the description or null; a combined or undefined value has no field and gives its ToString().
+			if (enumValue.GetType().GetField(enumValue.ToString()) == null) return enumValue.ToString();
 			DescriptionAttribute[] attributes = ((DescriptionAttribute[])enumValue.GetType().GetField(enumValue.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false));
 			if (attributes.Length > 0) result = attributes[0].Description;
 			return result;
@@ -115,9 +116,11 @@ namespace ZendeBex.BusinessLayer
 				ORDER BY 3 DESC";
 			
 			cmd.Parameters.AddWithValue("@UserID", userId);
-			SqlDataReader reader = cmd.ExecuteReader();
-			dt.Load(reader);
-			reader.Close();
+			using (SqlDataReader reader = cmd.ExecuteReader())
+			{
+				dt.Load(reader);
+				reader.Close();
+			}
 			cmd.Parameters.Clear();
 			if(!weWereClosed) 
 				cmd.Connection.Close();

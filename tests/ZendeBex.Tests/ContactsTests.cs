@@ -217,10 +217,10 @@ namespace ZendeBex.Tests
 				companyId = Crm.NewCompany(b, company);
 				Crm.NewContact(b, "Cleo", last, "ContactEdit.aspx?CompanyID=" + companyId, ("tbTitle", "Chef"), ("tbEmail", "cleo@acme.test"),
 					("tbPhone", "1"), ("tbFax", "2"), ("tbMobilePhone", "3"), ("tbAddress1", "Main St 1, Floor 2"), ("tbCity", "Rome"), ("tbStateRegion", "RM"),
-					("tbCountry", "Italy"), ("tbPostalCode", "00100"), ("tbComments", "Met twice\r\nCall back"), ("tbTags", tag));
+					("tbCountry", "Italy"), ("tbPostalCode", "00100"), ("tbComments", "Met \"twice\"\r\nCall back"), ("tbTags", tag));
 				Crm.NewContact(b, "Lea", leadLast, "ContactEdit.aspx?Leads=1", ("tbEmail", "lea@acme.test"));
 				string line = CsvLine(b, "", last);
-				Assert.Equal("\"Cleo\",\"" + last + "\",\"Chef\",\"cleo@acme.test\",\"1\",\"2\",\"3\",\"Main St 1, Floor 2\",\"\",\"Rome\",\"RM\",\"Italy\",\"00100\",\"Met twice\r\nCall back\",\""
+				Assert.Equal("\"Cleo\",\"" + last + "\",\"Chef\",\"cleo@acme.test\",\"1\",\"2\",\"3\",\"Main St 1, Floor 2\",\"\",\"Rome\",\"RM\",\"Italy\",\"00100\",\"Met \"\"twice\"\"\r\nCall back\",\""
 					+ company + "\",\"" + tag + "\"", line);
 				string leadLine = CsvLine(b, "&Leads=1", leadLast);
 
@@ -250,10 +250,10 @@ namespace ZendeBex.Tests
 			int id = 0;
 			try
 			{
-				id = Crm.InsertContact("Sam", last);
+				id = Crm.InsertContact("Sam \"Jr\"", last);
 				Assert.Contains("ajaxsearchsimilarcontacts.ashx", b.Get("ContactEdit.aspx").Html);
-				string json = b.Raw("GET", "ajaxsearchsimilarcontacts.ashx?q=" + Uri.EscapeDataString("Sam " + last));
-				Assert.Contains("\"id\":\"" + id + "\"", json);
+				string json = b.Raw("GET", "ajaxsearchsimilarcontacts.ashx?q=" + Uri.EscapeDataString(last));
+				Assert.Contains("{\"FirstName\":\"Sam \\\"Jr\\\"\",\"LastName\":\"" + last + "\", \"id\":\"" + id + "\"}", json);
 				Assert.Equal("[]", b.Raw("GET", "ajaxsearchsimilarcontacts.ashx?q=" + Uri.EscapeDataString("Nobody " + last)));
 			}
 			finally { Crm.DeleteContact(id); }

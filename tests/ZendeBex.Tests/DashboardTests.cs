@@ -25,7 +25,7 @@ namespace ZendeBex.Tests
 		public void The_feed_shows_20_notes_more_on_request_and_only_mine_on_request()
 		{
 			string tag = Browser.Unique("Feed");
-			Db.Exec("INSERT INTO crmCompanies (InstanceID, Name) VALUES (0, @n)", ("n", tag));
+			Db.Exec("INSERT INTO crmCompanies (InstanceID, Name) VALUES (0, @n)", ("n", tag + " <R&D>"));
 			int companyId = Convert.ToInt32(Db.Scalar("SELECT MAX(CompanyID) FROM crmCompanies"));
 			try
 			{
@@ -37,6 +37,7 @@ namespace ZendeBex.Tests
 				var p = b.Get("Default.aspx");
 				Assert.Contains(tag + " note 2.", p.Html);
 				Assert.DoesNotContain(tag + " note 1.", p.Html);
+				Assert.Contains(">" + (tag + " &lt;R&amp;D&gt;").Replace(" ", "&nbsp;") + "</a>", p.Html);
 
 				p = b.PostBack(p, "ctl00$ContentPlaceHolder1$btnMore");
 				Assert.Contains(tag + " note 1.", p.Html);

@@ -54,6 +54,33 @@ namespace ZendeBex.Tests
 		}
 
 		[Fact]
+		public void Records_of_another_instance_are_not_shown()
+		{
+			string name = Browser.Unique("Elsewhere");
+			int Insert(string sql, string table, string key)
+			{
+				Db.Exec(sql, ("n", name));
+				return Convert.ToInt32(Db.Scalar("SELECT MAX(" + key + ") FROM " + table));
+			}
+			int companyId = Insert("INSERT INTO crmCompanies (InstanceID, Name) VALUES (999, @n)", "crmCompanies", "CompanyID");
+			int contactId = Insert("INSERT INTO crmContacts (InstanceID, FirstName, LastName) VALUES (999, 'Eve', @n)", "crmContacts", "ContactID");
+			int taskId = Insert("INSERT INTO crmTasks (InstanceID, TaskText, DueDate) VALUES (999, @n, NOW())", "crmTasks", "TaskID");
+			try
+			{
+				var b = Browser.SignIn();
+				foreach (var page in new[] { "CompanyView.aspx?CompanyID=" + companyId, "ContactView.aspx?ContactID=" + contactId,
+					"ContactPrint.aspx?ContactID=" + contactId, "GetICalendarTask.ashx?TaskID=" + taskId })
+					Assert.DoesNotContain(name, b.Get(page).Html);
+			}
+			finally
+			{
+				Crm.DeleteCompany(companyId);
+				Crm.DeleteContact(contactId);
+				Db.Exec("DELETE FROM crmTasks WHERE TaskID=@id", ("id", taskId));
+			}
+		}
+
+		[Fact]
 		public void An_unknown_instance_name_gives_an_error()
 		{
 			var p = new Browser { Host = "nosuch" + DateTime.Now.Ticks + ".localhost:8080" }.Get("Login.aspx");

@@ -54,7 +54,8 @@ namespace ZendeBex.Tests
 				p = b.PostBack(p, box, "", (box, "on"));
 				Assert.Equal(1L, Db.Scalar("SELECT COUNT(*) FROM crmCompanySubscribers WHERE CompanyID=@c AND UserID=@u", ("c", companyId), ("u", Crm.AdminId)));
 
-				p = b.Submit(p, p.Name("btnAddSubscriber"), (p.Name("tbUserName"), other));
+				// the id of a user picked earlier does not outweigh the name typed since
+				p = b.Submit(p, p.Name("btnAddSubscriber"), (p.Name("tbUserName"), other), (p.Name("hiddenUserId"), Crm.AdminId.ToString()));
 				Assert.Contains(">" + other + "</a>", p.Html);
 				Assert.Equal(2L, Db.Scalar("SELECT COUNT(*) FROM crmCompanySubscribers WHERE CompanyID=@c", ("c", companyId)));
 			}

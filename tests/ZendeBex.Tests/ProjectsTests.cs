@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -79,14 +80,14 @@ namespace ZendeBex.Tests
 		public void A_project_is_created_from_a_company_and_from_a_contact()
 		{
 			var b = Browser.SignIn();
-			string coName = Browser.Unique("Pco");
+			string coName = Browser.Unique("Pco <R&D>");
 			int companyId = Crm.InsertCompany(coName);
 			int contactId = Crm.InsertContact("Proj", Browser.Unique("Person"));
 			int fromCompany = 0, fromContact = 0;
 			try
 			{
 				var form = b.Get("ProjectEdit.aspx?CompanyID=" + companyId);
-				Assert.Contains("@" + coName + "</a> will be involved with this project", form.Html);
+				Assert.Contains("@" + WebUtility.HtmlEncode(coName) + "</a> will be involved with this project", form.Html);
 				fromCompany = NewProject(b, Browser.Unique("From company"), "?CompanyID=" + companyId,
 					(P + "tbValue", "250"), (P + "ddlCurrency", "EUR"));
 				Assert.Equal(1L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM crmProjectCompanies WHERE ProjectID=@p AND CompanyID=@c",
@@ -124,8 +125,9 @@ namespace ZendeBex.Tests
 		public void A_project_is_edited_closed_and_deleted()
 		{
 			var b = Browser.SignIn();
-			string name = Browser.Unique("Edit");
-			int id = NewProject(b, name, "", (P + "tbValue", "100"));
+			string name = Browser.Unique("Edit"), tag = Browser.Unique("gone").ToLower().Replace(" ", "");
+			int id = NewProject(b, name, "", (P + "tbValue", "100"), (P + "tbTags$tbTags", tag));
+			int contactId = Crm.InsertContact("Del", Browser.Unique("Member"));
 			try
 			{
 				var edit = b.Get("ProjectEdit.aspx?ProjectID=" + id);
@@ -144,11 +146,14 @@ namespace ZendeBex.Tests
 				Assert.Contains("Value must be a number", p.Html);
 				Assert.Equal(300m, Convert.ToDecimal(Db.Scalar("SELECT Value FROM crmProjects WHERE ProjectID=@id", ("id", id))));
 
+				// deleting takes the project's contact and tag links with it
+				Db.Exec("INSERT INTO crmProjectContacts (ProjectID, ContactID) VALUES (@p, @c)", ("p", id), ("c", contactId));
 				p = b.Submit(b.Get("ProjectEdit.aspx?ProjectID=" + id), P + "btnDelete");
 				Assert.EndsWith("Projects.aspx", p.Url);
-				Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM crmProjects WHERE ProjectID=@id", ("id", id))));
+				foreach (var t in new[] { "crmProjects", "crmProjectContacts", "crmProjectTags" })
+					Assert.Equal(0L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM " + t + " WHERE ProjectID=@id", ("id", id))));
 			}
-			finally { DeleteProject(id); }
+			finally { DeleteProject(id); DeleteTag(tag); Crm.DeleteContact(contactId); }
 		}
 
 		[Fact]
@@ -236,6 +241,7 @@ namespace ZendeBex.Tests
 				var p = b.Get("ProjectView.aspx?ProjectID=" + id);
 				Assert.DoesNotContain(name, p.Html);
 				Assert.DoesNotContain(P + "btnAdd", p.Html);
+				Assert.DoesNotContain(name, b.Get("ProjectPrint.aspx?ProjectID=" + id).Html);
 			}
 			finally { DeleteProject(id); }
 		}
@@ -272,18 +278,24 @@ namespace ZendeBex.Tests
 		public void A_project_is_printed()
 		{
 			var b = Browser.SignIn();
-			string name = Browser.Unique("Print");
-			int id = NewProject(b, name, "", (P + "ddlAssignTo", Crm.AdminId.ToString()));
+			string name = Browser.Unique("Print <R&D>"), user = "tom&jerry" + DateTime.Now.ToString("HHmmssfff");
+			int userId = Crm.InsertUser(user);
+			int id = NewProject(b, name, "", (P + "ddlAssignTo", userId.ToString()));
 			try
 			{
 				var p = b.Get("ProjectPrint.aspx?ProjectID=" + id);
 				Assert.Equal(200, p.Status);
-				Assert.Contains(name, p.Html);
-				Assert.Contains("ViewUser.aspx?UserID=" + Crm.AdminId, p.Html);
 				Assert.Contains("trial version", p.Html);
 				Assert.DoesNotContain("id=\"menu\"", p.Html);
+				// the name and the assignee's user name are shown as text, on the print and the view page
+				foreach (var page in new[] { p, b.Get("ProjectView.aspx?ProjectID=" + id) })
+				{
+					Assert.Contains(WebUtility.HtmlEncode(name), page.Html);
+					Assert.Contains("ViewUser.aspx?UserID=" + userId, page.Html);
+					Assert.Contains(">" + WebUtility.HtmlEncode(user) + "</a>", page.Html);
+				}
 			}
-			finally { DeleteProject(id); }
+			finally { DeleteProject(id); Crm.DeleteUser(user); }
 		}
 	}
 }

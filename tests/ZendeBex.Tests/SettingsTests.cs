@@ -45,6 +45,16 @@ namespace ZendeBex.Tests
 		}
 
 		[Fact]
+		public void A_number_field_left_empty_stops_the_save_with_a_message()
+		{
+			var b = Browser.SignIn();
+			var p = b.Submit(b.Get("AdminSettings.aspx"), P + "btnSave", (P + "tbMaxAttachSize", ""), (P + "tbInstanceDescr", "Not saved"));
+			Assert.Equal(200, p.Status);
+			Assert.Contains("must be whole numbers. Nothing was saved.", p.Html);
+			Assert.NotEqual("Not saved", Setting("Title"));
+		}
+
+		[Fact]
 		public void The_design_is_reset_and_the_trial_locked_fields_stay_disabled()
 		{
 			var b = Browser.SignIn();

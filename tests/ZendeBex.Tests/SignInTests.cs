@@ -78,10 +78,17 @@ namespace ZendeBex.Tests
 				Assert.Null(Db.Scalar("SELECT UserID FROM crmUsers WHERE UserName=@n", ("n", name)));
 
 				string code = ReadCaptcha(b.Download("CaptchaImage.ashx"));
-				p = b.Submit(p, P + "btnRegister", fields.Concat(new[] { (P + "txImgCode", code) }).ToArray());
+				var form = p;
+				p = b.Submit(form, P + "btnRegister", fields.Concat(new[] { (P + "txImgCode", code) }).ToArray());
 				Assert.EndsWith("/Default.aspx", p.Url);
 				Assert.Contains(">" + name + "</a>", p.Html);
 				Assert.Equal(1L, Db.Scalar("SELECT COUNT(*) FROM crmUsers WHERE UserName=@n AND Password=MD5('pw1')", ("n", name)));
+
+				// the code is used up: sent again for another user, it is refused
+				p = b.Submit(form, P + "btnRegister", fields.Concat(new[] { (P + "txImgCode", code), (P + "txUsername", name + "b"),
+					(P + "txEmail", name + "b@users.test") }).ToArray());
+				Assert.Contains("does not match the picture", p.Html);
+				Assert.Null(Db.Scalar("SELECT UserID FROM crmUsers WHERE UserName=@n", ("n", name + "b")));
 
 				admin.Submit(admin.Get("AdminSettings.aspx"), P + "btnSave", (P + "chkAllowUserRegistration", null));
 				Assert.Equal("", new Browser().Get("Register.aspx").Html.Trim());
@@ -90,6 +97,7 @@ namespace ZendeBex.Tests
 			{
 				admin.Submit(admin.Get("AdminSettings.aspx"), P + "btnSave", (P + "chkAllowUserRegistration", null));
 				Crm.DeleteUser(name);
+				Crm.DeleteUser(name + "b");
 			}
 		}
 

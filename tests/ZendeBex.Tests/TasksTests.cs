@@ -128,6 +128,13 @@ namespace ZendeBex.Tests
 				Assert.Matches("class=\"grey linethrough\">" + Regex.Escape(closed), p.Html);
 				Assert.DoesNotContain(elsewhere, p.Html);
 
+				// a task added meanwhile keeps the closed ones shown, with the button to hide them
+				string added = Browser.Unique("TJ added task");
+				p = b.Submit(p, T + "btnAddTask", (T + "tbNewTask", added));
+				Assert.Contains(added, p.Html);
+				Assert.Contains(closed, p.Html);
+				Assert.DoesNotContain(T + "btnShowClosed", p.Html);
+
 				p = b.Submit(p, T + "btnHideClosed");
 				Assert.DoesNotContain(closed, p.Html);
 
@@ -199,6 +206,11 @@ namespace ZendeBex.Tests
 				Assert.Equal(new DateTime(2030, 6, 6), Convert.ToDateTime(TaskField(taskId, "DueDate")));
 				Assert.Equal(Crm.AdminId, Convert.ToInt32(TaskField(taskId, "AssignedToUserID")));
 
+				// a cleared due date leaves the task without one
+				p = b.Submit(p, T + "btnEdit", (T + "fldEditedTaskId", taskId.ToString()), (T + "tbEditedTaskText", edited), (T + "tbEditedTaskDate", ""));
+				Assert.Contains(edited, p.Html);
+				Assert.Null(TaskField(taskId, "DueDate"));
+
 				b.Raw("POST", "AjaxWebService.asmx/CompleteTask", "{\"taskId\":" + taskId + ",\"isCompleted\":true}", "application/json");
 				Assert.True(Convert.ToBoolean(TaskField(taskId, "IsCompleted")));
 				Assert.DoesNotContain(edited, b.Get("CompanyView.aspx?CompanyID=" + companyId + "&Tasks=1").Html);
@@ -260,6 +272,11 @@ namespace ZendeBex.Tests
 				Assert.Contains("BEGIN:VTODO", ics);
 				Assert.Contains("DUE:" + due, ics);
 				Assert.EndsWith("END:VCALENDAR", ics.TrimEnd());
+
+				// a task without a due date gives no event
+				var undated = b.Get("GetICalendarTask.ashx?TaskID=" + InsertTask(Browser.Unique("TJ someday"), companyId));
+				Assert.Equal(200, undated.Status);
+				Assert.Equal("", undated.Html);
 			}
 			finally { Delete(companyId); }
 		}
