@@ -59,8 +59,9 @@ namespace ZendeBex.BusinessLayer
 			// Uses Reflection to getthe field info for this value.
 			// Try casting it to a DescriptionAttribute
 			// Return the description or null; a combined or undefined value has no field and gives its ToString().
-			if (enumValue.GetType().GetField(enumValue.ToString()) == null) return enumValue.ToString();
-			DescriptionAttribute[] attributes = ((DescriptionAttribute[])enumValue.GetType().GetField(enumValue.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false));
+			var field = enumValue.GetType().GetField(enumValue.ToString());
+			if (field == null) return enumValue.ToString();
+			DescriptionAttribute[] attributes = ((DescriptionAttribute[])field.GetCustomAttributes(typeof(DescriptionAttribute), false));
 			if (attributes.Length > 0) result = attributes[0].Description;
 			return result;
 		}
