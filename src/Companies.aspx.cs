@@ -96,12 +96,11 @@ namespace ZendeBex
 
         private void BindCompaniesGrid(string sortColumnName)
         {
-            var oUsers = Company.GetCompanies(Instance.CurrentInstanceID,
+            var companiesTable = Company.GetCompanies(Instance.CurrentInstanceID,
                 out CustomFieldsShown,
                 Request.QueryString["TagID"], Request.QueryString["AssignedTo"],
                 sortColumnName, CurrUserColsSettings.CustomFieldsToShowInCompanies);
-            var pagedObj = MakePagedDataSource(rptCompanies, oUsers, out _pagerString);
-            rptCompanies.DataSource = pagedObj;
+            rptCompanies.DataSource = MakePagedDataSource(rptCompanies, companiesTable, out _pagerString);
             rptCompanies.DataBind();
 
             rptCompanies.Visible = rptCompanies.Items.Count > 0;
@@ -178,10 +177,10 @@ namespace ZendeBex
             {
                 if (formKey.StartsWith("showCustomFields"))
                 {
-                    int iTempInt = 0;
-                    if (Int32.TryParse(formKey.Substring("showCustomFields".Length), out iTempInt))
-                        if (Request.Form["showCustomFields" + iTempInt] == "1")
-                            CurrUserColsSettings.CustomFieldsToShowInCompanies.Add(iTempInt);
+                    int fieldId = 0;
+                    if (Int32.TryParse(formKey.Substring("showCustomFields".Length), out fieldId))
+                        if (Request.Form["showCustomFields" + fieldId] == "1")
+                            CurrUserColsSettings.CustomFieldsToShowInCompanies.Add(fieldId);
                 }
             }
             CurrUserColsSettings.SaveToDatabase();
@@ -196,10 +195,10 @@ namespace ZendeBex
             {
                 if (formKey.StartsWith("cbDel"))
                 {
-                    int iTempInt = 0;
-                    if (Int32.TryParse(formKey.Substring(5), out iTempInt))
-                        if (Request.Form["cbDel" + iTempInt] == "1")
-                            Company.DeleteCompany(iTempInt);
+                    int companyId = 0;
+                    if (Int32.TryParse(formKey.Substring(5), out companyId))
+                        if (Request.Form["cbDel" + companyId] == "1")
+                            Company.DeleteCompany(companyId);
                 }
             }
 

@@ -23,7 +23,7 @@ namespace ZendeBex
 				return;
 			}
 
-			bool _currentUser = CurrentUserID == _viewedUserID;
+			bool isCurrentUser = CurrentUserID == _viewedUserID;
 
 			Cmd.CommandText = @"SELECT crmUsers.Username, crmUsers.Phone, crmUsers.Location, crmUsers.FirstName,
                 crmUsers.LastName, crmUsers.Notes, crmUsers.email, crmUsers.LastSeen, crmUsers.IPAddress
@@ -50,7 +50,7 @@ namespace ZendeBex
 
 				lblLastSeen.Visible = lblLastSeenValue.Visible = lblIP.Visible = lblIPValue.Visible = IsAdmin;
 
-				if (IsAdmin || _currentUser)
+				if (IsAdmin || isCurrentUser)
 				{
 					lnkEmail.InnerText = rdr["email"].ToString();
 					lnkEmail.HRef = string.Format("mailto:{0}", rdr["email"]);
@@ -77,7 +77,7 @@ namespace ZendeBex
 			lnkUserProjects.HRef = "Projects.aspx?AssignedTo=" + _viewedUserID;
 			lnkUserProjects.InnerText = GetAssignedProjectsCount(_viewedUserID).ToString();
 
-			lnkEdit.Visible = IsAdmin || _currentUser;
+			lnkEdit.Visible = IsAdmin || isCurrentUser;
 
 			if (Request.QueryString["Current"] != null)
 				lnkEdit.HRef = "EditProfile.aspx";
@@ -85,7 +85,7 @@ namespace ZendeBex
 				if (IsAdmin)
 					lnkEdit.HRef = "AdminEditUser.aspx?UserID=" + _viewedUserID;
 				else
-					if (_currentUser)
+					if (isCurrentUser)
 						lnkEdit.HRef = "EditProfile.aspx";
 
 			Cn.Close();

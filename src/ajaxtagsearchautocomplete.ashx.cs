@@ -23,7 +23,7 @@ namespace ZendeBex
 				return;//!
 
 			Response.Write("[");//!
-			var collon = false;
+			var entryAdded = false;
 
 			using (var cmd = DBUtils.GetNewCommandObject(null))
 			{
@@ -38,8 +38,8 @@ namespace ZendeBex
 
 				while (reader.Read())
 				{
-					if (!collon)
-						collon = true;
+					if (!entryAdded)
+						entryAdded = true;
 					else
 						Response.Write(",");
 					Response.Write(string.Format("{{\"value\":\"{0}\", \"type\":\"contact\"}}", HttpUtility.JavaScriptStringEncode(reader["Name"].ToString())));

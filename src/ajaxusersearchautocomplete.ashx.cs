@@ -31,22 +31,22 @@ namespace ZendeBex
 			Response.Write("[");//!
 			var hasData = false;
 
-			using (var cn = DBUtils.GetNewCommandObject(null))
-			using (cn.Connection)
+			using (var cmd = DBUtils.GetNewCommandObject(null))
+			using (cmd.Connection)
 			{
-				cn.Connection.Open();
+				cmd.Connection.Open();
 
 			
-				cn.CommandText = @"SELECT TOP 20 crmUsers.UserName, crmUsers.UserID
+				cmd.CommandText = @"SELECT TOP 20 crmUsers.UserName, crmUsers.UserID
 					FROM crmUsers
 					WHERE crmUsers.InstanceID=" + Instance.CurrentInstanceID + @"
 					AND crmUsers.Disabled=0
 					AND (crmUsers.UserName LIKE @UserName)
 					ORDER BY crmUsers.UserName";
 
-				cn.Parameters.AddWithValue("@UserName", "%" + searchTerm + "%");
+				cmd.Parameters.AddWithValue("@UserName", "%" + searchTerm + "%");
 
-				var reader = cn.ExecuteReader();
+				var reader = cmd.ExecuteReader();
 
 				while (reader.Read())
 				{
@@ -60,7 +60,7 @@ namespace ZendeBex
 
 				reader.Close();
 
-				cn.Connection.Close();
+				cmd.Connection.Close();
 			}
 			
 			Response.Write("]");//!

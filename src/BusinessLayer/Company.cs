@@ -202,9 +202,9 @@ namespace ZendeBex.BusinessLayer
 
 				if (!string.IsNullOrEmpty(strUserId))
 				{
-					int user = Convert.ToInt32(strUserId);
+					int userId = Convert.ToInt32(strUserId);
 					cmd.CommandText += " AND crmCompanies.AssignedToUserID=@UserID";
-					cmd.Parameters.AddWithValue("@UserID", user);
+					cmd.Parameters.AddWithValue("@UserID", userId);
 				}
 
 				// For non-admins under the subscribers-only setting, rows are limited to companies
@@ -225,16 +225,16 @@ namespace ZendeBex.BusinessLayer
 				if (desc)
 					cmd.CommandText += " DESC";
 
-				DataTable dt2 = new DataTable();
+				DataTable table = new DataTable();
 				cmd.Connection.Open();
 
 				SqlDataReader dr = cmd.ExecuteReader();
 
-				dt2.Load(dr);
+				table.Load(dr);
 				dr.Close();
 
 				cmd.Connection.Close();
-				return dt2;
+				return table;
 			}
 		}
 
@@ -277,10 +277,10 @@ namespace ZendeBex.BusinessLayer
 			string itemCache = cacheApp + companyId;
 
 			bool val;
-			object i = System.Web.HttpRuntime.Cache[itemCache];
-			if (i != null)
+			object cached = System.Web.HttpRuntime.Cache[itemCache];
+			if (cached != null)
 			{
-				val = (bool)i;
+				val = (bool)cached;
 			}
 			else
 			{

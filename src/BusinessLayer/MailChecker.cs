@@ -27,8 +27,8 @@ namespace ZendeBex.BusinessLayer
 		{
 			StopMailChecker();
 			_refillInstanceColletion = true;
-			TimeSpan oneMin = TimeSpan.FromSeconds(30);
-			_mailCheckerTimer = new Timer(OnTimer, null, oneMin, oneMin);
+			TimeSpan interval = TimeSpan.FromSeconds(30);
+			_mailCheckerTimer = new Timer(OnTimer, null, interval, interval);
 		}
 
 		public static void StopMailChecker()

@@ -478,12 +478,11 @@ namespace ZendeBex.BusinessLayer
 
 			cmd.Parameters.AddWithValue("@CompanyID", companyId);
 
-			// The flag is true when the connection is already open, so despite its name the method
-			// opens and later closes the connection only if the caller passed it in closed; a
-			// connection the caller opened stays open.
-			bool connectionWasClosed = cmd.Connection.State == System.Data.ConnectionState.Open;
+			// The method opens and later closes the connection only if the caller passed it in
+			// closed; a connection the caller opened stays open.
+			bool connectionWasOpen = cmd.Connection.State == System.Data.ConnectionState.Open;
 
-			if (!connectionWasClosed)
+			if (!connectionWasOpen)
 				cmd.Connection.Open();
 
 			SqlDataReader r = cmd.ExecuteReader();
@@ -507,7 +506,7 @@ namespace ZendeBex.BusinessLayer
 
 			cmd.Parameters.Clear();
 
-			if (!connectionWasClosed)
+			if (!connectionWasOpen)
 				cmd.Connection.Close();
 
 			return builder.ToString();
@@ -527,9 +526,9 @@ namespace ZendeBex.BusinessLayer
 
 			cmd.Parameters.AddWithValue("@CompanyID", companyId);
 
-			bool connectionWasClosed = cmd.Connection.State == System.Data.ConnectionState.Open;
+			bool connectionWasOpen = cmd.Connection.State == System.Data.ConnectionState.Open;
 
-			if (!connectionWasClosed)
+			if (!connectionWasOpen)
 				cmd.Connection.Open();
 
 			SqlDataReader r = cmd.ExecuteReader();
@@ -547,7 +546,7 @@ namespace ZendeBex.BusinessLayer
 
 			cmd.Parameters.Clear();
 
-			if (!connectionWasClosed)
+			if (!connectionWasOpen)
 				cmd.Connection.Close();
 
 			return builder.ToString();
@@ -563,9 +562,9 @@ namespace ZendeBex.BusinessLayer
 
 			cmd.Parameters.AddWithValue("@ContactID", contactId);
 
-			bool connectionWasClosed = cmd.Connection.State == System.Data.ConnectionState.Open;
+			bool connectionWasOpen = cmd.Connection.State == System.Data.ConnectionState.Open;
 
-			if (!connectionWasClosed)
+			if (!connectionWasOpen)
 				cmd.Connection.Open();
 
 			SqlDataReader r = cmd.ExecuteReader();
@@ -587,7 +586,7 @@ namespace ZendeBex.BusinessLayer
 
 			cmd.Parameters.Clear();
 
-			if (!connectionWasClosed)
+			if (!connectionWasOpen)
 				cmd.Connection.Close();
 
 			return builder.ToString();
@@ -607,9 +606,9 @@ namespace ZendeBex.BusinessLayer
 
 			cmd.Parameters.AddWithValue("@ContactID", contactId);
 
-			bool connectionWasClosed = cmd.Connection.State == System.Data.ConnectionState.Open;
+			bool connectionWasOpen = cmd.Connection.State == System.Data.ConnectionState.Open;
 
-			if (!connectionWasClosed)
+			if (!connectionWasOpen)
 				cmd.Connection.Open();
 
 			SqlDataReader r = cmd.ExecuteReader();
@@ -627,7 +626,7 @@ namespace ZendeBex.BusinessLayer
 
 			cmd.Parameters.Clear();
 
-			if (!connectionWasClosed)
+			if (!connectionWasOpen)
 				cmd.Connection.Close();
 
 			return builder.ToString();
@@ -664,9 +663,9 @@ namespace ZendeBex.BusinessLayer
 
 			cmd.Parameters.AddWithValue("@ProjectID", projectId);
 
-			bool connectionWasClosed = cmd.Connection.State == System.Data.ConnectionState.Open;
+			bool connectionWasOpen = cmd.Connection.State == System.Data.ConnectionState.Open;
 
-			if (!connectionWasClosed)
+			if (!connectionWasOpen)
 				cmd.Connection.Open();
 
 			SqlDataReader r = cmd.ExecuteReader();
@@ -688,7 +687,7 @@ namespace ZendeBex.BusinessLayer
 
 			cmd.Parameters.Clear();
 
-			if (!connectionWasClosed)
+			if (!connectionWasOpen)
 				cmd.Connection.Close();
 
 			return builder.ToString();

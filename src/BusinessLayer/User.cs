@@ -51,12 +51,12 @@ namespace ZendeBex.BusinessLayer
 					//only for NTLM users
 					if (userId == 0) //hmmm, new user???
 					{
-						string f, l, p, m, ph;
-						byte[] image;
+						string email, firstName, lastName, phone, location;
+						byte[] objectGuid;
 
-						string rawDisplayName, rawEmail;//returned values are not used
-						ADUtils.GetUserPropertiesFromAD(username, out f, out l, out m, out p, out ph, out rawDisplayName, out rawEmail, out image);//get user properties from AD
-						userId = AddNewUser(username, String.Empty, f, l, m, p, ph, Instance.CurrentInstanceID);//add user to crmUsers
+						string sid, commonName;//returned values are not used
+						ADUtils.GetUserPropertiesFromAD(username, out email, out firstName, out lastName, out phone, out location, out sid, out commonName, out objectGuid);//get user properties from AD
+						userId = AddNewUser(username, String.Empty, email, firstName, lastName, phone, location, Instance.CurrentInstanceID);//add user to crmUsers
 					}
 					else if(!IsEnabled(userId)) //disabled user
 					{

@@ -88,8 +88,8 @@ namespace ZendeBex.BusinessLayer
 
 		public static DataTable GetRecentlyViewedObjects(SqlCommand cmd, int userId)
 		{
-			bool weWereClosed = cmd.Connection.State == System.Data.ConnectionState.Open;
-			if(!weWereClosed) 
+			bool alreadyOpened = cmd.Connection.State == System.Data.ConnectionState.Open;
+			if(!alreadyOpened) 
 				cmd.Connection.Open();
 			
 			DataTable dt = new DataTable(); 
@@ -123,7 +123,7 @@ namespace ZendeBex.BusinessLayer
 				reader.Close();
 			}
 			cmd.Parameters.Clear();
-			if(!weWereClosed) 
+			if(!alreadyOpened) 
 				cmd.Connection.Close();
 			return dt;
 		}
