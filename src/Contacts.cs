@@ -97,9 +97,7 @@ namespace ZendeBex
 				CurrUserColsSettings.CustomFieldsToShowInContacts,
 				_showLeads);
 
-			var oPds = MakePagedDataSource(rptContacts, table, out _pagerString);
-
-			rptContacts.DataSource = oPds;
+			rptContacts.DataSource = MakePagedDataSource(rptContacts, table, out _pagerString);
 			rptContacts.DataBind();
 
 			rptContacts.Visible = rptContacts.Items.Count > 0;

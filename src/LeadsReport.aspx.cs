@@ -20,8 +20,7 @@ namespace ZendeBex
             //add description
             foreach (dynamic o in _reportData)
             {
-                string description = ((LeadStatus)(int)o.LeadStatus).GetDescription();
-                o.LeadStatusDescription = description;
+                o.LeadStatusDescription = ((LeadStatus)(int)o.LeadStatus).GetDescription();
             }
         }
     }

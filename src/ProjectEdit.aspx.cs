@@ -161,8 +161,7 @@ namespace ZendeBex
 
             TagUtils.TagProject(tbTags.Text, Instance.CurrentInstanceID, _projectId);
 
-            int projectId = _projectId;
-            Project.AssignProjectToUser(projectId, ddlAssignTo.SelectedValue == "" ? (int?) null : int.Parse(ddlAssignTo.SelectedValue));
+            Project.AssignProjectToUser(_projectId, ddlAssignTo.SelectedValue == "" ? (int?) null : int.Parse(ddlAssignTo.SelectedValue));
 
             Response.Redirect("ProjectView.aspx?ProjectID=" + _projectId);
         }

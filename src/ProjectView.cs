@@ -148,8 +148,7 @@ namespace ZendeBex
 
 		private void GetFiles()
 		{
-			var t=Attachments.GetFiles(_projectId, EntityType.Project);
-			Files1.DataSourceTable=t;
+			Files1.DataSourceTable=Attachments.GetFiles(_projectId, EntityType.Project);
 			Files1.DataBind();
 		}
 

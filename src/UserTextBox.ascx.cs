@@ -46,8 +46,7 @@ namespace ZendeBex
             set
             {
                 hiddenUserId.Value = value.ToString();
-                string userName = User.GetUserNameById(value.Value);
-                tbUserName.Text = userName;
+                tbUserName.Text = User.GetUserNameById(value.Value);
             }
         }
 

@@ -171,9 +171,9 @@ namespace ZendeBex.BusinessLayer
 				//insert record
 				cmd.CommandText = @"INSERT INTO crmComments (CompanyID, ContactID, ProjectID, UserID, Body, CommentType, CommentDate, InstanceID) VALUES (@CompanyID, @ContactID, @ProjectID, @UserID, @Body, @CommentType, @CommentDate, @InstanceID) SELECT @@IDENTITY";
 				cmd.Parameters.Clear();
-				cmd.Parameters.AddWithValue("@ContactID", contactId == null ? (object)DBNull.Value : (object)contactId.Value);
-				cmd.Parameters.AddWithValue("@CompanyID", companyId == null ? (object)DBNull.Value : (object)companyId.Value);
-				cmd.Parameters.AddWithValue("@ProjectID", projectId == null ? (object)DBNull.Value : (object)projectId.Value);
+				cmd.Parameters.AddWithValue("@ContactID", contactId == null ? DBNull.Value : (object)contactId.Value);
+				cmd.Parameters.AddWithValue("@CompanyID", companyId == null ? DBNull.Value : (object)companyId.Value);
+				cmd.Parameters.AddWithValue("@ProjectID", projectId == null ? DBNull.Value : (object)projectId.Value);
 				cmd.Parameters.AddWithValue("@InstanceID", instanceId);
 				// A userId of 0 is stored as NULL. The outgoing-email notes in SendMail pass 0 here.
 				cmd.Parameters.AddWithValue("@UserID", userId == 0 ? DBNull.Value : (object)userId);

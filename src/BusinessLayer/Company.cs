@@ -386,8 +386,7 @@ namespace ZendeBex.BusinessLayer
 					HttpRuntime.Cache.Remove("CompanyCustomAvatar" + companyId);
 				}
 			}
-			string itemCache = "companyImage" + companyId;
-			System.Web.HttpRuntime.Cache.Remove(itemCache);
+			System.Web.HttpRuntime.Cache.Remove("companyImage" + companyId);
 		}
 
 		/// <summary>

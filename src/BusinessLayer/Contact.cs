@@ -389,8 +389,7 @@ namespace ZendeBex.BusinessLayer
 
             //this will remove the cached file - which will cause asp.net to get "binary" data
             //or get from the DB if it's not in the cache
-            var cachekey = "contactImage" + contactId;
-            HttpRuntime.Cache.Remove(cachekey);
+            HttpRuntime.Cache.Remove("contactImage" + contactId);
         }
 
         public static void ConvertLead(int contactId, int userId)

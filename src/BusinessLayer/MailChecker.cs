@@ -207,7 +207,7 @@ namespace ZendeBex.BusinessLayer
 				if(!instanceSettings.MailCheckerAllowUnregisteredContacts)
 					return;
 				string firstName, lastName;
-				StringUtils.GetFirstLastNameFromFullName(((MailAddress)msg.From[0]).Name, out firstName, out lastName);
+				StringUtils.GetFirstLastNameFromFullName(msg.From[0].Name, out firstName, out lastName);
 				//create stub contact
 				contactId = Contact.CreateContact(DBUtils.GetNewCommandObject(),
                         instanceId.Value, 
