@@ -258,7 +258,7 @@ namespace ZendeBex
 		public string GetCssClassName(object username, object commentType)
 		{
 			if (username.ToString() == "") return "grey";
-			return Convert.ToInt32(commentType) == 5 ? "grey" : "";
+			return Convert.ToInt32(commentType) == (int)CommentType.System ? "grey" : "";
 		}
 
 		public string GetAttachmentLink(object fileId, object fileName, object googleDriveUrl)

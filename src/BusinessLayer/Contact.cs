@@ -185,9 +185,9 @@ namespace ZendeBex.BusinessLayer
                             // crmCustomFieldContactValues_12, so several fields can join the same
                             // table in one query.
                             joins += " LEFT JOIN crmCustomFieldContactValues crmCustomFieldContactValues_" + fieldId + " ON crmCustomFieldContactValues_" + fieldId + ".ContactID = crmContacts.ContactID AND crmCustomFieldContactValues_" + fieldId + ".FieldID=" + fieldId + " ";
-                            // For type 3 the stored value is an option ID, so it is joined to the
+                            // For option fields the stored value is an option ID, so it is joined to the
                             // option table to show the option text instead of the number.
-                            if (Convert.ToInt32(cfRow["Type"]) == 3) //dropdown?
+                            if (Convert.ToInt32(cfRow["Type"]) == (int)CustomFieldType.SelectionCombo) //dropdown?
                             {
                                 joins += " LEFT JOIN crmCustomFieldOptions crmCustomFieldOptions_" + fieldId + " ON crmCustomFieldOptions_" + fieldId + ".FieldID=" + fieldId + " AND crmCustomFieldOptions_" + fieldId + ".OptionID=cast(crmCustomFieldContactValues_" + fieldId + ".Value as int) ";
                                 mainSelect += " , crmCustomFieldOptions_" + fieldId + ".OptionValue AS '" + fieldNameSqlSafe + "' ";
