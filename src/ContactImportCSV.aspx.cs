@@ -72,7 +72,7 @@ namespace ZendeBex
 
 				int? companyId = company == ""? null: BusinessLayer.Company.GetCompanyByName(Cmd,company,NorviNix.Instance.CurrentInstanceID);
 
-				if (companyId.HasValue && companyId.HasValue)
+				if (companyId.HasValue)
 					BusinessLayer.Contact.UpdateContactCompany(Cmd, newContactID, companyId.Value);
 
 			}

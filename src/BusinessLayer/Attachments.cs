@@ -77,12 +77,11 @@ namespace ZendeBex.BusinessLayer
 			cmd.ExecuteNonQuery();
 
 			if (commentId.HasValue)
-				if (commentId.HasValue)
-				{
-					cmd.Parameters.AddWithValue("@CommentID", commentId.Value);
-					cmd.CommandText = "DELETE FROM crmComments WHERE CommentID=@CommentID";
-					cmd.ExecuteNonQuery();
-				}
+			{
+				cmd.Parameters.AddWithValue("@CommentID", commentId.Value);
+				cmd.CommandText = "DELETE FROM crmComments WHERE CommentID=@CommentID";
+				cmd.ExecuteNonQuery();
+			}
 			cmd.Connection.Close();
 		}
 
