@@ -6,8 +6,8 @@
 --   ids are signed INT (read with (int) / as int?); flags are BOOLEAN (TINYINT(1), read as bool);
 --   enum columns (LeadStatus, CommentType, Type) are INT; long text is LONGTEXT; binary data LONGBLOB.
 -- Columns that no INSERT names but the code casts to bool/int are NOT NULL with a default.
--- No foreign keys: several delete paths in the code leave child rows behind (project contacts,
--- tags and custom values on DeleteProject, attachments on comment deletes, task comments on user delete).
+-- No foreign keys: several delete paths in the code leave child rows behind (custom values on
+-- DeleteProject, attachments on comment deletes, task comments on user delete).
 
 SET NAMES utf8mb4;
 
